@@ -1,0 +1,68 @@
+using JalteTia.Application.Common.Interfaces;
+using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
+using MediatR;
+using Microsoft.EntityFrameworkCore;
+
+namespace JalteTia.Application.AdvanceReports.Queries;
+
+/// <summary>
+/// Returns one customer's advances and referencing final invoices in creation order, each tagged
+/// with the advance that heads its chain.
+/// </summary>
+public class GetPerCustomerAdvanceLedgerHandler : IRequestHandler<GetPerCustomerAdvanceLedgerQuery, List<AdvanceLedgerEntry>>
+{
+    private readonly IJalteTiaDbContext _db;
+    public GetPerCustomerAdvanceLedgerHandler(IJalteTiaDbContext dbContext) => _db = dbContext;
+
+    public async Task<List<AdvanceLedgerEntry>> Handle(GetPerCustomerAdvanceLedgerQuery query, CancellationToken cancellationToken)
+    {
+        var invoices = await _db.FiscalInvoices
+            .Where(i => i.CustomerId == query.CustomerId && (i.InvoiceType == InvoiceType.DownPayment || (i.InvoiceType == InvoiceType.FinalInvoice && i.ReferentDocumentNumber != null)))
+            .OrderBy(i => i.CreatedAt)
+            .ToListAsync(cancellationToken);
+
+        // Build adjacency: invoice number -> root advance number
+        var invoiceToRoot = new Dictionary<string, string>();
+        foreach (var inv in invoices.Where(i => i.InvoiceType == InvoiceType.DownPayment))
+        {
+            // Each advance is its own root, so an advance referencing another advance keeps itself
+            // as root rather than joining the earlier chain.
+            invoiceToRoot[inv.InvoiceNumber!] = inv.InvoiceNumber!;
+        }
+
+        // Resolve chains: invoices that reference an advance or a prior chain member
+        bool changed;
+        // Repeats until a pass adds nothing, so a member resolves even when it appears before the
+        // invoice it references; each pass adds at least one entry or ends, so it terminates.
+        do
+        {
+            changed = false;
+            foreach (var inv in invoices.Where(i => i.ReferentDocumentNumber != null && !invoiceToRoot.ContainsKey(i.InvoiceNumber!)))
+            {
+                if (inv.ReferentDocumentNumber != null && invoiceToRoot.TryGetValue(inv.ReferentDocumentNumber, out var rootNo))
+                {
+                    invoiceToRoot[inv.InvoiceNumber!] = rootNo;
+                    changed = true;
+                }
+            }
+        } while (changed);
+
+        var ledger = invoices
+            .Select(inv => new AdvanceLedgerEntry
+            {
+                ChainId = invoiceToRoot.TryGetValue(inv.InvoiceNumber, out var root) ? root : inv.InvoiceNumber,
+                InvoiceNumber = inv.InvoiceNumber,
+                InvoiceType = inv.InvoiceType,
+                IssueDate = inv.CreatedAt,
+                TotalAmountDZD = inv.TotalAmountDZD,
+                TotalHTAmountDZD = inv.HTAmountExchangeCurrency,
+                TotalTVAmountDZD = inv.TVAmountExchangeCurrency,
+                CreditedAmountDZD = inv.InvoiceType == InvoiceType.CreditNote ? inv.TotalAmountDZD : null,
+                ReferentDocumentNumber = inv.ReferentDocumentNumber,
+            })
+            .ToList();
+
+        return ledger;
+    }
+}

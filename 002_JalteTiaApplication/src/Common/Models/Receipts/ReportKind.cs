@@ -1,0 +1,12 @@
+namespace JalteTia.Application.Common.Models.Receipts;
+
+/// <summary>
+/// Which report layout to produce for printing.
+/// </summary>
+public enum ReportKind
+{
+    Full,
+    Products,
+    Categories,
+    Daily,
+}

@@ -1,0 +1,52 @@
+using JalteTia.Application.Common.Interfaces;
+using FluentValidation;
+
+namespace JalteTia.Application.Fiscalization.Commands;
+
+/// <summary>
+/// Cart totals and line count come from the injected ICartService, not from the command, so the
+/// command only carries payments and cashier data.
+/// </summary>
+public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
+{
+    /// <summary>
+    /// The rules capture cartService, so cart amounts are read each time validation runs, not when
+    /// the validator is built. The paid total is compared against the service's current
+    /// AmountTotal.
+    /// </summary>
+    public FiscalizeSaleValidator(ICartService cartService)
+    {
+        // ── Guard: at least one payment line must be present ──────────────────
+        RuleFor(x => x.Payments)
+            .NotEmpty()
+            .WithMessage("Sale must contain at least one payment method.");
+
+        // ── Guard: no payment entry may have a zero or absent type ────────────
+        RuleFor(x => x.Payments)
+            .Must(payments => payments.All(p => p.TypeKey != "$unknown"))
+            .WithMessage(
+                "One or more payment types could not be resolved. " +
+                "Ensure the terminal sync is complete before fiscalizing."
+            );
+
+        // ── Guard: the paid total cannot exceed the registered cart amount ────
+        RuleFor(x => x.Payments)
+            .Must(payments => payments.Sum(p => p.Amount) <= cartService.AmountTotal)
+            .WithMessage("Allocated payment amount cannot exceed the registered amount.");
+
+        // ── Guard: valid cashier identity ─────────────────────────────────────
+        RuleFor(x => x.CashierId)
+            .GreaterThan(0);
+        // NotEmpty rejects a null, empty or whitespace-only name.
+        RuleFor(x => x.CashierName)
+            .NotEmpty();
+
+        // ── Guard: cart must have at least one line and totals must be >= 0 ──
+        RuleFor(x => x)
+            .Must(cmd => cartService.LineCount > 0 &&
+                         cartService.AmountBase >= 0 &&
+                         cartService.AmountVat  >= 0 &&
+                         cartService.AmountTotal > 0)
+            .WithMessage("Cannot fiscalize an empty or zero-value cart.");
+    }
+}

@@ -1,0 +1,23 @@
+using MediatR;
+using JalteTia.Application.Common;
+using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
+using Microsoft.EntityFrameworkCore;
+
+namespace JalteTia.Application.Promotions.Queries;
+
+/// <summary>
+/// Record equality compares Conditions by list reference, so DTOs with identical conditions can
+/// still differ.
+/// </summary>
+public record PromotionDto(
+    int Id,
+    string Name,
+    PromotionType Type,
+    DiscountType DiscountType,
+    decimal Value,
+    DateTime ValidFrom,
+    DateTime ValidTo,
+    bool IsActive,
+    List<PromotionConditionDto> Conditions
+);

@@ -1,0 +1,21 @@
+using JalteTia.Application.Common.Interfaces;
+using JalteTia.Domain.Entities;
+using MediatR;
+using Microsoft.EntityFrameworkCore;
+
+namespace JalteTia.Application.Settings.Queries;
+
+public class GetSettingsHandler : IRequestHandler<GetSettingsQuery, Dictionary<string, string>>
+{
+    private readonly IJalteTiaDbContext _dbContext;
+
+    public GetSettingsHandler(IJalteTiaDbContext dbContext) => _dbContext = dbContext;
+
+    public async Task<Dictionary<string, string>> Handle(GetSettingsQuery request, CancellationToken cancellationToken)
+    {
+        // ToDictionaryAsync throws if two stored entries share a key, so keys must be unique; no
+        // entries yields an empty dictionary, not null.
+        return await _dbContext.Settings.ToDictionaryAsync(
+            s => s.Key, s => s.Value, cancellationToken);
+    }
+}

@@ -1,0 +1,20 @@
+namespace JalteTia.Application.Sync;
+
+/// <summary>
+/// DTO de un item de folio POS a enviar a QA. ItemRequestId es la llave de idempotencia.
+/// Se usa tanto al pushear items pendientes de un folio abierto como al cerrar y pushear.
+/// </summary>
+public record SyncFolioItemDto(
+    Guid     ItemRequestId,
+    int      PosFolioItemId,
+    string   Kind,          // "Product" | "NonProductSale"
+    string   Description,
+    decimal  UnitPrice,
+    decimal  Quantity,
+    decimal  LineTotal,
+    DateTime PostedAtUtc,
+    int      PostedByCashierId,
+    int?     ProductId,
+    bool     IsActive,
+    DateTime? NightDate = null     // Noche comercial a la que pertenece el item (POS->SERVIDOR)
+);

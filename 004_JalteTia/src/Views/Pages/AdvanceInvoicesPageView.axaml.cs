@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace JalteTia.Views.Pages;
+
+public partial class AdvanceInvoicesPageView : UserControl
+{
+}

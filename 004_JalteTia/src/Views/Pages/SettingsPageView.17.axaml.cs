@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+using JalteTia.ViewModels;
+using Avalonia.Interactivity;
+
+namespace JalteTia.Views.Pages;
+
+public partial class SettingsPageView : UserControl
+{
+    public SettingsPageView()
+    {
+        // Loads the XAML markup. Its bindings rely on a DataContext inherited from the parent.
+        InitializeComponent();
+    }
+}

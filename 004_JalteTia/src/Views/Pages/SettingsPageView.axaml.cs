@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace JalteTia.Views.Pages;
+
+public partial class SettingsPageView : UserControl
+{
+    public SettingsPageView()
+    {
+        // Loads the markup layout; must run before using any named control.
+        InitializeComponent();
+    }
+}
