@@ -30,7 +30,7 @@ public static class DependencyInjection
         // All local data lives under the per-user application data folder, so each OS user account
         // gets its own database file.
         var dataDir = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
             "JalteTia");
 
         // SQLite creates the database file but not its folder, so the folder must exist before the
@@ -67,6 +67,7 @@ public static class DependencyInjection
         services.AddSingleton<ICsvProductWriter, CsvProductWriter>();
         services.AddSingleton<ICartService, CartService>();
         services.AddScoped<EscPosReceiptPrinter>();
+        services.AddScoped<IWindowsDriverReceiptPrinter, WindowsReceiptPrinter>();
         services.AddScoped<IReceiptPrinter, ReceiptPrinterDispatcher>();
         services.AddSingleton<IPdfGenerator, PdfInvoiceGenerator>();
         services.AddScoped<IEmailService, EmailService>();

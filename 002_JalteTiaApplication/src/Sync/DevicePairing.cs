@@ -15,7 +15,7 @@ public record SyncSmtpDto(
 
 /// <summary>Stay customer profile for a POS device.</summary>
 public record SyncStayCustomerDto(
-    int PosCustomerId,
+    int LocalId,
     string Name,
     string? Phone,
     string? Email,
@@ -31,9 +31,9 @@ public record SyncStayCustomerDto(
 /// </summary>
 public enum SyncStatusCheckOutcome
 {
-    Success,
+    Registered,
     Unauthorized,
-    Deactivated,
+    Revoked,
     Failed
 }
 

@@ -1,12 +1,12 @@
 namespace JalteTia.Application.Sync;
 
 /// <summary>
-/// DTO de un item de folio POS a enviar a QA. ItemRequestId es la llave de idempotencia.
+/// DTO de un item de folio POS a enviar a QA. RequestId es la llave de idempotencia.
 /// Se usa tanto al pushear items pendientes de un folio abierto como al cerrar y pushear.
 /// </summary>
 public record SyncFolioItemDto(
-    Guid     ItemRequestId,
-    int      PosFolioItemId,
+    Guid     RequestId,
+    int      LocalId,
     string   Kind,          // "Product" | "NonProductSale"
     string   Description,
     decimal  UnitPrice,

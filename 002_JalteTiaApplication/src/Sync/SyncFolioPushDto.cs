@@ -4,8 +4,8 @@ namespace JalteTia.Application.Sync;
 /// DTO de un folio POS con todos sus items para hacer push a QA.
 /// </summary>
 public record SyncFolioPushDto(
-    Guid                     FolioRequestId,
-    int                      PosFolioId,
+    Guid                     RequestId,
+    int                      LocalFolioId,
     string                   Status,
     IReadOnlyList<SyncFolioItemDto> Items
 );

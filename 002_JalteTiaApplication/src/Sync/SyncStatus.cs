@@ -12,4 +12,10 @@ public enum SyncStatus
     Offline,
 
     Blocked,
+
+    // The status monitor (003) and the settings card (004) name the same states differently.
+    Disconnected = NotConfigured,
+    Disabled = NotConfigured,
+    Authorized = Online,
+    Error = Offline,
 }

@@ -1,19 +1,19 @@
 namespace JalteTia.Application.Sync;
 
 /// <summary>
-/// CashierId and CashierName may be null; Reason is required, Reference optional.
+/// CashierId and CashierName may be null; Reason is required, ReferenceId optional.
 /// </summary>
 public record SyncStockMovementPushDto(
     Guid ClientMovementId,
     int ProductId,
     decimal Quantity,
     string MovementType,
-    string Source,
+    string Origin,
     int? CashierId,
     string? CashierName,
     string Reason,
-    string? Reference,
-    DateTime OccurredAt);
+    string? ReferenceId,
+    DateTime SourceCreatedAt);
 
 public record SyncStockMovementPushResponse(
     long Id,

@@ -11,7 +11,7 @@ public sealed class AppDataPathProvider : IAppDataPathProvider
 {
     public string GetAppDataDir()
     {
-        var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
         // Example: on Windows this resolves under the roaming AppData folder, e.g.
         // ...\AppData\Roaming\JalteTia.
         return Path.Combine(appData, "JalteTia");

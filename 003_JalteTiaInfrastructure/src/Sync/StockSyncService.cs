@@ -135,7 +135,13 @@ public class StockSyncService : IStockSyncService
         return result is not null;
     }
 
-    private static async Task<SyncStockMovementPushDto?> BuildDtoAsync(IJalteTiaDbContext db,
+    /// <summary>
+    /// Per-store stock comes from the Host's delta feed, which StockPullService applies.
+    /// </summary>
+    public Task<bool> PullStoreStockAsync(CancellationToken ct = default) =>
+        _serviceProvider.GetRequiredService<StockPullService>().PullAsync(ct);
+
+    internal static async Task<SyncStockMovementPushDto?> BuildDtoAsync(IJalteTiaDbContext db,
         StockMovement movement, CancellationToken ct)
     {
         // The client id is persisted before the push so every retry of this movement, direct or

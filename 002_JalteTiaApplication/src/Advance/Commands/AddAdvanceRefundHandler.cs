@@ -34,7 +34,7 @@ public class AddAdvanceRefundHandler(
         // the first one, the anchor.
         var latest = chain[^1];
         var itemsSum = command.Items.Sum(i => i.Total);
-        var paymentSum = command.Payments.Sum(p => p.Total);
+        var paymentSum = command.Payments.Sum(p => p.Amount);
         // Tolerates rounding drift of one cent either way: items 10.005 against payments 10.00
         // passes, 10.02 against 10.00 fails.
         if (Math.Abs(itemsSum - paymentSum) > 0.01m)
@@ -45,21 +45,21 @@ public class AddAdvanceRefundHandler(
         var cashier = await dbContext.Cashiers.FirstAsync(c => c.Id == command.CashierId, cancellationToken);
 
         var sdcItems = command.Items.Select(i => new SdcLineItem(
-            i.Name, "H87", i.UnitPrice, i.Quantity, i.Label, i.Hscode, i.Total.ToString("F2"))).ToList();
+            i.Gtin, i.Name, i.Quantity, new List<string> { i.Label }, i.UnitPrice, i.Total)).ToList();
 
         var sdcPayments = command.Payments.Select(p => new SdcPaymentItem(
-            p.Method.ToString(), p.Total)).ToList();
+            p.Amount, p.PaymentType.ToString())).ToList();
 
         var sdcRequest = new SdcInvoiceRequest(
-            DateTime: DateTime.Now,
+            DateAndTimeOfIssue: DateTime.Now,
             Cashier: cashier.Name,
-            Buyer: latest.BuyerId,
-            OrderNo: null,
-            Remark: "ADVANCE-REFUND",
-            Location: "hp",
-            Payments: sdcPayments,
+            BuyerId: latest.BuyerId,
+            BuyerCostCenterId: null,
+            InvoiceType: "ADVANCE-REFUND",
+            TransactionType: "hp",
+            Payment: sdcPayments,
             Items: sdcItems,
-            ASMCSRNumber: latest.InvoiceNumber);
+            ReferentDocumentNumber: latest.InvoiceNumber);
 
         var sdcResponse = await sdcClient.CreateInvoiceAsync(sdcRequest, "context", cancellationToken);
 
@@ -82,7 +82,7 @@ public class AddAdvanceRefundHandler(
             SignedBy = sdcResponse.SignedBy,
             Signature = sdcResponse.Signature,
             Status = InvoiceStatus.Submitted,
-            PaymentSummary = string.Join(", ", command.Payments.Select(p => $"{p.Method}:{p.Total}")),
+            PaymentSummary = string.Join(", ", command.Payments.Select(p => $"{p.PaymentType}:{p.Amount}")),
             ReferentDocumentNumber = latest.InvoiceNumber,
             CreatedAt = DateTime.UtcNow
         };
@@ -107,12 +107,12 @@ public class AddAdvanceRefundHandler(
         }
 
         await auditLogger.LogAsync(
-            userId: command.CashierId,
-            action: "AdvanceRefund",
+            cashierId: command.CashierId,
+            eventType: "AdvanceRefund",
             entityType: "FiscalInvoice",
             entityId: refundInvoice.Id.ToString(),
-            oldValues: null,
-            newValues: new { Anchor = command.AnchorInvoiceNumber, RefundInvoice = refundInvoice.InvoiceNumber, Total = refundInvoice.TotalAmount });
+            oldValue: null,
+            newValue: new { Anchor = command.AnchorInvoiceNumber, RefundInvoice = refundInvoice.InvoiceNumber, Total = refundInvoice.TotalAmount });
 
         return new AddAdvanceRefundResponse(
             refundInvoice.Id,

@@ -51,9 +51,7 @@ public class AddAdvanceSaleHandler : IRequestHandler<AddAdvanceSaleCommand, AddA
         // The new advance references the newest invoice in the chain, while the customer is taken
         // from the originating sale at chain[0].
         var anchor = chain[^1]; // Tail of chain — direct parent we're applying this AS against
-        // Each item counts as one unit at its UnitPrice (quantity 1 is sent below), so the
-        // requested total is a plain sum of prices, not price times quantity.
-        var totalRequested = command.Items.Sum(item => item.UnitPrice);
+        var totalRequested = command.Items.Sum(item => item.Total);
         var paymentAmount = command.Payments.Sum(payment => payment.Amount);
         // Item total and payments may differ by at most 0.01 to absorb rounding; for example,
         // items of 33.33 + 33.33 + 33.34 against a 100.00 payment pass.
@@ -63,8 +61,8 @@ public class AddAdvanceSaleHandler : IRequestHandler<AddAdvanceSaleCommand, AddA
         }
 
         var registeredCashier = await _dbContext.Cashiers.FirstAsync(entity => entity.Id == command.CashierId, cancellationToken);
-        var applyItems = command.Items.Select(item => new SdcLineItem(item.Name, item.UnitPrice, 1, 0, false, false, false)).ToList();
-        var applyPayments = command.Payments.Select(payment => new SdcPaymentItem(payment.Method, payment.Amount)).ToList();
+        var applyItems = command.Items.Select(item => new SdcLineItem(item.Gtin, item.Name, item.Quantity, new List<string> { item.Label }, item.UnitPrice, item.Total)).ToList();
+        var applyPayments = command.Payments.Select(payment => new SdcPaymentItem(payment.Amount, payment.PaymentType.ToString())).ToList();
 
         var advanceRequest = new SdcInvoiceRequest(DateTime.Now, registeredCashier.Name, anchor.BuyerId, null,
             "", "1234567890", applyPayments, applyItems,
@@ -91,7 +89,7 @@ public class AddAdvanceSaleHandler : IRequestHandler<AddAdvanceSaleCommand, AddA
             CashierName = registeredCashier.Name,
             SignedBy = sdcResponse.SignedBy,
             Signature = sdcResponse.Signature,
-            PaymentSummary = string.Join(",", command.Payments.Select(payment => $"{payment.Method}:{payment.Amount}")),
+            PaymentSummary = string.Join(",", command.Payments.Select(payment => $"{payment.PaymentType}:{payment.Amount}")),
             ReferentDocumentNumber = anchor.InvoiceNumber,
             Status = InvoiceStatus.Pending,
             CreatedAt = DateTime.UtcNow

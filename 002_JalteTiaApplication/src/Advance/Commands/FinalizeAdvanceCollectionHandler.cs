@@ -52,7 +52,7 @@ public class FinalizeAdvanceCollectionHandler : IRequestHandler<FinalizeAdvanceC
             .Where(i => i.TransactionType == TransactionType.AdvanceCollection)
             .Sum(i => i.TotalAmount);
         var advanceReceived = chain
-            .Where(i => i.TransactionType == TransactionType.AdvanceReceived)
+            .Where(i => i.InvoiceType == InvoiceType.Advance)
             .Sum(i => i.TotalAmount);
         // The open balance is the advance received minus all earlier collections. Example: 100
         // received and 40 collected leaves 60.
@@ -82,19 +82,18 @@ public class FinalizeAdvanceCollectionHandler : IRequestHandler<FinalizeAdvanceC
         var cashier = await _dbContext.Cashiers.FirstAsync(c => c.Id == command.CashierId, cancellationToken);
 
         var sdcItems = command.FinalItems.Select(i => new SdcLineItem(
-            i.ItemName,
-            i.BarCode,
-            i.UnitPrice,
+            i.Gtin,
+            i.Name,
             i.Quantity,
-            i.Tax,
-            i.Discount,
+            new List<string> { i.Label },
+            i.UnitPrice,
             i.Total)).ToList();
 
         // With no payments a single zero-amount entry is sent, so the receipt request always
         // carries at least one payment line. This happens when the items total exactly matches the
         // open balance.
         List<SdcPaymentItem> sdcPayments = command.Payments.Count > 0
-            ? command.Payments.Select(p => new SdcPaymentItem(p.Amount, p.PaymentType)).ToList()
+            ? command.Payments.Select(p => new SdcPaymentItem(p.Amount, p.PaymentType.ToString())).ToList()
             : new List<SdcPaymentItem>(1)
             {
                 new SdcPaymentItem(0m, user_messages.virtual_)

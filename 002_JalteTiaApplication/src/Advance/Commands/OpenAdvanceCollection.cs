@@ -41,7 +41,7 @@ public class OpenAdvanceCollectionHandler : IRequestHandler<OpenAdvanceCollectio
         if (command.Items.Count == 0)
             throw new InvalidOperationException("A fiscal advance must have at least one line item.");
 
-        var lineTotal = command.Items.Sum(i => i.TotalAmount);
+        var lineTotal = command.Items.Sum(i => i.Total);
         var payTotal  = command.Payments.Sum(p => p.Amount);
         // One-cent tolerance absorbs rounding: a line total of 100.005 against payments of 100.00
         // passes, while 100.02 against 100.00 fails.
@@ -62,16 +62,17 @@ public class OpenAdvanceCollectionHandler : IRequestHandler<OpenAdvanceCollectio
         }
 
         var sdcItems = command.Items.Select(i => new SdcLineItem(
-            i.ItemName,
+            i.Gtin,
+            i.Name,
             i.Quantity,
+            new List<string> { i.Label },
             i.UnitPrice,
-            i.TaxRateCode,
-            i.DiscountAmount
+            i.Total
         )).ToList();
 
         var sdcPayments = command.Payments.Select(p => new SdcPaymentItem(
-            p.Method.ToUpperInvariant(),
-            p.Amount
+            p.Amount,
+            p.PaymentType.ToString().ToUpperInvariant()
         )).ToList();
 
         var sdcRequest = new SdcInvoiceRequest(
@@ -79,8 +80,8 @@ public class OpenAdvanceCollectionHandler : IRequestHandler<OpenAdvanceCollectio
             cashier.Name,
             buyerTaxId,
             null,
-            ApiConstants.DefaultOrganizationName,
-            ApiConstants.DefaultLocation,
+            "Advance",
+            "Sale",
             sdcPayments,
             sdcItems
         );
@@ -107,7 +108,7 @@ public class OpenAdvanceCollectionHandler : IRequestHandler<OpenAdvanceCollectio
             CustomerId           = command.CustomerId,
             CashierId            = command.CashierId,
             CashierName          = cashier.Name,
-            PaymentSummary       = string.Join(" | ", command.Payments.Select(p => $"{p.Method.ToUpperInvariant()}:{p.Amount:F2}")),
+            PaymentSummary       = string.Join(" | ", command.Payments.Select(p => $"{p.PaymentType.ToString().ToUpperInvariant()}:{p.Amount:F2}")),
             SignedBy             = sdcResponse.SignedBy,
             Signature            = sdcResponse.Signature,
             Status               = InvoiceStatus.Valid,

@@ -9,10 +9,11 @@ public static class AdvanceChainWalker
 {
     public static async Task<List<FiscalInvoice>> WalkAsync(IJalteTiaDbContext dbContext, string anchorInvoiceNumber, CancellationToken cancellationToken)
     {
-        // The anchor must be a TDF invoice with no referent document; a missing anchor throws
-        // rather than returning an empty chain.
+        // The anchor must be an advance invoice with no referent document (as
+        // OpenAdvanceCollection stores it); a missing anchor throws rather than returning an empty
+        // chain.
         var anchor = await dbContext.FiscalInvoices
-            .FirstOrDefaultAsync(x => x.InvoiceNumber == anchorInvoiceNumber && (int)x.InvoiceType == (int)InvoiceType.TDF && x.ReferentDocumentNumber == null, cancellationToken)
+            .FirstOrDefaultAsync(x => x.InvoiceNumber == anchorInvoiceNumber && x.InvoiceType == InvoiceType.Advance && x.ReferentDocumentNumber == null, cancellationToken)
             ?? throw new InvalidOperationException($"Anchor advance invoice {anchorInvoiceNumber} was not found.");
 
         var chain = new List<FiscalInvoice>(1) { anchor };
@@ -36,8 +37,9 @@ public static class AdvanceChainWalker
     }
 
     /// <summary>
-    /// An empty chain is never closed; otherwise only the last document's type decides.
+    /// An empty chain is never closed; otherwise only the last document decides: the final
+    /// invoice FinalizeAdvanceCollection stores carries TransactionType.AdvanceCollection.
     /// </summary>
     public static bool IsClosed(IReadOnlyList<FiscalInvoice> chain) =>
-        chain.Count > 0 && chain[^1].InvoiceType == InvoiceType.TD;
+        chain.Count > 0 && chain[^1].TransactionType == TransactionType.AdvanceCollection;
 }

@@ -73,12 +73,12 @@ public class GetAdvanceCollectionDetailHandler
                 ? (chain[chain.Count - 1].SdcDateTime ?? chain[chain.Count - 1].CreatedAt)
                 : (DateTime?)null);
 
-        var rows = chain.Select(i => new AdvanceChainRow(
-            Position: i.Position,
+        var rows = chain.Select((i, index) => new AdvanceChainRow(
+            Position: index + 1,
             InvoiceNumber: i.InvoiceNumber,
             OriginalInvoiceType: i.OriginalInvoiceType,
             TotalAmount: i.TotalAmount,
-            OperatorName: i.OperatorName,
+            OperatorName: i.CashierName,
             CreatedAt: i.CreatedAt,
             SdcDateTime: i.SdcDateTime)).ToList();
 
@@ -107,7 +107,7 @@ public class GetAdvanceCollectionDetailHandler
 
         return new AdvanceCollectionDetail(
             Summary: summary,
-            Rows: rows,
+            FullChain: rows,
             SdcRecap: sdcRecap);
     }
 
@@ -128,8 +128,8 @@ public class GetAdvanceCollectionDetailHandler
 
         return new SdcAdvanceRecap(
             AnchorInvoiceNumber: anchorInvoiceNumber,
-            IssuedAt: chain[0].SdcDateTime ?? chain[0].CreatedAt,
-            LastUpdatedAt: chain.Max(i => i.SdcDateTime ?? i.CreatedAt),
+            FirstActivityAt: chain[0].SdcDateTime ?? chain[0].CreatedAt,
+            LastActivityAt: chain.Max(i => i.SdcDateTime ?? i.CreatedAt),
             TotalAdvanceSales: advance,
             TotalAdvanceRefunds: collected,
             FinalAmount: finalAmount,

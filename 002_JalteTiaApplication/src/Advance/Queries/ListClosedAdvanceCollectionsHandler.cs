@@ -30,7 +30,7 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
 
         // All customers are loaded once so that name lookups inside the loop need no query per
         // collection.
-        var customers = await _dbContext.Customers.ToDictionaryAsync(c => c.CustomerId, c => c.CustomerName, cancellationToken);
+        var customers = await _dbContext.Customers.ToDictionaryAsync(c => c.Id, c => c.Name, cancellationToken);
 
         var advanceCollectionInvoices = allAdvanceInvoices
             .Where(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceCollection);
@@ -78,14 +78,14 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
                 : null;
 
             allCollections.Add(new AdvanceCollectionSummary(
-                ClosingInvoiceNumber: col.InvoiceNumber!,
+                AnchorInvoiceNumber: col.InvoiceNumber!,
                 CustomerId: col.CustomerId,
                 CustomerName: custName,
                 AdvanceAmount: remainingBalance,
                 AdvanceDate: col.CreatedAt,
                 ClosingDate: chain.Max(i => i.CreatedAt),
                 ProcessedInvoicesCount: chain.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice),
-                SdcDateTime: advInv.SdcDateTime ?? advInv.CreatedAt
+                ClosedAt: advInv.SdcDateTime ?? advInv.CreatedAt
             ));
         }
 
@@ -96,8 +96,7 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
             var lowerasd = query.SearchTerm.Trim();
             allCollections = allCollections.Where(c =>
                 (c.CustomerName?.Contains(lowerasd, StringComparison.OrdinalIgnoreCase) ?? false) ||
-                (c.ClosingInvoiceNumber?.Contains(lowerasd, StringComparison.OrdinalIgnoreCase) ?? false) ||
-                (c.AdvanceInvoiceNumber?.Contains(lowerasd, StringComparison.OrdinalIgnoreCase) ?? false)
+                (c.AnchorInvoiceNumber?.Contains(lowerasd, StringComparison.OrdinalIgnoreCase) ?? false)
             ).ToList();
         }
 

@@ -22,7 +22,7 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
         var result = new List<AdvanceCollectionSummary>();
         var customers = await _dbContext.Customers
             .Where(c => advances.Select(i => i.CustomerId).Contains(c.Id))
-            .ToDictionaryAsync(c => c.Id, c => c.CustomerName, cancellationToken);
+            .ToDictionaryAsync(c => c.Id, c => c.Name, cancellationToken);
 
         foreach (var advance in advances)
         {
@@ -44,10 +44,10 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
             var term = query.SearchTerm.Trim();
             // A null customer name or id is matched as empty text, so it never matches a non-blank
             // term.
-            result = result.Where(x => x.InvoiceNumber.Contains(term, StringComparison.OrdinalIgnoreCase) || (x.CustomerName ?? string.Empty).Contains(term, StringComparison.OrdinalIgnoreCase) || (x.CustomerId?.ToString() ?? string.Empty).Contains(term, StringComparison.OrdinalIgnoreCase)).ToList();
+            result = result.Where(x => x.AnchorInvoiceNumber.Contains(term, StringComparison.OrdinalIgnoreCase) || (x.CustomerName ?? string.Empty).Contains(term, StringComparison.OrdinalIgnoreCase) || (x.CustomerId?.ToString() ?? string.Empty).Contains(term, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
-        return result.OrderByDescending(x => x.CreatedAt).ToList();
+        return result.OrderByDescending(x => x.AdvanceDate).ToList();
     }
 
     private static HashSet<string> GetLinkedOriginalInvoiceNumbers(List<FiscalInvoice> invoices)

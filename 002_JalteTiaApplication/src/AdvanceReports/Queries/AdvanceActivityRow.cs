@@ -3,12 +3,13 @@ namespace JalteTia.Application.AdvanceReports.Queries;
 /// <summary>
 /// One row per time bucket, with counts kept apart from amounts.
 /// </summary>
-public record AdvanceActivityRow(
-    DateTime Bucket,
-    int Opened,
-    int AdvanceSalesCount,
-    decimal AdvanceSalesAmount,
-    int AdvanceRefundsCount,
-    decimal AdvanceRefundsAmount,
-    int Closed
-);
+public record AdvanceActivityRow
+{
+    public DateTime PeriodStart { get; init; }
+    public int IssuedCount { get; init; }
+    public decimal IssuedAmount { get; init; }
+    public int ConsumedCount { get; init; }
+    public decimal ConsumedAmount { get; init; }
+    public int CancelledCount { get; init; }
+    public decimal CancelledAmount { get; init; }
+}

@@ -3,13 +3,17 @@ using JalteTia.Domain.Enums;
 namespace JalteTia.Application.AdvanceReports.Queries;
 
 /// <summary>
-/// One advance-related invoice; the anchor invoice number may be null.
+/// One advance-related invoice, tagged with the advance that heads its chain (ChainId).
 /// </summary>
-public record AdvanceLedgerEntry(
-    DateTime CreatedAt,
-    string InvoiceNumber,
-    InvoiceType InvoiceType,
-    TransactionType TransactionType,
-    string? AnchorInvoiceNumber,
-    decimal Amount
-);
+public record AdvanceLedgerEntry
+{
+    public string? ChainId { get; init; }
+    public string? InvoiceNumber { get; init; }
+    public InvoiceType InvoiceType { get; init; }
+    public DateTime IssueDate { get; init; }
+    public decimal? TotalAmountDZD { get; init; }
+    public decimal? TotalHTAmountDZD { get; init; }
+    public decimal? TotalTVAmountDZD { get; init; }
+    public decimal? CreditedAmountDZD { get; init; }
+    public string? ReferentDocumentNumber { get; init; }
+}

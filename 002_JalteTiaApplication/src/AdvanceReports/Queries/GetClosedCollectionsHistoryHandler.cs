@@ -79,6 +79,6 @@ public class GetClosedCollectionsHistoryHandler : IRequestHandler<GetClosedColle
                 totalAmount, relevantInvoice.TotalAmount, outstandingBalance));
         }
 
-        return rows.OrderByDescending(x => x.ClosureDate).ToList();
+        return rows.OrderByDescending(x => x.ClosedAt).ToList();
     }
 }

@@ -55,11 +55,11 @@ public class GetOpenCollectionsAgingHandler : IRequestHandler<GetOpenCollections
 
             if (!isSettled)
             {
-                decimal openAmount = chain.Where(x => x.InvoiceType == InvoiceType.Sale).Sum(x => x.Total) 
-                                   - chain.Where(x => x.InvoiceType == InvoiceType.Credit).Sum(x => x.Total);
+                decimal openAmount = chain.Where(x => x.InvoiceType == InvoiceType.Sale).Sum(x => x.TotalAmount) 
+                                   - chain.Where(x => x.InvoiceType == InvoiceType.Credit).Sum(x => x.TotalAmount);
                 
                 // This takes the newest date in the chain, not the oldest.
-                var rootSaleDate = chain.Max(x => x.InvoiceDate);
+                var rootSaleDate = chain.Max(x => x.CreatedAt);
                 // The cast truncates toward zero, so 7.9 days counts as 7. A future date gives a
                 // negative count.
                 var daysOverdue = (int)(now - rootSaleDate).TotalDays;

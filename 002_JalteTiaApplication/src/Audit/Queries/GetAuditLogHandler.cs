@@ -43,7 +43,7 @@ public class GetAuditLogHandler : IRequestHandler<GetAuditLogQuery, GetAuditLogR
         var totalCount = entries.Count;
 
         var cashiers = await _dbContext.Cashiers.ToListAsync(cancellationToken);
-        var cashierNames = cashiers.ToDictionary(c => c.Id, c => c.FullName);
+        var cashierNames = cashiers.ToDictionary(c => c.Id, c => c.Name);
 
         // Page numbers start at 1; a page past the end yields an empty list, not an error.
         var pagedEntries = entries
@@ -56,7 +56,7 @@ public class GetAuditLogHandler : IRequestHandler<GetAuditLogQuery, GetAuditLogR
                 a.EventType,
                 a.EntityType,
                 a.EntityId,
-                a.DetailsJson,
+                a.Details,
                 a.Timestamp))
             .ToList();
 

@@ -4,8 +4,8 @@ using MediatR;
 namespace JalteTia.Application.Cart.Commands;
 
 public record DismissPromotionCommand(
-    Guid PromotionId,
-    Guid? ManagerCashierId = null) : IRequest<bool>;
+    int PromotionId,
+    int? ManagerCashierId = null) : IRequest<bool>;
 
 public class DismissPromotionHandler : IRequestHandler<DismissPromotionCommand, bool>
 {

@@ -4,7 +4,7 @@ using MediatR;
 
 namespace JalteTia.Application.Cashiers.Commands;
 
-public record ChangeCashierPinCommand(Guid CashierId, string NewPin) : IRequest<bool>;
+public record ChangeCashierPinCommand(int CashierId, string NewPin) : IRequest<bool>;
 
 public class ChangeCashierPinValidator : AbstractValidator<ChangeCashierPinCommand>
 {

@@ -1,12 +1,14 @@
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Domain.Audit;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using MediatR;
 
 namespace JalteTia.Application.Cashiers.Commands;
 
 public record CreateCashierCommand(string Name, string Pin, CashierRole Role) : IRequest<CreateCashierResponse>;
 
-public record CreateCashierResponse(Guid Id, string Name, CashierRole Role);
+public record CreateCashierResponse(int Id, string Name, CashierRole Role);
 
 public class CreateCashierHandler : IRequestHandler<CreateCashierCommand, CreateCashierResponse>
 {
@@ -37,12 +39,12 @@ public class CreateCashierHandler : IRequestHandler<CreateCashierCommand, Create
 
         // Log audit event
         await _auditLogger.LogAsync(
-            eventType: AuditEventType.CashierCreated,
-            action: "create-cashier",
+            eventType: AuditEventType.CashierCreated.ToString(),
+            details: "create-cashier",
             entityType: "CASHIER",
             entityId: cashier.Id.ToString(),
-            cashierId: null,
-            details: new { Name = cashier.Name, Role = cashier.Role.ToString() });
+            cashierId: 0,
+            newValue: new { Name = cashier.Name, Role = cashier.Role.ToString() });
 
         return new CreateCashierResponse(cashier.Id, cashier.Name, cashier.Role);
     }

@@ -13,9 +13,10 @@ public interface ISdcClient
     Task<SdcStatusResponse?> GetStatusAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Emits an invoice for the given request payload.
+    /// Emits an invoice for the given request payload. The request id, when given, goes to the SDC
+    /// with the invoice, so GetInvoiceByRequestIdAsync finds it later.
     /// </summary>
-    Task<SdcInvoiceResponse> CreateInvoiceAsync(SdcInvoiceRequest request, string locale = "en-US", CancellationToken cancellationToken = default);
+    Task<SdcInvoiceResponse> CreateInvoiceAsync(SdcInvoiceRequest request, string locale = "en-US", CancellationToken cancellationToken = default, Guid? requestId = null);
 
     /// <summary>
     /// Retrieves an invoice previously created with the given request ID.

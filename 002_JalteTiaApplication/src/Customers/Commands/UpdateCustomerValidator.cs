@@ -1,6 +1,7 @@
 using JalteTia.Application.Customers.Queries;
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using FluentValidation;
 using MediatR;
 using Microsoft.EntityFrameworkCore;

@@ -36,16 +36,9 @@ public class GetCustomersHandler(IJalteTiaDbContext dbContext)
         return customers
             .Skip((query.PageNumber - 1) * query.PageSize)
             .Take(query.PageSize)
-            .Select(c => new CustomerDto
-            {
-                Id = c.Id,
-                Name = c.Name,
-                TaxId = c.TaxId,
-                Email = c.Email,
-                Phone = c.Phone,
-                Address = c.Address,
-                CustomerType = c.CustomerType
-            })
+            .Select(c => new CustomerDto(
+                c.Id, c.Name, c.TaxId, c.BusinessId, c.CustomerType,
+                c.Address, c.City, c.Email, c.Phone, c.CreatedAt, c.Notes))
             .ToList();
     }
 }

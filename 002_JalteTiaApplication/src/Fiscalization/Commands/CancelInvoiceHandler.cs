@@ -67,12 +67,12 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
                     null,
                     item.ProductName,
                     item.Quantity,
-                    new List<string> { item.ProductVatRateName },
+                    new List<string> { item.TaxLabel },
                     item.LineNet,
                     item.LineTotal
                 )).ToList();
 
-                var grouped = sale.Payments.GroupBy(p => p.PaymentTypeName).ToList();
+                var grouped = sale.Payments.GroupBy(p => p.PaymentType.ToString()).ToList();
                 paymentItems = new List<SdcPaymentItem>();
                 decimal accumulated = 0;
                 // The last payment group takes whatever remains of sale.Total, so the amounts
@@ -150,7 +150,7 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
             }
             else
             {
-                sdcResult = await _sdcClient.CreateInvoiceAsync(sdcRequest, command.CashierName, cancellationToken);
+                sdcResult = await _sdcClient.CreateInvoiceAsync(sdcRequest, command.CashierName, cancellationToken, requestId);
             }
 
             // Amounts, number, counter and signature come from the signing service's response
@@ -210,10 +210,10 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
             // service returned none.
             await _auditLogger.LogAsync(
                 command.CashierId,
-                AuditAction.FiscalInvoiceCancelled,
+                "FiscalInvoiceCancelled",
                 "FiscalInvoice",
                 sdcResult.InvoiceNumber ?? string.Empty,
-                newValues: $"Original: {command.OriginalInvoiceNumber}, Amount: {invoice.TotalAmount}");
+                newValue: $"Original: {command.OriginalInvoiceNumber}, Amount: {invoice.TotalAmount}");
 
             return new CancelInvoiceResponse(
                 true,

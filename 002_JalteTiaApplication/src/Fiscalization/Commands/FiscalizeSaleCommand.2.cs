@@ -9,6 +9,7 @@ namespace JalteTia.Application.Fiscalization.Commands;
 public record PaymentEntry(
     PaymentType PaymentType,
     decimal Amount,
+    string? Bank = null,
     string? Reference = null);
 
 /// <summary>
@@ -24,4 +25,4 @@ public record FiscalizeSaleResponse(
     decimal TotalAmount,
     decimal ChangeAmount,
     string? PaymentSummary,
-    string? ErrorMessage);
+    string? ErrorMessage = null);

@@ -17,7 +17,7 @@ public record FiscalizeSaleCommand(
     string CashierName,
     string BuyerId,
     List<PaymentEntry> Payments,
-    bool UseTrainingMode,
+    bool IsTrainingMode,
     int? ShiftId = null,
     int? CustomerId = null
 ) : IRequest<FiscalizeSaleResponse>;

@@ -176,14 +176,14 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 ? Math.Round(discountForLine / item.Quantity, 2)
                 : item.UnitPrice;
             sdcLineItems.Add(new SdcLineItem(
-                GTIN: item.Barcode,
+                Gtin: item.Barcode,
                 Name: item.ProductName,
                 Quantity: item.Quantity,
-                LabelList: item.TaxLabel
+                Labels: item.TaxLabel
                     .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                     .ToList(),
                 UnitPrice: unitPricePerDiscounted,
-                TaxIncludedAmount: discountForLine));
+                TotalAmount: discountForLine));
             cumulativeDiscountAllocated += discountForLine;
         }
 
@@ -225,7 +225,7 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
 
             sdcPayments.Add(new SdcPaymentItem(
                 Amount: amount,
-                PaymentMethodType: byMethod[i].Key));
+                PaymentType: byMethod[i].Key));
             allocated += amount;
         }
 
@@ -237,25 +237,25 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
             // cash.
             sdcPayments = new List<SdcPaymentItem>
             {
-                new(Amount: cart.Total, PaymentMethodType: "Cash")
+                new(Amount: cart.Total, PaymentType: "Cash")
             };
         }
 
-        // Invoice type: NORMAL_SALE or TRAINING depending on the flag passed in
+        // Invoice type: Normal or Training depending on the flag passed in
         // by the caller.
-        var invoiceType = command.UseTrainingMode
-            ? SdcInvoiceType.TRAINING
-            : SdcInvoiceType.NORMAL_SALE;
+        var invoiceType = command.IsTrainingMode
+            ? "Training"
+            : "Normal";
 
         var request = new SdcInvoiceRequest(
-            IssueDateTime: DateTime.Now,
-            OperatorCode: command.CashierName,
-            BuyerCostNumber: command.BuyerId,
-            BuyerName: null,
+            DateAndTimeOfIssue: DateTime.Now,
+            Cashier: command.CashierName,
+            BuyerId: command.BuyerId,
+            BuyerCostCenterId: null,
             InvoiceType: invoiceType,
-            TransactionType: SdcTransactionType.NORMAL_SALE,
-            PaymentMethods: sdcPayments,
-            LineItems: sdcLineItems);
+            TransactionType: "Sale",
+            Payment: sdcPayments,
+            Items: sdcLineItems);
 
         // Before creating the invoice, ask the SDC whether it already holds
         // an invoice for this request id and use that one if so.
@@ -287,9 +287,9 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
             if (alreadyPaired is not null)
                 response = alreadyPaired;
             else
-                response = await _sdcClient.CreateInvoiceAsync(request, "fp-", cancellationToken);
+                response = await _sdcClient.CreateInvoiceAsync(request, "fp-", cancellationToken, requestId);
 
-            sale.Status = SaleStatus.FiscalInProgress;
+            sale.Status = SaleStatus.Fiscalized;
             sale.FiscalizedAt = DateTime.UtcNow;
             // The sale is saved before the invoice record because FiscalInvoice.SaleId needs the
             // generated sale.Id.
@@ -302,7 +302,7 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 RequestId = requestId,
                 InvoiceNumber = response.InvoiceNumber,
                 InvoiceCounter = response.InvoiceCounter,
-                InvoiceType = command.UseTrainingMode ? InvoiceType.Training : InvoiceType.Normal,
+                InvoiceType = command.IsTrainingMode ? InvoiceType.Training : InvoiceType.Normal,
                 TransactionType = TransactionType.Sale,
                 TotalAmount = response.TotalAmount,
                 SdcDateTime = response.SdcDateTime,
@@ -374,10 +374,10 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 SaleId: sale.Id,
                 InvoiceNumber: response.InvoiceNumber,
                 Journal: response.Journal,
-                QrCode: response.VerificationQRCode,
+                QRCodeBase64: response.VerificationQRCode,
                 VerificationUrl: response.VerificationUrl,
                 TotalAmount: response.TotalAmount,
-                CashChange: cashChange,
+                ChangeAmount: cashChange,
                 PaymentSummary: paymentSummary);
         }
         catch (SdcValidationException ex)
@@ -401,10 +401,10 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 SaleId: 0,
                 InvoiceNumber: null,
                 Journal: null,
-                QrCode: null,
+                QRCodeBase64: null,
                 VerificationUrl: null,
                 TotalAmount: cart.Total,
-                CashChange: 0,
+                ChangeAmount: 0,
                 PaymentSummary: paymentSummary,
                 ErrorMessage: detailMessage);
         }
@@ -415,10 +415,10 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 SaleId: 0,
                 InvoiceNumber: null,
                 Journal: null,
-                QrCode: null,
+                QRCodeBase64: null,
                 VerificationUrl: null,
                 TotalAmount: cart.Total,
-                CashChange: 0,
+                ChangeAmount: 0,
                 PaymentSummary: paymentSummary,
                 ErrorMessage: $"SDC unavailable: {ex.Message}");
         }
@@ -430,10 +430,10 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 SaleId: 0,
                 InvoiceNumber: null,
                 Journal: null,
-                QrCode: null,
+                QRCodeBase64: null,
                 VerificationUrl: null,
                 TotalAmount: cart.Total,
-                CashChange: 0,
+                ChangeAmount: 0,
                 PaymentSummary: paymentSummary,
                 ErrorMessage: "Fiscal device unreachable. Check that the SDC WiFi hotspot is on and within range, then try again.");
         }

@@ -11,8 +11,7 @@ public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
 {
     /// <summary>
     /// The rules capture cartService, so cart amounts are read each time validation runs, not when
-    /// the validator is built. The paid total is compared against the service's current
-    /// AmountTotal.
+    /// the validator is built. The paid total is compared against the current cart's Total.
     /// </summary>
     public FiscalizeSaleValidator(ICartService cartService)
     {
@@ -23,7 +22,7 @@ public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
 
         // ── Guard: no payment entry may have a zero or absent type ────────────
         RuleFor(x => x.Payments)
-            .Must(payments => payments.All(p => p.TypeKey != "$unknown"))
+            .Must(payments => payments.All(p => Enum.IsDefined(p.PaymentType)))
             .WithMessage(
                 "One or more payment types could not be resolved. " +
                 "Ensure the terminal sync is complete before fiscalizing."
@@ -31,7 +30,7 @@ public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
 
         // ── Guard: the paid total cannot exceed the registered cart amount ────
         RuleFor(x => x.Payments)
-            .Must(payments => payments.Sum(p => p.Amount) <= cartService.AmountTotal)
+            .Must(payments => payments.Sum(p => p.Amount) <= cartService.CurrentCart.Total)
             .WithMessage("Allocated payment amount cannot exceed the registered amount.");
 
         // ── Guard: valid cashier identity ─────────────────────────────────────
@@ -43,10 +42,9 @@ public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
 
         // ── Guard: cart must have at least one line and totals must be >= 0 ──
         RuleFor(x => x)
-            .Must(cmd => cartService.LineCount > 0 &&
-                         cartService.AmountBase >= 0 &&
-                         cartService.AmountVat  >= 0 &&
-                         cartService.AmountTotal > 0)
+            .Must(cmd => cartService.CurrentCart.Items.Count > 0 &&
+                         cartService.CurrentCart.Subtotal >= 0 &&
+                         cartService.CurrentCart.Total > 0)
             .WithMessage("Cannot fiscalize an empty or zero-value cart.");
     }
 }

@@ -11,3 +11,11 @@ public record RefundInvoiceCommand(
     int CashierId,
     string CashierName,
     List<PaymentEntry> Payments) : IRequest<RefundInvoiceResponse>;
+
+public record RefundInvoiceResponse(
+    bool IsSuccess,
+    string? InvoiceNumber,
+    string? Journal,
+    string? VerificationQrCode,
+    decimal RefundAmount,
+    string? ErrorMessage);

@@ -84,12 +84,12 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
             {
                 lines = sale.Items
                     .Select(item => new SdcLineItem(
-                        item.BarCode,
-                        item.Name,
+                        item.Barcode,
+                        item.ProductName,
                         item.Quantity,
-                        item.TaxLabels.Split(',').ToList(),
+                        item.TaxLabel.Split(',').ToList(),
                         item.UnitPrice,
-                        item.TotalAmount))
+                        item.LineTotal))
                     .ToList();
             }
         }
@@ -152,7 +152,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
 
             payments.Add(new SdcPaymentItem(
                 totalAmount,
-                paymentGroups[paymentGroupIndex].Key));
+                paymentGroups[paymentGroupIndex].Key.ToString()));
             paymentPallocated += totalAmount;
         }
 
@@ -170,7 +170,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
         };
 
         var request = new SdcInvoiceRequest(
-            SdcDateTime: sdcDateTime,
+            DateAndTimeOfIssue: sdcDateTime,
             Cashier: cashierName,
             BuyerId: buyerId,
             BuyerCostCenterId: null,
@@ -192,7 +192,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
             if (response is null)
             {
                 response = await _sdcClient.CreateInvoiceAsync(
-                    request, "system", cancellationToken);
+                    request, "system", cancellationToken, requestId);
             }
 
             var invoice = new FiscalInvoice

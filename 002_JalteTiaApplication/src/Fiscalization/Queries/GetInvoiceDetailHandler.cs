@@ -52,50 +52,44 @@ public class GetInvoiceDetailHandler : IRequestHandler<GetInvoiceDetailQuery, In
                 // Item order follows SortOrder from the filtered Include; payments keep whatever
                 // order the database returns.
                 items = sale.Items.Select(i => new InvoiceItemDto(
-                    sort_order: i.SortOrder,
-                    item_code: i.ItemCode,
-                    name: i.Name,
-                    unit: i.Unit,
-                    quantity: i.Quantity,
-                    unit_price: i.UnitPrice,
-                    vat_rate: i.VatRateSnapshot,
-                    vat_amount: i.VatAmount,
-                    discount_type: i.DiscountType,
-                    discount_amount: i.DiscountAmount,
-                    discount_percent: i.DiscountPercent,
-                    item_type: i.ItemType,
-                    line_total: i.LineTotal,
-                    is_exempt: i.IsExempt,
-                    exemption_reason: i.ExemptionReason
+                    SortOrder: i.SortOrder,
+                    ItemCode: i.Barcode,
+                    Name: i.ProductName,
+                    Quantity: i.Quantity,
+                    UnitPrice: i.UnitPrice,
+                    TaxLabel: i.TaxLabel,
+                    DiscountType: i.DiscountType,
+                    DiscountValue: i.DiscountValue,
+                    LineTotal: i.LineTotal
                 )).ToList();
 
                 payments = sale.Payments.Select(p => new InvoicePaymentDto(
-                    payment_type: p.PaymentType,
-                    amount: p.Amount,
-                    reference: p.Reference
+                    PaymentType: p.PaymentType,
+                    Amount: p.Amount,
+                    Reference: p.Reference
                 )).ToList();
             }
         }
 
         return new InvoiceDetailDto(
-            id: invoice.Id,
-            invoice_number: invoice.InvoiceNumber,
-            invoice_type: invoice.InvoiceType,
-            transaction_type: invoice.TransactionType,
-            total_amount: invoice.TotalAmount,
-            buyer_id: invoice.BuyerId,
-            cashier_name: invoice.CashierName,
-            created_at: invoice.CreatedAt,
-            status: invoice.Status,
-            referent_document_number: invoice.ReferentDocumentNumber,
-            journal: invoice.Journal,
-            verification_qr_code: invoice.VerificationQRCode,
-            verification_url: invoice.VerificationUrl,
-            payment_summary: invoice.PaymentSummary,
-            subtotal: subtotal,
-            discount_total: discountTotal,
-            items: items,
-            payments: payments
+            Id: invoice.Id,
+            InvoiceNumber: invoice.InvoiceNumber,
+            InvoiceType: invoice.InvoiceType,
+            TransactionType: invoice.TransactionType,
+            TotalAmount: invoice.TotalAmount,
+            BuyerId: invoice.BuyerId,
+            CashierName: invoice.CashierName,
+            CreatedAt: invoice.CreatedAt,
+            Status: invoice.Status,
+            ReferentDocumentNumber: invoice.ReferentDocumentNumber,
+            Journal: invoice.Journal,
+            QRCodeBase64: invoice.VerificationQRCode,
+            VerificationUrl: invoice.VerificationUrl,
+            PaymentSummary: invoice.PaymentSummary,
+            Subtotal: subtotal,
+            DiscountTotal: discountTotal,
+            Items: items,
+            Payments: payments
         );
     }
 }

@@ -9,7 +9,7 @@ namespace JalteTia.Application.Fiscalization.Queries;
 public record GetInvoicesQuery(
     int PageNumber = 1,
     int PageSize = 20,
-    FiscalInvoiceStatus? Status = null,
+    InvoiceStatus? Status = null,
     InvoiceType? InvoiceType = null,
     TransactionType? TransactionType = null,
     DateTime? DateFrom = null,
@@ -26,12 +26,12 @@ public record GetInvoicesResponse(
 );
 
 public record InvoiceListDto(
-    Guid Id,
+    int Id,
     string InvoiceNumber,
     InvoiceType InvoiceType,
     DateTime CreatedAt,
     decimal TotalAmount,
-    FiscalInvoiceStatus Status,
+    InvoiceStatus Status,
     bool IsTotalPaid,
     string? FractureNumber
 );

@@ -21,11 +21,9 @@ public class GetRecentInvoicesHandler : IRequestHandler<GetRecentInvoicesQuery, 
         // Take runs in the database after the buyer filter, so Count caps the rows actually
         // returned; a Count of zero yields an empty list.
         var invoices = await q.Take(query.Count).ToListAsync(cancellationToken);
-        // Items is read after the query without an Include, so the item count depends on how Items
-        // gets loaded.
         return invoices.Select(i => new RecentInvoiceDto(
-            i.Id, i.EInvoiceNumber, i.TransactionType, i.PaymentType, i.Amount, i.VatAmount,
-            i.StatusCode, i.BuyerName, i.BuyerId, i.Items.Count, i.CreatedAt
+            i.Id, i.InvoiceNumber, i.TransactionType, i.PaymentSummary, i.TotalAmount, i.VatAmount,
+            i.Status, i.BuyerName, i.BuyerId, i.CreatedAt
         )).ToList();
     }
 }

@@ -4,6 +4,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Commands;
 
+public record ArchiveRoomCommand(int RoomId, int CashierId) : IRequest<Unit>;
+
 public sealed class ArchiveRoomHandler : IRequestHandler<ArchiveRoomCommand, Unit>
 {
     private readonly IJalteTiaDbContext _db;
@@ -28,11 +30,11 @@ public sealed class ArchiveRoomHandler : IRequestHandler<ArchiveRoomCommand, Uni
         // The audit entry is written only after the save succeeds.
         await _audit.LogAsync(
             cashierId: c.CashierId,
-            action: AuditAction.RoomArchived,
+            eventType: AuditAction.RoomArchived,
             entityType: AuditEntity.Room,
             entityId: c.RoomId.ToString(),
-            oldValues: new { IsActive = oldActive },
-            newValues: new { IsActive = false });
+            oldValue: new { IsActive = oldActive },
+            newValue: new { IsActive = false });
 
         return Unit.Value;
     }

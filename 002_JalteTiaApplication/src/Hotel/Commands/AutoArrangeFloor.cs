@@ -5,6 +5,8 @@ using JalteTia.Application.Common.Interfaces;
 
 namespace JalteTia.Application.Hotel.Commands;
 
+public record AutoArrangeFloorCommand(int FloorId, int ColumnsPerRow, double StartX, double StartY, double RoomWidth, double RoomHeight, double Gap, int CashierId) : IRequest<Unit>;
+
 public sealed class AutoArrangeFloorHandler(IJalteTiaDbContext db, IAuditLogger audit) : IRequestHandler<AutoArrangeFloorCommand, Unit>
 {
     public async Task<Unit> Handle(AutoArrangeFloorCommand command, CancellationToken cancellationToken)

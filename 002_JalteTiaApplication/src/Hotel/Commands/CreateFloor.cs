@@ -5,6 +5,10 @@ using MediatR;
 
 namespace JalteTia.Application.Hotel.Commands;
 
+public record CreateFloorCommand(string Name, int SortOrder, int? Elevation, int CashierId) : IRequest<CreateFloorResponse>;
+
+public record CreateFloorResponse(int Id);
+
 /// <summary>
 /// Inserts one hotel floor, saves it, then writes an audit entry naming the cashier; returns the
 /// new floor's id.

@@ -1,9 +1,31 @@
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using FluentValidation;
 using MediatR;
 
 namespace JalteTia.Application.Hotel.Commands;
+
+public record CreateRoomCommand(
+    int FloorId,
+    string Number,
+    string? Name,
+    int RoomTypeId,
+    int Capacity,
+    decimal? SizeSqm,
+    bool IsAccessible,
+    IReadOnlyList<BedSlotInput> BedSlots,
+    IReadOnlyList<int> AmenityIds,
+    decimal DefaultNightlyRate,
+    double PositionX,
+    double PositionY,
+    double Width,
+    double Height,
+    MapShape Shape,
+    string? Notes,
+    int CashierId) : IRequest<CreateRoomResponse>;
+
+public record CreateRoomResponse(int Id);
 
 public sealed class CreateRoomHandler : IRequestHandler<CreateRoomCommand, CreateRoomResponse>
 {

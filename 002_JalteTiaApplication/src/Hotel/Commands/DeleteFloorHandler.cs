@@ -3,6 +3,8 @@ using MediatR; using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Commands;
 
+public record DeleteFloorCommand(int FloorId, int CashierId) : IRequest<Unit>;
+
 public sealed class DeleteFloorHandler : IRequestHandler<DeleteFloorCommand, Unit>
 {
     private IJalteTiaDbContext _db;

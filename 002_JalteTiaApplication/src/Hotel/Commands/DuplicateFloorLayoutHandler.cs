@@ -107,7 +107,7 @@ public sealed class DuplicateFloorLayoutHandler : IRequestHandler<DuplicateFloor
         if (!taken.Contains(candidate)) return candidate;
         for (var i = 2; ; i++)
         {
-            var next = $"{number} (copy {i}";
+            var next = $"{number} (copy {i})";
             if (!taken.Contains(next)) return next;
         }
     }

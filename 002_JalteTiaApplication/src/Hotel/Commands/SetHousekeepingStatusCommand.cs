@@ -8,3 +8,5 @@ namespace JalteTia.Application.Hotel.Commands;
 /// </summary>
 public record SetHousekeepingStatusCommand(int RoomId, HousekeepingStatus Target, string Reason, int CashierId)
     : IRequest<SetHousekeepingStatusResult>;
+
+public record SetHousekeepingStatusResult(bool Success, string? Error = null);

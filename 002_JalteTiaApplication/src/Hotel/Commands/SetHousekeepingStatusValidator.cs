@@ -9,6 +9,6 @@ public class SetHousekeepingStatusValidator : AbstractValidator<SetHousekeepingS
     {
         // A reason is required only when the new status is Blocked; other statuses pass with an
         // empty or null reason.
-        RuleFor(x => x.Reason).NotEmpty().WithMessage("Ticket obrazložen").When(x => x.NewStatus == HousekeepingStatus.Blocked);
+        RuleFor(x => x.Reason).NotEmpty().WithMessage("Ticket obrazložen").When(x => x.Target == HousekeepingStatus.Blocked);
     }
 }

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Commands;
 
-public sealed record SetPropertyKindCommand(PropertyKind? Kind, Guid? CashierId) : IRequest<Unit>;
+public sealed record SetPropertyKindCommand(PropertyKind? Kind, int CashierId) : IRequest<Unit>;
 
 public sealed class SetPropertyKindHandler : IRequestHandler<SetPropertyKindCommand, Unit>
 {
@@ -23,7 +23,7 @@ public sealed class SetPropertyKindHandler : IRequestHandler<SetPropertyKindComm
 
     public async Task<Unit> Handle(SetPropertyKindCommand c, CancellationToken ct)
     {
-        var existing = await _db.Settings.FirstOrDefaultAsync(s => s.Key == "hotel.propertyKind", ct);
+        var existing = await _db.Settings.FirstOrDefaultAsync(s => s.Key == SettingKeys.PropertyKind, ct);
         // A missing row, a null value or an unparseable value all count as no previous kind, so
         // oldKind is null.
         var oldKind = Enum.TryParse<PropertyKind>(existing?.Value, out var ok) ? ok : (PropertyKind?)null;
@@ -31,7 +31,7 @@ public sealed class SetPropertyKindHandler : IRequestHandler<SetPropertyKindComm
         // A null Kind is stored as a null value, which clears the setting without deleting the
         // row.
         var serialized = c.Kind?.ToString();
-        if (existing is null) _db.Settings.Add(new Setting { Key = "hotel.propertyKind", Value = serialized });
+        if (existing is null) _db.Settings.Add(new Setting { Key = SettingKeys.PropertyKind, Value = serialized });
         else existing.Value = serialized;
 
         // Seeding runs only on the change from no kind to a kind; switching kinds or clearing
@@ -42,7 +42,7 @@ public sealed class SetPropertyKindHandler : IRequestHandler<SetPropertyKindComm
         // One save commits the setting together with whatever the seeder added.
         await _db.SaveChangesAsync(ct);
         await _audit.LogAsync(c.CashierId, "HotelPropertyType", "Command",
-            "hotel.propertyKind", oldKind, c.Kind);
+            SettingKeys.PropertyKind, oldKind, c.Kind);
         return Unit.Value;
     }
 }

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Commands;
 
-public sealed record UpdateFloorCommand(Guid FloorId, string Name, int SortOrder, int? Elevation, Guid? CashierId) : IRequest<Unit>;
+public sealed record UpdateFloorCommand(int FloorId, string Name, int SortOrder, int? Elevation, int CashierId) : IRequest<Unit>;
 
 public sealed class UpdateFloorHandler : IRequestHandler<UpdateFloorCommand, Unit>
 {

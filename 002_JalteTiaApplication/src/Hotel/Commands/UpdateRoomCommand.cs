@@ -43,4 +43,6 @@ public record UpdateRoomCommand(
     double Height,
     MapShape Shape,
     string? Notes,
-    int CashierId) : IRequest;
+    int CashierId) : IRequest<Unit>;
+
+public record BedSlotInput(int BedTypeId, int Count);

@@ -5,6 +5,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Commands;
 
+public record UpdateRoomPositionCommand(int RoomId, double X, double Y, double W, double H, int CashierId) : IRequest<Unit>;
+
 public sealed class UpdateRoomPositionHandler : IRequestHandler<UpdateRoomPositionCommand, Unit>
 {
     private readonly IJalteTiaDbContext _db;

@@ -30,7 +30,7 @@ namespace JalteTia.Application.Hotel.Queries
             return new RoomDetail(r.Id, r.FloorId, r.Floor.Name, r.Number, r.Name, r.RoomTypeId, r.RoomType.Name,
                 r.Capacity, r.SizeSqm, r.IsAccessible, r.DefaultNightlyRate, r.HousekeepingStatus, r.IsActive,
                 r.PositionX, r.PositionY, r.Width, r.Height, r.Shape, r.Notes,
-                r.BedSlots.Select(bs => new BedSlotLine(bs.BedTypeId, bs.BedType.Name, bs.Qty)).ToList(),
+                r.BedSlots.Select(bs => new BedSlotLine(bs.BedTypeId, bs.BedType.Name, bs.Count)).ToList(),
                 r.Amenities.Select(a => new AmenityLine(a.AmenityId, a.Amenity.Name)).ToList());
         }
     }

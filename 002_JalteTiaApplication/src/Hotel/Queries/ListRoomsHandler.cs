@@ -49,14 +49,14 @@ public sealed class ListRoomsHandler : IRequestHandler<ListRoomsQuery, IReadOnly
         // All filters run in the database. The mapping below runs in memory and relies on the
         // Include calls above.
         var rooms = await query.ToListAsync(ct);
-        // With no floor, the floor label is null. With no room type, its name is an empty string.
+        // With no floor or no room type, its name is an empty string.
         return rooms.Select(r => new RoomListItem(
-            r.Id, r.Number, r.Name, r.Status, r.HousekeepingStatus,
-            r.FloorId, r.Floor?.Number ?? r.Floor?.Name,
+            r.Id, r.FloorId, r.Floor?.Name ?? "", r.Number, r.Name,
             r.RoomTypeId, r.RoomType?.Name ?? "",
-            r.Capacity, r.IsAccessible, r.Notes,
-            r.BedSlots.Select(b => b.BedType?.Name ?? "").ToList(),
+            r.Capacity,
+            string.Join(", ", r.BedSlots.Select(b => b.BedType?.Name ?? "")),
             r.Amenities.Where(a => a.Amenity != null).Select(a => a.Amenity!.Name).ToList(),
-            r.IsActive)).ToList();
+            r.HousekeepingStatus, r.IsActive, r.IsAccessible,
+            r.PositionX, r.PositionY, r.Width, r.Height, r.Shape)).ToList();
     }
 }

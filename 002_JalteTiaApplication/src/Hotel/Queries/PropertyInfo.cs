@@ -4,3 +4,5 @@ namespace JalteTia.Application.Hotel.Queries;
 
 /// <summary>Lightweight view: what kind of property is this install configured for?</summary>
 public record PropertyInfo(PropertyKind? Kind, string? PropertyName);
+
+public record GetPropertyInfoQuery : MediatR.IRequest<PropertyInfo>;

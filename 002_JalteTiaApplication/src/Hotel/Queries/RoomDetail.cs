@@ -24,3 +24,9 @@ public record RoomDetail(
     string? Notes,
     IReadOnlyList<BedSlotLine> BedSlots,
     IReadOnlyList<AmenityLine> Amenities);
+
+public record BedSlotLine(int BedTypeId, string BedTypeName, int Count);
+
+public record AmenityLine(int AmenityId, string Name);
+
+public record GetRoomDetailQuery(int RoomId) : MediatR.IRequest<RoomDetail>;

@@ -57,7 +57,7 @@ public class AdjustStockHandler : IRequestHandler<AdjustStockCommand>
         {
             // Fire-and-forget: exceptions are not observed and the cancellation token is not
             // passed.
-            _ = Task.Run(() => _stockSync.SyncMovementAsync(stockMovement.Id));
+            _ = Task.Run(() => _stockSync.PushMovementAsync(stockMovement.Id));
         }
 
         await _auditLogger.LogAsync(
@@ -76,8 +76,8 @@ public class AdjustStockHandler : IRequestHandler<AdjustStockCommand>
     /// </summary>
     internal static async Task<bool> CheckSettingAsync(IJalteTiaDbContext dbContext, CancellationToken cancellationToken)
     {
-        var enabled = await dbContext.Settings.FirstOrDefaultAsync(s => s.Key == "SyncEnabled", cancellationToken);
-        var configured = await dbContext.Settings.FirstOrDefaultAsync(s => s.Key == "SyncConfigured", cancellationToken);
+        var enabled = await dbContext.Settings.FirstOrDefaultAsync(s => s.Key == "Sync.Enabled", cancellationToken);
+        var configured = await dbContext.Settings.FirstOrDefaultAsync(s => s.Key == "Sync.IsActivated", cancellationToken);
         return enabled?.Value == "true" && configured?.Value == "true";
     }
 }

@@ -9,3 +9,8 @@ public record ApplyStockTakeCommand(
     List<StockTakeCountInput> Items,
     int CashierId
 ) : IRequest<int>;
+
+/// <summary>
+/// One counted product of a stock take.
+/// </summary>
+public record StockTakeCountInput(int ProductId, decimal CountedQty);

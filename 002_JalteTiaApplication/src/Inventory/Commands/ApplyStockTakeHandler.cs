@@ -75,8 +75,8 @@ public class ApplyStockTakeHandler : IRequestHandler<ApplyStockTakeCommand, int>
                 AuditActions.StockTakeCompleted,
                 AuditCategories.Inventory,
                 AuditEntities.StockTake,
-                entityId: null,
-                summary: new
+                null,
+                new
                 {
                     procesados = syncCounts.Count,
                     catalogo = command.Items.Count,
@@ -135,11 +135,29 @@ public class ApplyStockTakeHandler : IRequestHandler<ApplyStockTakeCommand, int>
                 AuditActions.StockTakeCompleted,
                 AuditCategories.Inventory,
                 AuditEntities.StockTake,
-                entityId: null,
-                summary: new { productosAjustados = countedProducts, totalLineas = command.Items.Count },
+                null,
+                new { productosAjustados = countedProducts, totalLineas = command.Items.Count },
                 $"Inventario aplicado: {countedProducts} productos ajustados.");
         }
 
         return countedProducts;
     }
+}
+
+/// <summary>
+/// Audit names of the stock-take entry.
+/// </summary>
+public static class AuditActions
+{
+    public const string StockTakeCompleted = "StockTakeCompleted";
+}
+
+public static class AuditCategories
+{
+    public const string Inventory = "Inventory";
+}
+
+public static class AuditEntities
+{
+    public const string StockTake = "StockTake";
 }

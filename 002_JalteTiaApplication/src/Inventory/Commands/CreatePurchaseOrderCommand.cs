@@ -13,4 +13,6 @@ namespace JalteTia.Application.Inventory.Commands
         string?          Notes,
         int              CreatedById
     ) : IRequest<CreatePurchaseOrderResponse>;
+
+    public record CreatePurchaseOrderResponse(int PurchaseOrderId);
 }

@@ -31,7 +31,7 @@ public class CreatePurchaseOrderHandler : IRequestHandler<CreatePurchaseOrderCom
         order.Lines = command.Lines.Select(l => new PurchaseOrderLine
         {
             ProductId = l.ProductId,
-            QuantityOrdered = l.QuantityOrdered,
+            QuantityOrdered = l.OrderedQty,
             UnitCost = l.UnitCost
         }).ToList();
 

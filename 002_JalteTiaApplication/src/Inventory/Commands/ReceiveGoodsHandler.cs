@@ -44,7 +44,7 @@ public class ReceiveGoodsHandler : IRequestHandler<ReceiveGoodsCommand>
 
             // Receipts add up, so receiving 6 and then 5 against an ordered 10 gives 11 and counts
             // as fully received.
-            poLine.ReceivedQty += line.ReceivedQty;
+            poLine.QuantityReceived += line.ReceivedQty;
 
             // A movement is still logged even when the product row is not found and its stock
             // stays the same.
@@ -66,8 +66,8 @@ public class ReceiveGoodsHandler : IRequestHandler<ReceiveGoodsCommand>
 
         // If no line has reached its ordered quantity and nothing has been received, the status is
         // left unchanged.
-        var allReceived = po.Lines.All(l => l.ReceivedQty >= l.OrderedQty);
-        var anyReceived = po.Lines.Any(l => l.ReceivedQty > 0);
+        var allReceived = po.Lines.All(l => l.QuantityReceived >= l.QuantityOrdered);
+        var anyReceived = po.Lines.Any(l => l.QuantityReceived > 0);
 
         if (allReceived)
         {

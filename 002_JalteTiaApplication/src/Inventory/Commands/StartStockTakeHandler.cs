@@ -20,9 +20,9 @@ public class StartStockTakeHandler(IJalteTiaDbContext dbContext) : IRequestHandl
         return products.OrderBy(p => p.Name).Select(p => new StockTakeItem(
             p.Id,
             p.Name,
-            (int)p.StockLevel,
+            (int)p.CurrentStock,
             0,
-            (int)p.StockLevel
+            (int)p.CurrentStock
         )).ToList();
     }
 }

@@ -30,3 +30,9 @@ public record ReceivedLineInput(
 
 // ----------------------- Stock Take -----------------------
 public record StartStockTakeCommand() : IRequest<List<StockTakeItem>>;
+
+/// <summary>
+/// One line of the count sheet: the expected quantity, the count (0 until entered) and the stock
+/// the sheet started from.
+/// </summary>
+public record StockTakeItem(int ProductId, string ProductName, int ExpectedQty, int CountedQty, int CurrentStock);

@@ -30,18 +30,15 @@ public class GetLowStockProductsHandler : IRequestHandler<GetLowStockProductsQue
             .Where(p => p.IsActive && p.StockTracked)
             .ToListAsync(cancellationToken);
 
-        // A null quantity or minimum counts as zero, so a product with neither set is listed with
-        // 0 and 0.
+        // A null minimum counts as zero, so a product without one is listed once its stock reaches 0.
         return products
-            .Where(p => (p.StockQty ?? 0) <= (p.StockMin ?? 0))
-            .OrderBy(p => p.StockQty ?? 0)
+            .Where(p => p.CurrentStock <= (p.MinStockLevel ?? 0))
+            .OrderBy(p => p.CurrentStock)
             .Select(p => new LowStockProductDto(
                 p.Id,
-                p.Sku,
                 p.Name,
-                p.StockQty ?? 0,
-                p.StockMin ?? 0,
-                p.Location
+                p.CurrentStock,
+                p.MinStockLevel
             ))
             .ToList();
     }

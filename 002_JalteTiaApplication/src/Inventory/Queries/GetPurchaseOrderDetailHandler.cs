@@ -50,8 +50,8 @@ public class GetPurchaseOrderDetailHandler : IRequestHandler<GetPurchaseOrderDet
             l.ProductId,
             productDict.GetValueOrDefault(l.ProductId, ""),
             l.QuantityOrdered,
-            l.UnitCostCents,
-            l.QuantityReceived
+            l.QuantityReceived,
+            l.UnitCost
         )).ToList();
 
         return new PurchaseOrderDetailDto(

@@ -37,24 +37,12 @@ public class GetPurchaseOrdersHandler : IRequestHandler<GetPurchaseOrdersQuery, 
             .OrderByDescending(o => o.CreatedAt)
             .Select(o => new PurchaseOrderDto(
                 o.Id,
-                o.OrderNumber,
                 o.SupplierId,
                 supplierNames.GetValueOrDefault(o.SupplierId, "Unknown"),
                 o.Status,
-                o.Currency,
-                o.IncotermsCode,
-                o.IncotermsLocation,
-                o.OrderDate,
-                o.ExpectedDate,
-                o.ConfirmedDate,
-                o.ReceivedDate,
-                o.SubTotal,
-                o.DiscountAmount,
-                o.TaxAmount,
-                o.TotalAmount,
-                o.ReferenceNumber,
-                o.Notes,
                 o.CreatedAt,
+                o.ReceivedAt,
+                o.Notes,
                 o.Lines.Count))
             .ToList();
     }

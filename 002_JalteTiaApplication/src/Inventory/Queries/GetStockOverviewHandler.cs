@@ -20,22 +20,18 @@ public class GetStockOverviewHandler : IRequestHandler<GetStockOverviewQuery, Li
             .Where(p => p.IsActive && p.StockTracked)
             .ToListAsync(cancellationToken);
 
-        // Stock value is quantity times cost price, e.g. 5 units at 2.50 gives 12.50. Quantity
-        // zero or below is OutOfStock even when the reorder level is also zero, and a quantity
-        // equal to the reorder level (3 against 3) counts as Critical.
+        // Stock zero or below is Out even when the minimum is also zero, and stock equal to the
+        // minimum (3 against 3) counts as Low; a missing minimum counts as zero.
         var stockItems = products.Select(p => new StockOverviewDto(
             p.Id,
-            p.Sku,
             p.Name,
-            p.Category,
-            p.StockQuantity,
-            p.ReorderLevel,
-            p.CostPrice,
-            p.StockQuantity * p.CostPrice,
-            p.StockQuantity <= 0 ? StockStatus.OutOfStock :
-            p.StockQuantity <= p.ReorderLevel ? StockStatus.Critical : StockStatus.Good))
+            p.Unit,
+            p.CurrentStock,
+            p.MinStockLevel,
+            p.CurrentStock <= 0 ? StockStatus.Out :
+            p.CurrentStock <= (p.MinStockLevel ?? 0) ? StockStatus.Low : StockStatus.Ok))
         .OrderByDescending(p => p.Status)
-        .ThenBy(p => p.StockQuantity)
+        .ThenBy(p => p.CurrentStock)
         .ThenBy(p => p.Name)
         .ToList();
 

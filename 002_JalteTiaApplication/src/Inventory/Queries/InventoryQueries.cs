@@ -16,3 +16,10 @@ public record LowStockProductDto(int Id, string Name, decimal CurrentStock, deci
 public record PurchaseOrderDto(int Id, int SupplierId, string SupplierName, POStatus Status, DateTime CreatedAt, DateTime? ReceivedAt, string? Notes, int LineCount);
 public record PurchaseOrderDetailDto(int Id, int SupplierId, string SupplierName, POStatus Status, DateTime CreatedAt, DateTime? ReceivedAt, string? Notes, List<POLineDto> Lines);
 public record POLineDto(int Id, int ProductId, string ProductName, decimal OrderedQty, decimal ReceivedQty, decimal UnitCost);
+
+public record GetStockOverviewQuery : IRequest<List<StockOverviewDto>>;
+public record GetLowStockProductsQuery : IRequest<List<LowStockProductDto>>;
+public record GetPurchaseOrdersQuery(POStatus? StatusFilter = null) : IRequest<List<PurchaseOrderDto>>;
+public record GetPurchaseOrderDetailQuery(int PurchaseOrderId) : IRequest<PurchaseOrderDetailDto>;
+public record GetSuppliersQuery(bool IncludeInactive = false) : IRequest<List<SupplierDto>>;
+public record SupplierDto(int Id, string Name, string? Code, string? Email, string? Phone, string? ContactPerson, string? PaymentTerms, string? Currency, bool IsActive);

@@ -4,6 +4,13 @@ using MediatR;
 
 namespace JalteTia.Application.Products.Commands;
 
+/// <summary>
+/// Turns stock tracking on or off for every active product; the response counts the products
+/// changed.
+/// </summary>
+public record BulkSetStockTrackedCommand(bool StockTracked) : IRequest<BulkSetStockTrackedResponse>;
+public record BulkSetStockTrackedResponse(int UpdatedCount);
+
 public class BulkSetStockTrackedHandler : IRequestHandler<BulkSetStockTrackedCommand, BulkSetStockTrackedResponse>
 {
     private readonly IJalteTiaDbContext _db;

@@ -5,6 +5,9 @@ using MediatR;
 
 namespace JalteTia.Application.Products.Commands;
 
+public record CreateCategoryCommand(string Name, int? ParentId, int SortOrder) : IRequest<CreateCategoryResponse>;
+public record CreateCategoryResponse(int Id, string Name);
+
 public class CreateCategoryHandler : IRequestHandler<CreateCategoryCommand, CreateCategoryResponse>
 {
     private readonly IJalteTiaDbContext _db;

@@ -27,7 +27,7 @@ public record CreateProductCommand(
     int? CategoryId,
     bool StockTracked,
     decimal MinStockLevel,
-    short PreparationStation
+    string? PreparationStation
 ) : IRequest<CreateProductResponse>;
 
 /// <summary>

@@ -55,4 +55,13 @@ public partial class CreateProductValidator : AbstractValidator<CreateProductCom
             })
             .WithMessage("A product with this PLU already exists");
     }
+
+    // Format predicates: the fixed rules above still decide range and the allowed labels.
+    private static bool IsValidUnitPrice(decimal price) => price > 0m && price <= 999999999999.99m;
+
+    private static bool IsValidTaxLabelFormat(string? label) =>
+        !string.IsNullOrWhiteSpace(label) && label.Trim().Length == 1 && char.IsLetter(label.Trim()[0]);
+
+    private static bool IsValidBarcodeFormat(string? barcode) =>
+        string.IsNullOrWhiteSpace(barcode) || barcode.Trim().All(char.IsLetterOrDigit);
 }

@@ -5,6 +5,11 @@ using JalteTia.Application.Common.Interfaces;
 namespace JalteTia.Application.Products.Commands;
 
 /// <summary>
+/// Wraps a single audited value, e.g. a price before or after an edit.
+/// </summary>
+public record PriceHolder<T>(T Value);
+
+/// <summary>
 /// Loads the tracked product, overwrites every editable field from the command, saves once, then
 /// writes audit entries based on values read before the edit.
 /// </summary>
@@ -56,13 +61,13 @@ public class UpdateProductHandler : IRequestHandler<UpdateProductCommand> {
             // Runs only after SaveChangesAsync succeeds, so a failed save throws first and never
             // writes a price entry; the entry is not part of the same save.
             await _auditLogger.LogAsync(
-                userId: 0,
-                action: "Edición de Precio de Producto",
-                entity: "Product",
+                cashierId: 0,
+                eventType: "Edición de Precio de Producto",
+                entityType: "Product",
                 entityId: product.Id.ToString(),
                 oldValue: new PriceHolder<decimal>(previousPrice),
                 newValue: new PriceHolder<decimal>(command.UnitPrice),
-                description: $"{product.Name} de {previousPrice} a {command.UnitPrice}"
+                details: $"{product.Name} de {previousPrice} a {command.UnitPrice}"
             );
         }
 
@@ -72,13 +77,13 @@ public class UpdateProductHandler : IRequestHandler<UpdateProductCommand> {
             // Fires only on an active-to-inactive transition; reactivating a product or saving an
             // already inactive one writes no entry.
             await _auditLogger.LogAsync(
-                userId: 0,
-                action: "Desactivación de Insumo/Producto",
-                entity: "Product",
+                cashierId: 0,
+                eventType: "Desactivación de Insumo/Producto",
+                entityType: "Product",
                 entityId: product.Id.ToString(),
                 oldValue: null,
                 newValue: null,
-                description: product.Name
+                details: product.Name
             );
         }
     }

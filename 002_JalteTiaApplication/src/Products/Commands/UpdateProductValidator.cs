@@ -47,4 +47,13 @@ public partial class UpdateProductValidator : AbstractValidator<UpdateProductCom
             })
             .WithMessage("Este PLU de pesada ya está asignado a otro producto. Utilizá un código único.");
     }
+
+    // Format predicates: the fixed rules above still decide range and the allowed labels.
+    private static bool MatchesPriceRange(decimal price) => price > 0m && price <= 999999999999.99m;
+
+    private static bool MatchesTaxLabelFormat(string? label) =>
+        !string.IsNullOrWhiteSpace(label) && label.Trim().Length == 1 && char.IsLetter(label.Trim()[0]);
+
+    private static bool MatchesBarcodeFormat(string? barcode) =>
+        string.IsNullOrWhiteSpace(barcode) || barcode.Trim().All(char.IsLetterOrDigit);
 }

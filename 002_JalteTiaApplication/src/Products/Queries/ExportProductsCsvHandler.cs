@@ -44,7 +44,7 @@ public class ExportProductsCsvHandler(
             Price:     p.UnitPrice.ToString("F2", CultureInfo.InvariantCulture),
             TaxLabel:  p.TaxLabel,
             Unit:      p.Unit,
-            Category:  l1,
+            CategoryName: l1,
             Subcategory: l2);
     }
 

@@ -25,16 +25,12 @@ public class GetCategoriesHandler(IJalteTiaDbContext dbContext)
         // A count includes only products filed directly under the category, so a parent's count
         // leaves out its subcategories' products. Each category rescans the whole active product
         // list.
-        return cats.Select(c => new CategoryDto
-        {
-            Id           = c.Id,
-            Name         = c.Name,
-            Description  = c.Description,
-            SortOrder    = c.SortOrder,
-            CategoryType = c.CategoryType.ToString(),
-            ParentId     = c.ParentId,
-            IsActive     = c.IsActive,
-            ProductCount = products.Count(p => p.CategoryId == c.Id)
-        }).ToList();
+        return cats.Select(c => new CategoryDto(
+            c.Id,
+            c.Name,
+            c.ParentId,
+            c.SortOrder,
+            c.IsActive,
+            products.Count(p => p.CategoryId == c.Id))).ToList();
     }
 }

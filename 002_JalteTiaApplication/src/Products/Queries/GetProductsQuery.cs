@@ -8,7 +8,7 @@ namespace JalteTia.Application.Products.Queries;
 public record GetProductsQuery(
     int? CategoryId = null,
     string? SearchTerm = null,
-    bool ActiveOnly = true
+    bool OnlyActive = true
 ) : IRequest<List<ProductDto>>;
 
 // ── Handler ───────────────────────────────────────────────────
@@ -36,7 +36,7 @@ public class GetProductsHandler : IRequestHandler<GetProductsQuery, List<Product
     {
         var productQuery = _db.Products.AsQueryable();
 
-        if (query.ActiveOnly)
+        if (query.OnlyActive)
             productQuery = productQuery.Where(p => p.IsActive);
 
         if (query.CategoryId.HasValue)
@@ -69,19 +69,21 @@ public class GetProductsHandler : IRequestHandler<GetProductsQuery, List<Product
         var catLookup = await _db.Categories
             .ToDictionaryAsync(c => c.Id, c => c.Name, cancellationToken);
 
-        return products.Select(p => new ProductDto
-        {
-            Id = p.Id,
-            Name = p.Name,
-            Barcode = p.Barcode,
-            Plu = p.Plu,
-            Price = p.Price,
-            TaxRate = p.TaxRate,
-            UnitOfMeasure = p.UnitOfMeasure,
-            IsActive = p.IsActive,
-            CategoryId = p.CategoryId,
-            CategoryName = p.CategoryId.HasValue && catLookup.TryGetValue(p.CategoryId.Value, out var c) ? c : null
-        }).ToList();
+        return products.Select(p => new ProductDto(
+            p.Id,
+            p.Name,
+            p.Barcode,
+            p.Plu,
+            p.UnitPrice,
+            p.TaxLabel,
+            p.Unit,
+            p.CategoryId,
+            p.CategoryId.HasValue && catLookup.TryGetValue(p.CategoryId.Value, out var c) ? c : null,
+            p.PreparationStation,
+            p.StockTracked,
+            p.CurrentStock,
+            p.MinStockLevel,
+            p.IsActive)).ToList();
     }
 
     /// <summary>

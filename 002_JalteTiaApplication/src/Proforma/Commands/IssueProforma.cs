@@ -53,7 +53,7 @@ public class IssueProformaHandler : IRequestHandler<IssueProformaCommand, IssueP
         }
         // The total is the sum of line totals, and the single cash payment equals it, so the
         // payment always covers the invoice exactly.
-        var totalAmount = lineItems.Sum(l => l.TotalPrice);
+        var totalAmount = lineItems.Sum(l => l.TotalAmount);
 
         var sdcRequest = new SdcInvoiceRequest(
             DateTime.Now,

@@ -1,6 +1,7 @@
 using MediatR;
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.ObjectModel;
 
@@ -28,7 +29,7 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
         // one per condition. A condition of these types with no TargetId throws here.
         var allCategoryIds = promotions
             .SelectMany(p => p.Conditions)
-            .Where(c => c.ConditionType == "CATEGORY_MIN_QUANTITY")
+            .Where(c => c.ConditionType == PromotionConditionType.CategoryIds)
             .Select(c => c.TargetId!.Value)
             .Distinct()
             .ToList();
@@ -36,8 +37,8 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
         var allProductIds = promotions
             .SelectMany(p => p.Conditions)
             .Where(c => c.ConditionType is
-                "PRODUCT_MIN_QUANTITY" or
-                "PRODUCT_SPECIFIC")
+                PromotionConditionType.ProductIds or
+                PromotionConditionType.ExcludedProductIds)
             .Select(c => c.TargetId!.Value)
             .Distinct()
             .ToList();
@@ -62,24 +63,20 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
         var result = promotions.Select(p => new PromotionDto(
             p.Id,
             p.Name,
-            p.Description,
-            p.GiftProductId,
-            productNames.GetValueOrDefault(
-                p.GiftProductId)!,
-            p.GiftQuantity,
+            p.Type,
+            p.DiscountType,
+            p.Value,
             p.ValidFrom,
             p.ValidTo,
             p.IsActive,
-            new ReadOnlyCollection<
-                PromotionConditionDto>(
-                p.Conditions.Select(c =>
+            p.Conditions.Select(c =>
                     new PromotionConditionDto(
                         c.Id,
                         c.ConditionType,
                         c.TargetId,
                         GetTargetName(c, categoryNames, productNames),
                         c.MinQuantity))
-                .ToList())
+                .ToList()
         )).ToList();
 
         return result;
@@ -87,7 +84,7 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
 
     /// <summary>
     /// Returns null when the condition has no target or the id was not loaded. Every type other
-    /// than CATEGORY_MIN_QUANTITY is looked up among product names.
+    /// than CategoryIds is looked up among product names.
     /// </summary>
     private static string? GetTargetName(
         PromotionCondition condition,
@@ -99,7 +96,7 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
             return null;
         }
 
-        if (condition.ConditionType == "CATEGORY_MIN_QUANTITY")
+        if (condition.ConditionType == PromotionConditionType.CategoryIds)
         {
             return categoryNames.GetValueOrDefault(condition.TargetId.Value);
         }

@@ -61,20 +61,19 @@ public class GetAllPromotionsHandler : IRequestHandler<GetAllPromotionsQuery, Li
             .ToListAsync(cancellationToken))
             .ToDictionary(p => p.Id, p => p.Name);
 
-        // IsActive sorts descending, so true comes before false; within each group later StartDate
+        // IsActive sorts descending, so true comes before false; within each group later ValidFrom
         // comes first.
         var productNameList = allPromotions
-            .OrderByDescending(p => p.IsActive).ThenByDescending(p => p.StartDate)
+            .OrderByDescending(p => p.IsActive).ThenByDescending(p => p.ValidFrom)
             .Select(p => new PromotionDto(
                 p.Id,
                 p.Name,
-                p.Description,
-                p.DiscountScope,
+                p.Type,
                 p.DiscountType,
-                p.DiscountValue,
+                p.Value,
+                p.ValidFrom,
+                p.ValidTo,
                 p.IsActive,
-                p.StartDate,
-                p.EndDate,
                 p.Conditions.Select(c => new PromotionConditionDto(
                     c.Id,
                     c.ConditionType,

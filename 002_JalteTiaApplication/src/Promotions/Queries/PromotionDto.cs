@@ -21,3 +21,15 @@ public record PromotionDto(
     bool IsActive,
     List<PromotionConditionDto> Conditions
 );
+
+/// <summary>
+/// One condition with the name of the product or category it targets (null when unknown).
+/// </summary>
+public record PromotionConditionDto(
+    int Id,
+    PromotionConditionType ConditionType,
+    int? TargetId,
+    string? TargetName,
+    int? MinQuantity = null);
+
+public record GetAllPromotionsQuery(bool IncludeInactive = false) : IRequest<List<PromotionDto>>;

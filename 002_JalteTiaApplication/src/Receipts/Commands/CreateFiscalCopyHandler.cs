@@ -52,7 +52,7 @@ public class CreateFiscalCopyHandler : IRequestHandler<CreateFiscalCopyCommand, 
         var lineItems = new List<SdcLineItem>();
         // Seeded with one cash payment of the original invoice total, so the request always
         // carries a payment even when no sale is linked or found.
-        var payments = new List<SdcPaymentItem> { new SdcPaymentItem(originalInvoice.TotalAmount, PaymentMethodType.Cash) };
+        var payments = new List<SdcPaymentItem> { new SdcPaymentItem(originalInvoice.TotalAmount, "Cash") };
 
         if (originalInvoice.SaleId.HasValue)
         {
@@ -64,22 +64,22 @@ public class CreateFiscalCopyHandler : IRequestHandler<CreateFiscalCopyCommand, 
             if (sale != null)
             {
                 lineItems = sale.Items.Select(i => new SdcLineItem(
-                    HsCode: null,
-                    Name: i.Name,
+                    Gtin: null,
+                    Name: i.ProductName,
                     Quantity: i.Quantity,
-                    LabelList: new List<string> { i.LabelIndicator },
-                    UnitListPrice: i.UnitPrice,
-                    GrossTotalAmount: i.Total)).ToList();
+                    Labels: new List<string> { i.TaxLabel },
+                    UnitPrice: i.UnitPrice,
+                    TotalAmount: i.LineTotal)).ToList();
 
                 // Every sale payment is sent as cash regardless of how it was tendered; only the
                 // amounts come from the sale.
-                payments = sale.Payments.Select(p => new SdcPaymentItem(p.Amount, PaymentMethodType.Cash)).ToList();
+                payments = sale.Payments.Select(p => new SdcPaymentItem(p.Amount, "Cash")).ToList();
 
                 // A sale with no recorded payments falls back to the single total-amount payment
                 // instead of sending an empty list.
                 if (payments.Count == 0)
                 {
-                    payments = new List<SdcPaymentItem> { new SdcPaymentItem(originalInvoice.TotalAmount, PaymentMethodType.Cash) };
+                    payments = new List<SdcPaymentItem> { new SdcPaymentItem(originalInvoice.TotalAmount, "Cash") };
                 }
             }
         }
@@ -89,28 +89,28 @@ public class CreateFiscalCopyHandler : IRequestHandler<CreateFiscalCopyCommand, 
         // labelled A.
         if (lineItems.Count == 0)
         {
-            var fallbackLabel = LabelType.A;
+            var fallbackLabel = "A";
             lineItems = new List<SdcLineItem>
             {
                 new SdcLineItem(
-                    HsCode: null,
+                    Gtin: null,
                     Name: "Total Sale",
                     Quantity: 1m,
-                    LabelList: new List<string> { fallbackLabel.ToString() },
-                    UnitListPrice: originalInvoice.TotalAmount,
-                    GrossTotalAmount: originalInvoice.TotalAmount)
+                    Labels: new List<string> { fallbackLabel },
+                    UnitPrice: originalInvoice.TotalAmount,
+                    TotalAmount: originalInvoice.TotalAmount)
             };
         }
 
         // 3. Build SDC copy request
         var request = new SdcInvoiceRequest(
-            DateTime: DateTime.Now,
-            SalesperName: command.CashierName,
+            DateAndTimeOfIssue: DateTime.Now,
+            Cashier: command.CashierName,
             BuyerId: originalInvoice.BuyerId,
-            BuyerName: null,
+            BuyerCostCenterId: null,
             InvoiceType: "COPY",
             TransactionType: "SALE",
-            Payments: payments,
+            Payment: payments,
             Items: lineItems,
             ReferentDocumentNumber: command.OriginalInvoiceNumber);
 

@@ -136,19 +136,19 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
         // An invoice without a sale still renders, with no lines or payments.
         var items = sale?.Items
             .Select(i => new PdfLineItem(
-                Name: i.Name,
-                Sku: i.Sku,
-                Quantity: i.Quantity,
+                Name: i.ProductName,
+                Barcode: i.Barcode,
+                TaxLabel: i.TaxLabel,
                 UnitPrice: i.UnitPrice,
-                VatRate: i.VatRate,
+                Quantity: i.Quantity,
                 DiscountAmount: GetDiscountAmount(i),
-                Total: i.Total
+                LineTotal: i.LineTotal
             ))
             .ToList() ?? new List<PdfLineItem>();
 
         var payments = sale?.Payments
             .Select(p => new PdfPaymentItem(
-                Method: p.Method.ToString(),
+                PaymentType: p.PaymentType.ToString(),
                 Amount: p.Amount
             ))
             .ToList() ?? new List<PdfPaymentItem>();
@@ -156,12 +156,12 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
         return new PdfInvoiceData(
             CompanyName: companyName,
             CompanyAddress: companyAddress,
-            CompanyTaxId: companyTaxId,
+            CompanyTin: companyTaxId,
             InvoiceNumber: invoice.InvoiceNumber ?? string.Empty,
             InvoiceCounter: invoice.InvoiceCounter ?? string.Empty,
-            DateTime: invoice.SdcDateTime ?? invoice.CreatedAt,
+            InvoiceDate: invoice.SdcDateTime ?? invoice.CreatedAt,
             CashierName: invoice.CashierName,
-            BuyerTaxId: invoice.BuyerId,
+            BuyerId: invoice.BuyerId,
             Items: items,
             Subtotal: sale?.Subtotal ?? invoice.TotalAmount,
             DiscountTotal: sale?.DiscountTotal ?? 0,
@@ -169,7 +169,7 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
             Payments: payments,
             ChangeAmount: CalculateChangeAmount(sale),
             Journal: invoice.Journal,
-            VerificationQr: invoice.VerificationQRCode,
+            QRCodeBase64: invoice.VerificationQRCode,
             VerificationUrl: invoice.VerificationUrl);
     }
 
@@ -179,18 +179,16 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
         var paperSizeStr = await _settingsService.GetAsync("Printer.PaperSize", "80mm") ?? "80mm";
         // Any setting other than exactly "58mm" falls back to the 80 mm width.
         var paperWidth = paperSizeStr == "58mm" ? 58 : 80;
-        
-        var restaurantName = string.Empty;
 
-        // Thermal data carries only the journal, QR and width; change, QR data and name are left
-        // empty here.
+        // Thermal data carries only the journal, QR, payment summary and width; change and
+        // discount summary are left empty here.
         return new ThermalReceiptData(
             Journal: invoice.Journal ?? string.Empty,
-            VerificationQr: invoice.VerificationQRCode,
+            QRCodeBase64: invoice.VerificationQRCode,
             ChangeAmount: null,
-            QrCodeData: null,
-            RestaurantName: restaurantName,
-            PaperWidth: paperWidth);
+            DiscountSummary: null,
+            PaymentSummary: invoice.PaymentSummary ?? string.Empty,
+            PaperWidthMm: paperWidth);
     }
 
     private static decimal CalculateChangeAmount(Sale? sale)
@@ -201,7 +199,7 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
 
         var paidTotal = sale.Payments.Sum(p => p.Amount);
         // Change is only due when at least one payment is cash; card-only overpayment gives zero.
-        var hasMoneyPayment = sale.Payments.Any(p => p.Method == PaymentMethod.Cash);
+        var hasMoneyPayment = sale.Payments.Any(p => p.PaymentType == PaymentType.Cash);
         // Overpayment only: paying 50.00 cash on a 42.30 total gives 7.70, while an underpaid sale
         // gives zero rather than a negative amount.
         return hasMoneyPayment ? Math.Max(decimal.Zero, paidTotal - sale.Total) : decimal.Zero;

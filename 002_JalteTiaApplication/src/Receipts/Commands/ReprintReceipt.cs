@@ -5,9 +5,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Receipts.Commands;
 
-public record ReprintReceiptCommand(Guid InvoiceId) : IRequest<ReprintReceiptResponse>;
+public record ReprintReceiptCommand(int InvoiceId) : IRequest<ReprintReceiptResponse>;
 
-public record ReprintReceiptResponse(bool Success, string? Message = null);
+public record ReprintReceiptResponse(bool Success, string? ErrorMessage = null);
 
 public class ReprintReceiptHandler : IRequestHandler<ReprintReceiptCommand, ReprintReceiptResponse>
 {
@@ -38,13 +38,13 @@ public class ReprintReceiptHandler : IRequestHandler<ReprintReceiptCommand, Repr
         if (string.IsNullOrEmpty(invoice.Journal))
             return new ReprintReceiptResponse(false, "Invoice not fiscalized yet");
 
-        // ChangeAmount and CashOutcome are left null because a reprint has no new payment taking
+        // ChangeAmount and DiscountSummary are left null because a reprint has no new payment taking
         // place, and a missing PaymentSummary becomes an empty string.
         var receiptData = new ThermalReceiptData(
             Journal: invoice.Journal,
-            VerificationQRCode: invoice.VerificationQRCode,
+            QRCodeBase64: invoice.VerificationQRCode,
             ChangeAmount: null,
-            CashOutcome: null,
+            DiscountSummary: null,
             PaymentSummary: invoice.PaymentSummary ?? string.Empty,
             PaperWidthMm: 80);
 

@@ -19,19 +19,19 @@ public class ExportReportPdfHandler(
         var dashboard = await mediator.Send(
             new GetDashboardOverviewQuery(command.DateFrom, command.DateTo), cancellationToken);
 
-        // A Summary report includes product, category and daily sections. Any kind that does not
+        // An Overview report includes product, category and daily sections. Any kind that does not
         // use a section gets an empty list, so the PDF data never receives null there.
-        var sales = command.Kind is ReportKind.Summary or ReportKind.ProductSales
+        var sales = command.Kind is ReportKind.Overview or ReportKind.Product
             ? await mediator.Send(
                 new GetSalesByProductQuery(command.DateFrom, command.DateTo), cancellationToken)
             : new List<ProductSalesDto>();
 
-        var categories = command.Kind is ReportKind.Summary or ReportKind.Categories
+        var categories = command.Kind is ReportKind.Overview or ReportKind.Category
             ? await mediator.Send(
                 new GetSalesByCategoryQuery(command.DateFrom, command.DateTo), cancellationToken)
             : new List<CategorySalesDto>();
 
-        var daily = command.Kind is ReportKind.Summary or ReportKind.Daily
+        var daily = command.Kind is ReportKind.Overview or ReportKind.DailySummary
             ? await mediator.Send(
                 new GetDailySummaryQuery(command.DateFrom, command.DateTo), cancellationToken)
             : new List<DailySummaryDto>();

@@ -38,22 +38,13 @@ public class GetDailySummaryHandler : IRequestHandler<GetDailySummaryQuery, List
         // the database.
         var summaries = invoices
             .GroupBy(i => i.CreatedAt.Date)
-            .Select(g => new DailySummaryDto
-            {
-                Date = g.Key,
-                InvoiceCount = g.Count(),
-                TotalAmount = g.Sum(i => i.TotalAmount),
-                TotalItbis = g.Sum(i => i.TotalItbis),
-                FiscalInvoiceCount = g.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.FI),
-                FiscalInvoiceTotal = g.Where(i => i.InvoiceType == Domain.Enums.InvoiceType.FI).Sum(i => i.TotalAmount),
-                FiscalCreditNoteCount = g.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.FNCF),
-                FiscalCreditNoteTotal = g.Where(i => i.InvoiceType == Domain.Enums.InvoiceType.FNCF).Sum(i => i.TotalAmount),
-                ConsumerInvoiceCount = g.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.FC),
-                ConsumerInvoiceTotal = g.Where(i => i.InvoiceType == Domain.Enums.InvoiceType.FC).Sum(i => i.TotalAmount),
-                GovernmentInvoiceCount = g.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.FG),
-                GovernmentInvoiceTotal = g.Where(i => i.InvoiceType == Domain.Enums.InvoiceType.FG).Sum(i => i.TotalAmount),
-                ReturnCount = g.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.FR)
-            })
+            .Select(g => new DailySummaryDto(
+                g.Key,
+                g.Count(),
+                g.Where(i => i.InvoiceType == InvoiceType.FI).Sum(i => i.TotalAmount),
+                g.Where(i => i.InvoiceType == InvoiceType.FR).Sum(i => i.TotalAmount),
+                g.Where(i => i.InvoiceType == InvoiceType.FI).Sum(i => i.TotalAmount)
+                    - g.Where(i => i.InvoiceType == InvoiceType.FR).Sum(i => i.TotalAmount)))
             .OrderBy(s => s.Date)
             .ToList();
 

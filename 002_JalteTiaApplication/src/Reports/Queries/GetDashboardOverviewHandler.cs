@@ -26,35 +26,35 @@ public class GetDashboardOverviewHandler : IRequestHandler<GetDashboardOverviewQ
         // --- Fiscal invoices in the date range ---
         var invoices = await _dbContext.FiscalInvoices
             .Where(fi => fi.CreatedAt >= dateFrom && fi.CreatedAt < dateTo
-                         && (fi.InvoiceType == FiscalInvoiceType.Factura
-                             || fi.InvoiceType == FiscalInvoiceType.NotaCredito)
-                         && fi.Status != FiscalInvoiceStatus.Error)
+                         && (fi.InvoiceType == InvoiceType.Factura
+                             || fi.InvoiceType == InvoiceType.NotaCredito)
+                         && fi.Status != InvoiceStatus.Error)
             .ToListAsync(cancellationToken);
 
         // Credit notes are summed separately and not subtracted from this total.
         var totalSales = invoices
-            .Where(fi => fi.InvoiceType == FiscalInvoiceType.Factura)
-            .Sum(fi => fi.GrandTotal);
-        var totalTransactions = invoices.Count(fi => fi.InvoiceType == FiscalInvoiceType.Factura);
+            .Where(fi => fi.InvoiceType == InvoiceType.Factura)
+            .Sum(fi => fi.TotalAmount);
+        var totalTransactions = invoices.Count(fi => fi.InvoiceType == InvoiceType.Factura);
         var totalCreditNotes = invoices
-            .Where(fi => fi.InvoiceType == FiscalInvoiceType.NotaCredito)
-            .Sum(fi => fi.GrandTotal);
-        var totalCreditNoteCount = invoices.Count(fi => fi.InvoiceType == FiscalInvoiceType.NotaCredito);
+            .Where(fi => fi.InvoiceType == InvoiceType.NotaCredito)
+            .Sum(fi => fi.TotalAmount);
+        var totalCreditNoteCount = invoices.Count(fi => fi.InvoiceType == InvoiceType.NotaCredito);
 
         // --- Sale IDs from approved sale invoices ---
         var saleInvoices = await _dbContext.FiscalInvoices
             .Where(fi => fi.CreatedAt >= dateFrom && fi.CreatedAt < dateTo
-                         && fi.TransactionType == FiscalTransactionType.Venta
-                         && fi.InvoiceType != FiscalInvoiceType.DocumentoNoFiscal
-                         && fi.InvoiceType != FiscalInvoiceType.NotaDebito
-                         && fi.InvoiceType != FiscalInvoiceType.NotaCredito
-                         && fi.Status == FiscalInvoiceStatus.Aprobada)
+                         && fi.TransactionType == TransactionType.Venta
+                         && fi.InvoiceType != InvoiceType.DocumentoNoFiscal
+                         && fi.InvoiceType != InvoiceType.NotaDebito
+                         && fi.InvoiceType != InvoiceType.NotaCredito
+                         && fi.Status == InvoiceStatus.Aprobada)
             .ToListAsync(cancellationToken);
 
         // Contingency sales are dropped here even though the query above matched them; a sale with
         // several qualifying invoices is kept once by the set.
         var saleIds = saleInvoices
-            .Where(fi => fi.TransactionType != FiscalTransactionType.VentaContingencia)
+            .Where(fi => fi.TransactionType != TransactionType.VentaContingencia)
             .Select(fi => fi.SaleId)
             .ToHashSet();
 
@@ -67,15 +67,14 @@ public class GetDashboardOverviewHandler : IRequestHandler<GetDashboardOverviewQ
 
         // Revenue comes from payments on approved sales, so it can differ from the invoice totals
         // above.
-        var cashSales = payments.Where(p => p.PaymentMethod == PaymentMethod.Efectivo).Sum(p => p.Amount);
-        var cardSales = payments.Where(p => p.PaymentMethod == PaymentMethod.Tarjeta).Sum(p => p.Amount);
+        var cashSales = payments.Where(p => p.PaymentType == PaymentType.Cash).Sum(p => p.Amount);
+        var cardSales = payments.Where(p => p.PaymentType == PaymentType.Card).Sum(p => p.Amount);
         var totalRevenue = payments.Sum(p => p.Amount);
 
-        // Payments with no method are grouped under an empty key. Shares are percentages of all
-        // payments; with 300 cash and 100 card, cash gets 75 and card 25. A zero total gives 0
+        // Payments are grouped by payment type. Shares are percentages of all payments; with 300 cash and 100 card, cash gets 75 and card 25. A zero total gives 0
         // instead of dividing by zero.
         var paymentTypeRevenue = payments
-            .GroupBy(p => p.PaymentMethod ?? "")
+            .GroupBy(p => p.PaymentType.ToString())
             .Select(g => new PaymentTypeRevenueDto(
                 g.Key,
                 g.Sum(p => p.Amount),
@@ -90,10 +89,10 @@ public class GetDashboardOverviewHandler : IRequestHandler<GetDashboardOverviewQ
                 .ToListAsync(cancellationToken)
             : new List<SaleItem>();
 
-        // Items are grouped by description text, so the same product under two descriptions is
-        // ranked twice. Ranking is by revenue, not quantity, and ranks start at 1.
+        // Items are grouped by product name, so the same product under two names is ranked
+        // twice. Ranking is by revenue, not quantity, and ranks start at 1.
         var topSellers = saleItems
-            .GroupBy(si => si.Description ?? "")
+            .GroupBy(si => si.ProductName)
             .Select(g => new { Name = g.Key, Quantity = g.Sum(si => si.Quantity), Revenue = g.Sum(si => si.LineTotal) })
             .OrderByDescending(g => g.Revenue)
             .Take(5)

@@ -33,13 +33,11 @@ public class GetInvoicesByTypeHandler
         // row is fetched first.
         return invoices
             .GroupBy(i => new { i.InvoiceType, i.TransactionType })
-            .Select(g => new InvoiceTypeBreakdownDto
-            {
-                InvoiceType     = g.Key.InvoiceType,
-                TransactionType = g.Key.TransactionType,
-                Count           = g.Count(),
-                TotalAmount     = g.Sum(i => i.TotalGrossAmount),
-            })
+            .Select(g => new InvoiceTypeBreakdownDto(
+                g.Key.InvoiceType,
+                g.Key.TransactionType,
+                g.Count(),
+                g.Sum(i => i.TotalGrossAmount)))
             .OrderBy(r => r.InvoiceType)
             .ThenBy(r => r.TransactionType)
             .ToList();

@@ -35,11 +35,11 @@ public class GetRevenueByPaymentTypeHandler : IRequestHandler<GetRevenueByPaymen
         var docs = await _dbContext.FiscalInvoices
             .Where(i => i.SaleId.HasValue
                 && saleIds.Contains(i.SaleId.Value)
-                && i.TransactionType == FiscalTransactionType.Sale
-                && i.InvoiceType != FiscalInvoiceType.Training
-                && i.InvoiceType != FiscalInvoiceType.Proforma
-                && i.InvoiceType != FiscalInvoiceType.Advance
-                && i.Status == FiscalInvoiceStatus.Fiscalized)
+                && i.TransactionType == TransactionType.Sale
+                && i.InvoiceType != InvoiceType.Training
+                && i.InvoiceType != InvoiceType.Proforma
+                && i.InvoiceType != InvoiceType.Advance
+                && i.Status == InvoiceStatus.Fiscalized)
             .ToListAsync(cancellationToken);
 
         // A sale with several qualifying receipts appears once here, so its payments are not
@@ -51,24 +51,22 @@ public class GetRevenueByPaymentTypeHandler : IRequestHandler<GetRevenueByPaymen
             .Where(p => validDocSaleIds.Contains(p.SaleId))
             .ToListAsync(cancellationToken);
 
-        var total = payments.Sum(p => p.PaymentAmount);
+        var total = payments.Sum(p => p.Amount);
         // Guards the percentage division below; an empty payment list or amounts summing to zero
         // return an empty report.
         if (total == 0) return new List<PaymentTypeRevenueDto>();
 
         var result = payments
-            .GroupBy(p => p.PaymentMethodName)
+            .GroupBy(p => p.PaymentType.ToString())
             .Select(g =>
             {
-                var amount = g.Sum(p => p.PaymentAmount);
-                return new PaymentTypeRevenueDto
-                {
-                    Name = string.IsNullOrWhiteSpace(g.Key) ? "Yonmasdan" : g.Key,
-                    Amount = amount,
-                    Percent = Math.Round(amount / total * 100, 1)
-                };
+                var amount = g.Sum(p => p.Amount);
+                return new PaymentTypeRevenueDto(
+                    string.IsNullOrWhiteSpace(g.Key) ? "Yonmasdan" : g.Key,
+                    amount,
+                    Math.Round(amount / total * 100, 1));
             })
-            .OrderByDescending(x => x.Amount)
+            .OrderByDescending(x => x.TotalAmount)
             .ToList();
 
         return result;

@@ -37,11 +37,11 @@ public class GetSalesByCategoryHandler : IRequestHandler<GetSalesByCategoryQuery
         var invoices = await _dbContext.FiscalInvoices
             .Where(f => f.SaleId.HasValue
                 && saleIds.Contains(f.SaleId.Value)
-                && f.TransactionType == FiscalTransactionType.Sale
-                && f.InvoiceType != JalteTia.Domain.Enums.FiscalInvoiceType.Debit
-                && f.InvoiceType != JalteTia.Domain.Enums.FiscalInvoiceType.Credit
-                && f.InvoiceType != JalteTia.Domain.Enums.FiscalInvoiceType.DispatchGuide
-                && f.Status == FiscalInvoiceStatus.Authorized)
+                && f.TransactionType == TransactionType.Sale
+                && f.InvoiceType != JalteTia.Domain.Enums.InvoiceType.Debit
+                && f.InvoiceType != JalteTia.Domain.Enums.InvoiceType.Credit
+                && f.InvoiceType != JalteTia.Domain.Enums.InvoiceType.DispatchGuide
+                && f.Status == InvoiceStatus.Authorized)
             .ToListAsync(cancellationToken);
 
         // A sale with several qualifying invoices still counts once, so its items are not summed
@@ -68,18 +68,16 @@ public class GetSalesByCategoryHandler : IRequestHandler<GetSalesByCategoryQuery
         var grouped = items
             .GroupBy(i =>
             {
-                var catId = productCategoryMap.GetValueOrDefault(i.ProductId);
+                var catId = productCategoryMap.GetValueOrDefault(i.ProductId ?? 0);
                 // catId is nullable; a missing product, null category or id of zero or less, or an
                 // unknown category id all fall into "Sin Categoria".
                 return catId > 0 ? categoryNameMap.GetValueOrDefault(catId.Value, "Sin Categoria") : "Sin Categoria";
             })
-            .Select(g => new CategorySalesDto
-            {
-                CategoryName = g.Key,
-                Amount = g.Sum(i => i.TotalAmount),
-                TaxAmount = g.Sum(i => i.TaxAmount)
-            })
-            .OrderByDescending(c => c.Amount)
+            .Select(g => new CategorySalesDto(
+                g.Key,
+                g.Sum(i => i.Quantity),
+                g.Sum(i => i.LineTotal)))
+            .OrderByDescending(c => c.Revenue)
             .ToList();
 
         return grouped;

@@ -40,7 +40,7 @@ public class GetSalesByProductHandler : IRequestHandler<GetSalesByProductQuery, 
                 && fi.InvoiceType != InvoiceType.Cancellation
                 && fi.InvoiceType != InvoiceType.CreditNote
                 && fi.InvoiceType != InvoiceType.Copy
-                && fi.Status == FiscalInvoiceStatus.Active)
+                && fi.Status == InvoiceStatus.Active)
             .ToListAsync(cancellationToken))
             .Select(fi => fi.SaleId!.Value)
             .ToHashSet();
@@ -54,13 +54,11 @@ public class GetSalesByProductHandler : IRequestHandler<GetSalesByProductQuery, 
 
         return items
             .GroupBy(i => i.ProductName)
-            .Select(g => new ProductSalesDto
-            {
-                ProductName = g.Key,
-                TotalQuantity = g.Sum(x => x.Quantity),
-                TotalAmount = g.Sum(x => x.TotalAmount),
-            })
-            .OrderByDescending(p => p.TotalAmount)
+            .Select(g => new ProductSalesDto(
+                g.Key,
+                g.Sum(x => x.Quantity),
+                g.Sum(x => x.LineTotal)))
+            .OrderByDescending(p => p.Revenue)
             .ToList();
     }
 }

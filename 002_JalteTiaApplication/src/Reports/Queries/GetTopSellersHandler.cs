@@ -33,7 +33,7 @@ public class GetTopSellersHandler : IRequestHandler<GetTopSellersQuery, List<Top
                 && fi.InvoiceType != InvoiceType.Training
                 && fi.InvoiceType != InvoiceType.ProForma
                 && fi.InvoiceType != InvoiceType.Advance
-                && fi.Status == FiscalInvoiceStatus.Fiscalized)
+                && fi.Status == InvoiceStatus.Fiscalized)
             .ToListAsync(cancellationToken)).Select(fi => fi.SaleId!.Value).ToHashSet();
 
         if (livePosIds.Count == 0)
@@ -43,15 +43,15 @@ public class GetTopSellersHandler : IRequestHandler<GetTopSellersQuery, List<Top
             .Where(si => livePosIds.Contains(si.SaleId))
             .ToListAsync(cancellationToken);
 
-        // Items are grouped by product name, so differently named lines never merge; revenue adds
-        // taxable, exempt and tax amounts.
+        // Items are grouped by product name, so differently named lines never merge; revenue is
+        // the sum of the line totals.
         return items
             .GroupBy(si => si.ProductName)
             .Select(g => new
             {
                 Name = g.Key,
                 Qty = g.Sum(x => x.Quantity),
-                Revenue = g.Sum(x => x.TaxableAmount + x.ExemptAmount + x.TaxAmount)
+                Revenue = g.Sum(x => x.LineTotal)
             })
             .OrderByDescending(x => x.Revenue)
             .Take(query.Limit)

@@ -29,7 +29,7 @@ public class AddItemToOrderHandler : IRequestHandler<AddItemToOrderCommand>
         // Only the first item of an order marks the table occupied.
         if (order.Items.Count == 0) table.Status = TableStatus.Occupied;
 
-        var existingItem = order.Items.FirstOrDefault(i => i.ProductId == command.ProductId && i.Product == null);
+        var existingItem = order.Items.FirstOrDefault(i => i.ProductId == command.ProductId);
 
         if (existingItem is not null)
         {

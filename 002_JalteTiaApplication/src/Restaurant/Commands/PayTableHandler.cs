@@ -45,7 +45,7 @@ public class PayTableHandler : IRequestHandler<PayTableCommand, PayTableResponse
         // SortOrder keeps each sale line in the order's item sequence, starting at zero.
         for (var i = 0; i < order.Items.Count; i++)
         {
-            var item = order.Items[i];
+            var item = order.Items.ElementAt(i);
             // LineTotal repeats the same product as the total, e.g. 2 × 15 and 1 × 10 give 30 and
             // 10, summing to 40.
             sale.Items.Add(new SaleItem

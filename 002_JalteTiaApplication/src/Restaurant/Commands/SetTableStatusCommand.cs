@@ -58,16 +58,16 @@ public sealed class SetTableStatusHandler
             eventType:     "TABLE_STATUS_CHANGED",
             entityType:    "Table",
             entityId:      c.TableId.ToString(),
-            payloadBefore: prior,
-            payloadAfter:  c.Target);
+            oldValue:      prior,
+            newValue:      c.Target);
 
         // Push
         var dto = new TableStatusPushDto(
-            TransactionUuid: Guid.NewGuid(),
+            RequestId:       Guid.NewGuid(),
             TableId:         c.TableId,
             Status:          c.Target,
             CashierId:       c.CashierId,
-            UpdatedAt:       updatedAt);
+            OccurredAtUtc:   updatedAt);
         // The push is not awaited, so a slow push never delays the reply and its failures do not
         // reach the caller.
         _ = _push.PushAsync(dto);

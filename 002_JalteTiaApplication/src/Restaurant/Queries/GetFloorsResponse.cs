@@ -3,20 +3,20 @@ namespace JalteTia.Application.Restaurant.Queries;
 public record GetFloorsResponse(List<FloorDto> Floors);
 
 /// <summary>
-/// OrderTotal and ItemCount are non-nullable, unlike OrderOpenedAt, so they always hold a value.
+/// Status and Shape travel as text; the ActiveOrder* values are null when the table has no open
+/// order.
 /// </summary>
 public record TableDto(
     int Id,
     string Name,
     int Seats,
-    Domain.Enums.TableStatus Status,
-    Domain.Enums.TableShape Shape,
+    string Shape,
     double PositionX,
     double PositionY,
     double Width,
     double Height,
-    int? MergedWithTableId,
-    bool IsActive,
-    DateTime? OrderOpenedAt,
-    decimal OrderTotal,
-    int ItemCount);
+    string Status,
+    int? ActiveOrderId,
+    DateTime? ActiveOrderOpenedAt,
+    decimal? ActiveOrderTotal,
+    int? ActiveOrderItemCount);

@@ -51,13 +51,13 @@ public class FiscalizeTestInvoiceHandler : IRequestHandler<FiscalizeTestInvoiceC
         // The sale is fixed at one item of quantity 1 at 10.00 with one cash payment of 10.00, so
         // the payment total equals the item total.
         var sdcRequest = new SdcInvoiceRequest(
-            OperationDateTime: DateTime.Now,
-            CashierName: command.CashierName,
-            OperatorTin: null,
-            OperatorDeclaration: null,
+            DateAndTimeOfIssue: DateTime.Now,
+            Cashier: command.CashierName,
+            BuyerId: null,
+            BuyerCostCenterId: null,
             TransactionType: transactionType,
             InvoiceType: invType,
-            Payments: new()
+            Payment: new()
             {
                 new SdcPaymentItem(10.00m, "Cash")
             },

@@ -14,11 +14,11 @@ namespace JalteTia.Application.Sdc.Commands;
 /// </summary>
 public record FiscalizeTestInvoiceResponse(
     bool Success,
-    bool WasIdempotent,
+    bool WasIdempotentReplay,
     string? InvoiceNumber,
     string? InvoiceCounter,
     decimal TotalAmount,
     string? VerificationUrl,
     string? VerificationQRCode,
     string? Journal,
-    string? ErrorMessage);
+    string? ErrorMessage = null);

@@ -23,7 +23,7 @@ public class VerifySdcPinHandler : IRequestHandler<VerifySdcPinCommand, VerifySd
         var result = await _sdcClient.VerifyPinAsync(request.Pin, cancellationToken);
         // Status is refreshed only after the PIN is accepted; other results leave the monitor's
         // cached state as it was.
-        if (result == SdcPinVerifyResult.Success)
+        if (result == SdcPinVerifyResult.Verified)
         {
             await _statusMonitor.RefreshAsync();
         }

@@ -22,13 +22,13 @@ public class FactoryResetHandler : IRequestHandler<FactoryResetCommand>
         // The audit entry is written before the reset runs. If logging throws, the reset never
         // starts, and if the reset fails, the entry still records the attempt.
         await _auditLogger.LogAsync(
-            Domain.Audit.AuditEventType.FiscalBatchClosed, 
+            0,
             "System.FactoryReset", 
             nameof(FactoryResetCommand), 
             "Ripristino alle impostazioni di fabbrica", 
             null,
             null,
-            operatorName: "System.Admin");
+            details: "System.Admin");
 
         await _factoryResetService.ResetAsync();
     }

@@ -5,6 +5,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Settings.Commands;
 
+public record SaveSettingCommand(string Key, string Value) : IRequest;
+
 /// <summary>
 /// Inserts or updates one setting by key and writes an audit entry for the change.
 /// </summary>

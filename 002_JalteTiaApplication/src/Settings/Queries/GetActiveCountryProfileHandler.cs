@@ -5,6 +5,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Settings.Queries;
 
+public record GetActiveCountryProfileQuery : IRequest<CountryProfile?>;
+
 /// <summary>
 /// Returns the first active profile, or null when none is active.
 /// </summary>

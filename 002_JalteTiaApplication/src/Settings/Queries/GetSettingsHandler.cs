@@ -5,6 +5,11 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Settings.Queries;
 
+/// <summary>
+/// Every stored setting as a key/value dictionary.
+/// </summary>
+public record GetSettingsQuery : IRequest<Dictionary<string, string>>;
+
 public class GetSettingsHandler : IRequestHandler<GetSettingsQuery, Dictionary<string, string>>
 {
     private readonly IJalteTiaDbContext _dbContext;

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 namespace JalteTia.Application.Setup.Bootstrap;
 
 /// <summary>
+/// One step transition: the step's name, its new status and an optional detail line.
+/// </summary>
+public record BootstrapStepEvent(string StepName, BootstrapStepStatus Status, string? Detail);
+
+/// <summary>
 /// Notifications about progress of each bootstrap step.
 /// </summary>
 public interface IBootstrapProgressNotifier

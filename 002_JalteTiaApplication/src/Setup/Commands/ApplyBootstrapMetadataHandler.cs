@@ -5,6 +5,8 @@ using MediatR;
 
 namespace JalteTia.Application.Setup.Commands;
 
+public record ApplyBootstrapMetadataCommand(SyncBootstrapMetadataResponse Metadata) : IRequest<Unit>;
+
 public class ApplyBootstrapMetadataHandler : IRequestHandler<ApplyBootstrapMetadataCommand, Unit>
 {
     private readonly ISettingsService _settings;
@@ -187,4 +189,27 @@ public class ApplyBootstrapMetadataHandler : IRequestHandler<ApplyBootstrapMetad
                 "bootstrap.receipt_default",
                 rules.ReceiptDefault);
     }
+}
+
+/// <summary>
+/// Setting keys the bootstrap metadata is written to; the same strings the settings sections use.
+/// </summary>
+public static class SettingsKeys
+{
+    public const string BusinessName = "Branding.CompanyName";
+    public const string BusinessAddress = "Branding.CompanyAddress";
+    public const string BusinessTin = "Branding.CompanyTin";
+    public const string BusinessLogoPath = "Branding.LogoPath";
+
+    public const string SmtpHost = "Email.SmtpHost";
+    public const string SmtpPort = "Email.SmtpPort";
+    public const string SmtpUsername = "Email.SmtpUsername";
+    public const string SmtpPassword = "Email.SmtpPassword";
+    public const string SmtpUseSsl = "Email.SmtpUseSsl";
+    public const string SmtpFromAddress = "Email.FromAddress";
+    public const string SmtpFromName = "Email.FromName";
+
+    public const string DiscountPolicyAllowStacking = "BusinessRules.DiscountStacking";
+    public const string DiscountPolicyCarryOverParked = "BusinessRules.ParkedCartCarryOver";
+    public const string DiscountPolicyManagerThreshold = "BusinessRules.ManagerDiscountThreshold";
 }

@@ -7,6 +7,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Setup.Commands;
 
+public record CreateInitialAdminCommand(string Name, string Pin) : IRequest<CreateInitialAdminResponse>;
+public record CreateInitialAdminResponse(int CashierId, string Name);
+
 public class CreateInitialAdminValidator : AbstractValidator<CreateInitialAdminCommand>
 {
     public CreateInitialAdminValidator()

@@ -8,7 +8,7 @@ public record RunSyncBootstrapCommand(
     string ApiUrl,
     string? RegistrationCode,
     string? DeviceName,
-    string? TerminalId) : IRequest<BootstrapResult>;
+    string? TerminalId) : IRequest<RunSyncBootstrapResult>;
 
 public class RunSyncBootstrapValidator : AbstractValidator<RunSyncBootstrapCommand>
 {

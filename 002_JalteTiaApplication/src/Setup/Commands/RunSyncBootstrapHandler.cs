@@ -87,7 +87,7 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
         // activation.
         var alreadyActivated = string.Equals(deviceIdRaw, SettingKeys.DeviceIdIdle, StringComparison.OrdinalIgnoreCase);
 
-        _notifier.RaiseStarted(BootstrapStepNames.DeviceActivation);
+        _notifier.RaiseStarted(BootstrapStepNames.Activate);
         if (alreadyActivated)
         {
             var existingName = await _settings.GetAsync(SettingKeys.DeviceName, "");
@@ -98,8 +98,8 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
             var detail = string.IsNullOrEmpty(existingName) && string.IsNullOrEmpty(profileName)
                 ? "Ny databas \u2022 redan aktiverad i tidigare installation."
                 : $"Redan aktiverad: {existingName} \u00b7 {profileName}";
-            _notifier.RaiseSucceeded(BootstrapStepNames.DeviceActivation, detail);
-            results.Add(new BootstrapStepResult(BootstrapStepNames.DeviceActivation, BootstrapStepStatus.Succeeded, detail));
+            _notifier.RaiseSucceeded(BootstrapStepNames.Activate, detail);
+            results.Add(new BootstrapStepResult(BootstrapStepNames.Activate, BootstrapStepStatus.Succeeded, detail));
         }
         else
         {
@@ -112,8 +112,8 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
                 // A failed activation returns here before any later step starts. Only the
                 // activation row is in the results, and the second result flag is set.
                 var message = activation.Error ?? "Okänt aktiveringsfel.";
-                _notifier.RaiseFailed(BootstrapStepNames.DeviceActivation, message);
-                results.Add(new BootstrapStepResult(BootstrapStepNames.DeviceActivation, BootstrapStepStatus.Failed, message));
+                _notifier.RaiseFailed(BootstrapStepNames.Activate, message);
+                results.Add(new BootstrapStepResult(BootstrapStepNames.Activate, BootstrapStepStatus.Failed, message));
                 // Utan aktivering kan resten inte köras — låt felvyn visa "Försök igen".
                 return new RunSyncBootstrapResult(false, true, results);
             }
@@ -123,12 +123,12 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
             var activationDetail = profile is not null
                 ? $"{profile.StoreName} · {profile.Name}"
                 : "Enheten registrerades.";
-            _notifier.RaiseSucceeded(BootstrapStepNames.DeviceActivation, activationDetail);
-            results.Add(new BootstrapStepResult(BootstrapStepNames.DeviceActivation, BootstrapStepStatus.Succeeded, activationDetail));
+            _notifier.RaiseSucceeded(BootstrapStepNames.Activate, activationDetail);
+            results.Add(new BootstrapStepResult(BootstrapStepNames.Activate, BootstrapStepStatus.Succeeded, activationDetail));
         }
 
         // ── 2. Bootstrap-metadata från servern ──
-        await RunStepAsync(BootstrapStepNames.StoreConfig, async () =>
+        await RunStepAsync(BootstrapStepNames.BootstrapMetadata, async () =>
         {
             var metadata = await _syncClient.GetBootstrapMetadataAsync(request.ApiUrl, ct);
             if (metadata is null)
@@ -153,7 +153,7 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
         }, results, ct);
 
         // ── 4. Butikskonfiguration ──
-        await RunStepAsync(BootstrapStepNames.DeliveryDefaults, async () =>
+        await RunStepAsync(BootstrapStepNames.StoreConfig, async () =>
         {
             var appDataDir = _appData.GetAppDataDir();
             var bootstrapResult = await _storeConfigBootstrapper.RunAsync(appDataDir, ct);

@@ -54,10 +54,9 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
             .Where(m => m.ShiftId == command.ShiftId)
             .ToListAsync(cancellationToken);
 
-        // Type 0 counts as cash-in and Type 1 as cash-out. Any other type is left out of expected
-        // cash.
-        var totalCashIn = cashMovements.Where(m => m.Type == 0).Sum(m => m.Amount);
-        var totalCashOut = cashMovements.Where(m => m.Type == 1).Sum(m => m.Amount);
+        // In counts as cash-in and Out as cash-out. Any other type is left out of expected cash.
+        var totalCashIn = cashMovements.Where(m => m.Type == CashMovementType.In).Sum(m => m.Amount);
+        var totalCashOut = cashMovements.Where(m => m.Type == CashMovementType.Out).Sum(m => m.Amount);
 
         var shiftSales = await _dbContext.Sales
             .Where(s => s.ShiftId == command.ShiftId)
@@ -74,18 +73,18 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
             .Where(fi => saleIds.Contains(fi.SaleId!.Value))
             .ToListAsync(cancellationToken);
 
-        // Totals and type counts use only invoices with Status 1. The credit-note and unissued
-        // counts below use every fiscal invoice for the shift's sales.
-        var issuedInvoices = fiscalInvoices.Where(fi => fi.Status == 1).ToList();
+        // Totals and the invoice and refund counts use only issued invoices. The cancel, copy and
+        // training counts below use every fiscal invoice for the shift's sales.
+        var issuedInvoices = fiscalInvoices.Where(fi => fi.Status == InvoiceStatus.Issued).ToList();
 
         // Cash taken on issued sales
-        var salePaymentTotal = shiftSales.Where(s => s.Status == 1).Join(
-            payments.Where(p => p.Method == 0),
+        var salePaymentTotal = shiftSales.Where(s => s.Status == SaleStatus.Completed).Join(
+            payments.Where(p => p.PaymentType == PaymentType.Cash),
             s => s.Id, p => p.SaleId, (s, p) => p.Amount).Sum();
 
         // Cash paid out on issued refunds
-        var refundPaymentTotal = shiftSales.Where(s => s.Status == 2).Join(
-            payments.Where(p => p.Method == 0),
+        var refundPaymentTotal = shiftSales.Where(s => s.Status == SaleStatus.Refund).Join(
+            payments.Where(p => p.PaymentType == PaymentType.Cash),
             s => s.Id, p => p.SaleId, (s, p) => p.Amount).Sum();
 
         // Expected cash = opening float + cash sales − cash refunds + cash-ins − cash-outs
@@ -96,22 +95,22 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
         // against expected 500 gives −20.
         var leftover = command.CountedCash - expectedCash;
 
-        // Type 1 invoices count as sales and Type 2 as refunds. Other types are not part of either
-        // total.
-        var totalSales = issuedInvoices.Where(fi => fi.Type == 1).Sum(fi => fi.GrandTotal);
-        var totalRefunds = issuedInvoices.Where(fi => fi.Type == 2).Sum(fi => fi.GrandTotal);
-        var invoiceCount = issuedInvoices.Count(fi => fi.DocumentType == 1);
-        var quotationCount = issuedInvoices.Count(fi => fi.DocumentType == 2);
-        var eTagCount = issuedInvoices.Count(fi => fi.DocumentType == 3);
-        var creditNoteCount = fiscalInvoices.Count(fi => fi.DocumentType == 4);
-        var unissuedCount = fiscalInvoices.Count(fi => fi.Status != 1);
+        // Sale invoices count as sales and refund invoices as refunds. Other transaction types are
+        // not part of either total.
+        var totalSales = issuedInvoices.Where(fi => fi.TransactionType == TransactionType.Sale).Sum(fi => fi.TotalAmount);
+        var totalRefunds = issuedInvoices.Where(fi => fi.TransactionType == TransactionType.Refund).Sum(fi => fi.TotalAmount);
+        var invoiceCount = issuedInvoices.Count(fi => fi.TransactionType == TransactionType.Sale);
+        var refundCount = issuedInvoices.Count(fi => fi.TransactionType == TransactionType.Refund);
+        var cancelCount = fiscalInvoices.Count(fi => fi.Status == InvoiceStatus.Cancelled);
+        var copyCount = fiscalInvoices.Count(fi => fi.InvoiceType == InvoiceType.Copy);
+        var trainingCount = fiscalInvoices.Count(fi => fi.InvoiceType == InvoiceType.Training);
 
-        // Only payments on sales with Status 1 are summarised, so refund payments never appear
-        // here. Any method other than 0 is grouped under "Card". For example, cash 40 and methods
-        // 1 and 2 at 10 each give Cash 40 and Card 20.
-        var paymentsByType = payments.Where(p => shiftSales.Any(s => s.Id == p.SaleId && s.Status == 1))
-            .GroupBy(p => p.Method == 0 ? "Cash" : "Card")
-            .Select(g => new PaymentTypeSummary(g.Key, g.Sum(p => p.Amount))).ToList();
+        // Only payments on completed sales are summarised, so refund payments never appear here.
+        // Any type other than cash is grouped under "Card". For example, cash 40 and two other
+        // types at 10 each give Cash 40 and Card 20.
+        var paymentsByType = payments.Where(p => shiftSales.Any(s => s.Id == p.SaleId && s.Status == SaleStatus.Completed))
+            .GroupBy(p => p.PaymentType == PaymentType.Cash ? "Cash" : "Card")
+            .Select(g => new PaymentTypeSummary(g.Key, g.Sum(p => p.Amount), g.Count())).ToList();
 
         // Update shift
         shift.Status = ShiftStatus.Closed;
@@ -133,14 +132,14 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
             LogActions.CloseShift,
             LogCategories.Shift,
             shift.Id.ToString(),
-            before: null,
-            after: new
+            oldValue: null,
+            newValue: new
             {
                 CountedCash = command.CountedCash,
                 ExpectedFloat = expectedCash,
                 Leftover = leftover
             },
-            reason: $"Counted: {command.CountedCash}; Expected float: {expectedCash}; Leftover: {leftover}");
+            details: $"Counted: {command.CountedCash}; Expected float: {expectedCash}; Leftover: {leftover}");
 
         // The id is copied to a local so the background tasks capture only this value, not the
         // tracked entity.
@@ -151,10 +150,10 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
         _ = Task.Run(async () => { try { await _shiftSyncService.PushShiftAsync(shiftId, CancellationToken.None); } catch { } }, CancellationToken.None);
 
         // Backup on close (enabled unless the setting says otherwise). Fire-and-forget.
-        var backupOnClose = await _settings.GetAsync(SettingKeys.BackupOnShiftClose, "Y");
-        // A null setting is treated as "Y", and the match ignores case. Only an explicit non-"Y"
-        // value turns the backup off.
-        if (string.Equals(backupOnClose ?? "Y", "Y", StringComparison.OrdinalIgnoreCase))
+        var backupOnClose = await _settings.GetAsync(SettingKeys.BackupOnShiftClose, "true");
+        // A null setting is treated as "true" (the value the backup section saves), and the match
+        // ignores case. Only an explicit non-"true" value turns the backup off.
+        if (string.Equals(backupOnClose ?? "true", "true", StringComparison.OrdinalIgnoreCase))
         {
             // The backup runs after the response is returned, and any exception it throws is
             // discarded. A failed upload never fails the close.
@@ -180,11 +179,24 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
             totalSales,
             totalRefunds,
             invoiceCount,
-            quotationCount,
-            eTagCount,
-            creditNoteCount,
-            unissuedCount,
+            refundCount,
+            cancelCount,
+            copyCount,
+            trainingCount,
             paymentsByType
         );
     }
+}
+
+/// <summary>
+/// Audit names of the shift close entry.
+/// </summary>
+public static class LogActions
+{
+    public const string CloseShift = "ShiftClosed";
+}
+
+public static class LogCategories
+{
+    public const string Shift = "Shift";
 }

@@ -1,12 +1,13 @@
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Shifts.Queries;
 
 /// <summary>Returns the open shift for the given cashier, or null if none.</summary>
-public record GetCurrentShiftQuery(Guid CashierId) : IRequest<CurrentShiftDto?>;
+public record GetCurrentShiftQuery(int CashierId) : IRequest<CurrentShiftDto?>;
 
 public class GetCurrentShiftHandler : IRequestHandler<GetCurrentShiftQuery, CurrentShiftDto?>
 {

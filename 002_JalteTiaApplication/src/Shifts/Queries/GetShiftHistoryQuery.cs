@@ -14,6 +14,24 @@ public record GetShiftHistoryQuery(
 ) : IRequest<GetShiftHistoryResponse>;
 
 /// <summary>
+/// One closed shift of the history list; the cash figures are those stored when it closed.
+/// </summary>
+public record ShiftHistoryItemDto(
+    int Id,
+    int CashierId,
+    string CashierName,
+    DateTime OpenedAt,
+    DateTime? ClosedAt,
+    decimal OpeningFloat,
+    decimal? ExpectedCash,
+    decimal? CountedCash,
+    decimal? Discrepancy,
+    decimal TotalSales,
+    decimal TotalRefunds,
+    int InvoiceCount
+);
+
+/// <summary>
 /// Response containing paginated shift history.
 /// </summary>
 public record GetShiftHistoryResponse(

@@ -1,5 +1,6 @@
 using JalteTia.Application.Shifts.Commands;
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
 using MediatR;
 
@@ -26,8 +27,8 @@ public class GetShiftSummaryHandler : IRequestHandler<GetShiftSummaryQuery, Shif
 
         // Movements are ordered by creation time so the returned list reads chronologically.
         var movements = await _context.ShiftCashMovements.Where(m => m.ShiftId == query.ShiftId).OrderBy(m => m.CreatedAt).ToListAsync(cancellationToken);
-        var cashIn = movements.Where(m => m.Type == "In").Sum(m => m.Amount);
-        var cashOut = movements.Where(m => m.Type == "Out").Sum(m => m.Amount);
+        var cashIn = movements.Where(m => m.Type == CashMovementType.In).Sum(m => m.Amount);
+        var cashOut = movements.Where(m => m.Type == CashMovementType.Out).Sum(m => m.Amount);
 
         var sales = await _context.Sales
             .Where(s => s.ShiftId == query.ShiftId)
@@ -47,37 +48,36 @@ public class GetShiftSummaryHandler : IRequestHandler<GetShiftSummaryQuery, Shif
                 .Where(fi => fi.SaleId != null && saleIds.Contains(fi.SaleId.Value))
                 .ToListAsync(cancellationToken)
             : new List<JalteTia.Domain.Entities.FiscalInvoice>();
-        // Invoices with no status, or approved or pending ones, count as valid. Every sales figure
-        // below takes only payments whose sale has at least one valid invoice.
-        var validInvoices = fiscalInvoices.Where(fi => fi.EstadoComunicacao == null || fi.EstadoComunicacao == "APROVADO" || fi.EstadoComunicacao == "PENDENTE").ToList();
-        var salesCash = payments.Where(p => p.PaymentType == "Cash").Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
-        var salesCard = payments.Where(p => p.PaymentType is "TPA" or "CreditCard").Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
-        // Card payments are subtracted, not ignored: a shift with float 100, cash sales 50, card
-        // sales 30, cash in 10 and cash out 5 gives 100 + 50 - 30 + 10 - 5 = 125.
-        var expectedCash = shift.OpeningFloat + salesCash - salesCard + cashIn - cashOut;
+        // Issued invoices count as valid. Every sales figure below takes only payments whose sale
+        // has at least one valid invoice.
+        var validInvoices = fiscalInvoices.Where(fi => fi.Status == InvoiceStatus.Issued).ToList();
+        var salesCash = payments.Where(p => p.PaymentType == PaymentType.Cash).Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
+        var salesCard = payments.Where(p => p.PaymentType == PaymentType.Card).Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
+        // Card payments never reach the drawer: a shift with float 100, cash sales 50, card sales
+        // 30, cash in 10 and cash out 5 gives 100 + 50 + 10 - 5 = 155.
+        var expectedCash = shift.OpeningFloat + salesCash + cashIn - cashOut;
 
-        // Negative-total documents are left out of the invoice total, tax and count, so they never
-        // lower these figures.
-        var invoiceTotal = validInvoices.Where(fi => fi.TotalGross >= 0).Sum(fi => fi.TotalGross);
-        var invoiceTax = validInvoices.Where(fi => fi.TotalGross >= 0).Sum(fi => fi.TotalTax);
-        var invoiceCount = validInvoices.Count(fi => fi.TotalGross >= 0);
-        
-        // This is a count of approved negative-total documents, not an amount, even though the
-        // value is named as a total.
-        var creditNoteTotal = validInvoices.Count(fi => fi.EstadoComunicacao == "APROVADO" && fi.TotalGross < 0);
-        var invoicesPending = validInvoices.Count(fi => fi.EstadoComunicacao == "PENDENTE");
-        // Invalidated and rejected counts read the full invoice list, because validInvoices
-        // already excludes these statuses.
-        var documentesInvalidated = fiscalInvoices.Count(fi => fi.EstadoComunicacao == "INVALIDADO");
-        var documentsRejected = fiscalInvoices.Count(fi => fi.EstadoComunicacao == "REJEITADO");
+        // Refund documents are left out of the invoice total, tax and count, so they never lower
+        // these figures.
+        var invoiceTotal = validInvoices.Where(fi => fi.TransactionType != TransactionType.Refund).Sum(fi => fi.TotalAmount);
+        var invoiceTax = validInvoices.Where(fi => fi.TransactionType != TransactionType.Refund).Sum(fi => fi.VatAmount ?? 0);
+        var invoiceCount = validInvoices.Count(fi => fi.TransactionType != TransactionType.Refund);
+
+        // A count of issued refund documents.
+        var creditNoteTotal = validInvoices.Count(fi => fi.TransactionType == TransactionType.Refund);
+        var invoicesPending = fiscalInvoices.Count(fi => fi.Status == InvoiceStatus.Draft);
+        // Cancelled and failed counts read the full invoice list, because validInvoices already
+        // excludes these statuses.
+        var documentesInvalidated = fiscalInvoices.Count(fi => fi.Status == InvoiceStatus.Cancelled);
+        var documentsRejected = fiscalInvoices.Count(fi => fi.Status == InvoiceStatus.Error);
 
         var paymentGroups = payments
             .Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId))
             .GroupBy(p => p.PaymentType)
-            .Select(g => new PaymentTypeSummary(g.Key, g.Sum(p => p.Amount), g.Count()))
+            .Select(g => new PaymentTypeSummary(g.Key.ToString(), g.Sum(p => p.Amount), g.Count()))
             .ToList();
 
-        var movementsDto = movements.Select(m => new CashMovementDto(m.Type, m.Amount, m.Reason, m.CreatedAt)).ToList();
+        var movementsDto = movements.Select(m => new CashMovementDto(m.CreatedAt, m.Type, m.Amount, m.Reason)).ToList();
 
         return new ShiftSummaryDto(
             shift.Id,

@@ -1,4 +1,6 @@
+using JalteTia.Application.Shifts.Commands;
 using JalteTia.Domain.Enums;
+using MediatR;
 
 namespace JalteTia.Application.Shifts.Queries;
 
@@ -11,3 +13,29 @@ public record CurrentShiftDto(int ShiftId, DateTime OpenedAt, decimal OpeningFlo
 /// Has no shift id, so callers must keep track of which shift these belong to.
 /// </summary>
 public record CashMovementDto(DateTime CreatedAt, CashMovementType Type, decimal Amount, string Reason);
+
+public record GetShiftSummaryQuery(int ShiftId) : IRequest<ShiftSummaryDto?>;
+
+/// <summary>
+/// Running figures of one shift (X report); null from the query when the shift does not exist.
+/// </summary>
+public record ShiftSummaryDto(
+    int ShiftId,
+    int CashierId,
+    string CashierName,
+    DateTime OpenedAt,
+    decimal OpeningFloat,
+    decimal SalesCash,
+    decimal SalesCard,
+    decimal CashIn,
+    decimal CashOut,
+    decimal ExpectedCash,
+    decimal InvoiceTotal,
+    decimal InvoiceTax,
+    int InvoiceCount,
+    int CreditNoteCount,
+    int InvoicesPending,
+    int DocumentsInvalidated,
+    int DocumentsRejected,
+    List<PaymentTypeSummary> PaymentsByType,
+    List<CashMovementDto> Movements);

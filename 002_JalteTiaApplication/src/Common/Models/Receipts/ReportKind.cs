@@ -5,8 +5,8 @@ namespace JalteTia.Application.Common.Models.Receipts;
 /// </summary>
 public enum ReportKind
 {
-    Full,
-    Products,
-    Categories,
-    Daily,
+    Overview,
+    Product,
+    Category,
+    DailySummary,
 }

@@ -9,4 +9,5 @@ public record ThermalReceiptData(
     decimal? ChangeAmount,
     string? DiscountSummary,
     string PaymentSummary,
-    int PaperWidthMm = 80);
+    int PaperWidthMm = 80,
+    int? QrCodePrintedModulePixels = null);

@@ -6,6 +6,10 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Catalog.Commands;
 
+public record CreateAmenityCommand(string Name, string? Icon, int SortOrder, int CashierId) : IRequest<CreateAmenityResponse>;
+
+public record CreateAmenityResponse(int Id);
+
 /// <summary>
 /// Rejects an existing name, inserts the amenity as active, audits the creation and returns the new
 /// id; input limits are set by CreateAmenityValidator.

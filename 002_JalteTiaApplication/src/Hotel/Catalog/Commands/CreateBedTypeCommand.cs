@@ -6,6 +6,10 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Catalog.Commands;
 
+public record CreateBedTypeCommand(string Name, int SleepCapacity, int CashierId) : IRequest<CreateBedTypeResponse>;
+
+public record CreateBedTypeResponse(int Id);
+
 public sealed class CreateBedTypeHandler : IRequestHandler<CreateBedTypeCommand, CreateBedTypeResponse>
 {
     private readonly IJalteTiaDbContext _db;

@@ -1,11 +1,14 @@
 using JalteTia.Application.Common.Interfaces;
-using JalteTia.Application.Common.ValueObjects;
 using JalteTia.Domain.Entities;
 using FluentValidation;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Catalog.Commands;
+
+public record CreateRoomTypeCommand(string Name, string? Description, int SortOrder, int CashierId) : IRequest<CreateRoomTypeResponse>;
+
+public record CreateRoomTypeResponse(int Id);
 
 /// <summary>
 /// Creates an active room type and returns its new id; the name check, insert and audit entry run

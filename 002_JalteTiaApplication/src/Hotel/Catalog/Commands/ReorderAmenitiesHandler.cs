@@ -1,5 +1,4 @@
 using JalteTia.Application.Common.Interfaces;
-using JalteTia.Application.Common.ValueObjects;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 

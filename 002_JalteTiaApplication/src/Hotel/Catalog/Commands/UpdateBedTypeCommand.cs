@@ -5,6 +5,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace JalteTia.Application.Hotel.Catalog.Commands;
 
+public record UpdateBedTypeCommand(int Id, string Name, int SleepCapacity, int CashierId) : IRequest<Unit>;
+
 public sealed class UpdateBedTypeHandler(IJalteTiaDbContext db, IAuditLogger audit)
     : IRequestHandler<UpdateBedTypeCommand, Unit>
 {

@@ -13,3 +13,10 @@ public record PostRoomServiceToFolioCommand(
     int? SourceOrderId,
     int CashierId,
     int ShiftId) : IRequest<PostRoomServiceToFolioResponse>;
+
+public record PostRoomServiceToFolioResponse(int StayId, int LineCount);
+
+public record RoomServiceLine(int? ProductId, string Description, decimal UnitPrice, decimal Quantity, string TaxLabel)
+{
+    public decimal Amount => UnitPrice * Quantity;
+}

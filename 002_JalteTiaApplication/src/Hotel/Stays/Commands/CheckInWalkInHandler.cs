@@ -127,7 +127,7 @@ public sealed class CheckInWalkInHandler
         await _db.SaveChangesAsync(ct);
 
         // 3) Open a folio for the stay.
-        var folio = new Folio
+        var folio = new Domain.Entities.Folio
         {
             RequestId = Guid.NewGuid(),
             StayId = stay.Id,
@@ -170,8 +170,8 @@ public sealed class CheckInWalkInHandler
             AuditActions.StayCheckedInWalkIn,
             nameof(Stay),
             stay.Id.ToString(),
-            before: null,
-            after: new
+            oldValue: null,
+            newValue: new
             {
                 stayId = stay.Id,
                 roomId = stay.RoomId,

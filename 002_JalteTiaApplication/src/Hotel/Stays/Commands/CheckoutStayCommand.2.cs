@@ -12,6 +12,4 @@ namespace JalteTia.Application.Hotel.Stays.Commands
     /// so money stays exact.
     /// </summary>
     public record CheckoutStayCommand(int StayId, decimal Amount, string PaymentMethodData, int ResponsiblePersonId) : IRequest<CheckoutStayResponse>;
-
-    public record CheckoutStayResponse(int FiscalInvoiceId, string InvoiceNumber, string InvoiceCounter, decimal TotalAmount, string VerificationUrl, string VerificationQRCode, string Journal);
 }

@@ -13,3 +13,5 @@ public record CheckoutStayCommand(
     string CashierName,
     int ShiftId
 ) : IRequest<CheckoutStayResponse>;
+
+public record CheckoutStayResponse(int FiscalInvoiceId, string InvoiceNumber, string InvoiceCounter, decimal TotalAmount, string VerificationUrl, string VerificationQRCode, string Journal);

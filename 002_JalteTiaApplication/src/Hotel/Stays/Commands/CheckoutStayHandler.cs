@@ -82,15 +82,15 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
         }
         // The payment amount, the sale totals and the payment summary all use this sum. They
         // therefore always match the lines sent in the request.
-        var sdcTotal = sdcLineItems.Sum(i => i.LineTotal);
+        var sdcTotal = sdcLineItems.Sum(i => i.TotalAmount);
 
         var request = new SdcInvoiceRequest(
-            InvoiceDate: DateTime.Now,
-            CashierName: c.CashierName,
-            BuyerId: null, BuyerName: null,
-            TransactionTypeCode: "1",
-            PaymentMethodCode: "0",
-            Payments: new List<SdcPaymentItem> { new(sdcTotal, c.PaymentType.ToString()) },
+            DateAndTimeOfIssue: DateTime.Now,
+            Cashier: c.CashierName,
+            BuyerId: null, BuyerCostCenterId: null,
+            InvoiceType: "Normal",
+            TransactionType: "Sale",
+            Payment: new List<SdcPaymentItem> { new(sdcTotal, c.PaymentType.ToString()) },
             Items: sdcLineItems);
 
         // The receipt is issued before anything is saved locally. A failure here throws and leaves
@@ -156,7 +156,7 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
         };
 
         // The stay, folio and room share this single timestamp, and the housekeeping push reuses
-        // it as ChangedAt.
+        // it as OccurredAtUtc.
         var now = DateTime.UtcNow;
 
         stay.Status = StayStatus.CheckedOut;
@@ -193,9 +193,9 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
                 Guid.NewGuid(),
                 RoomId: stay.RoomId,
                 Status: HousekeepingStatus.Dirty,
-                ChangedByCashierId: c.CashierId,
+                CashierId: c.CashierId,
                 Reason: "stay-checkout",
-                ChangedAt: now));
+                OccurredAtUtc: now));
         }
         // The sync calls run only after the save, so they are given Ids that have already been
         // stored. They are not awaited and are skipped when the services are absent.

@@ -1,5 +1,5 @@
 using JalteTia.Application.Common.Interfaces;
-using JalteTia.Domain.Entities.Hotel;
+using JalteTia.Domain.Enums;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace JalteTia.Application.Hotel.Stays.Queries;
 
 /// <summary>
-/// Returns rooms with no held reservation line.
+/// Returns active rooms that no stay holds (every stay not yet checked out holds its room).
 /// </summary>
 public sealed class GetAvailableRoomsHandler
     : IRequestHandler<GetAvailableRoomsQuery, IReadOnlyList<AvailableRoom>>
@@ -22,23 +22,20 @@ public sealed class GetAvailableRoomsHandler
     public async Task<IReadOnlyList<AvailableRoom>> Handle(
         GetAvailableRoomsQuery q, CancellationToken ct)
     {
-        // Only lines with a room count as holding it; a cancelled or soft-deleted line frees its
-        // room. There is no date filter here, so any such line holds its room. Duplicate room ids
-        // are harmless, since they only feed the exclusion below.
-        var bookedRoomIds = await _db.ReservationLines
+        // A checked-out stay frees its room. There is no date filter here, so any other stay holds
+        // its room. Duplicate room ids are harmless, since they only feed the exclusion below.
+        var bookedRoomIds = await _db.Stays
             .AsNoTracking()
-            .Where(l => !l.IsDelete &&
-                        l.Status != HotelReservationLineStatus.Cancelled &&
-                        l.RoomId.HasValue)
-            .Select(l => l.RoomId!.Value)
+            .Where(s => s.Status != StayStatus.CheckedOut)
+            .Select(s => s.RoomId)
             .ToArrayAsync(ct);
 
-        // An empty booked set returns every room.
+        // An empty booked set returns every active room.
         var filtered = await _db.Rooms
             .AsNoTracking()
-            .Where(r => !bookedRoomIds.Contains(r.Id))
+            .Where(r => r.IsActive && !bookedRoomIds.Contains(r.Id))
             .Select(r => new AvailableRoom(
-                r.Id, r.RoomNumber, r.RoomTypeId, r.FloorId, r.BuildingId, r.ROWID))
+                r.Id, r.Number, r.Name, r.RoomTypeId, r.RoomType.Name, r.Capacity, r.DefaultNightlyRate))
             .ToListAsync(ct);
 
         return filtered;

@@ -25,12 +25,13 @@ public sealed class GetOpenStaysHandler(IJalteTiaDbContext db)
         // Mapping runs in memory after the query, so the Includes above must stay. The folio total
         // sums every line whatever its kind.
         return stays.Select(s => new OpenStayListItem(
-            s.Id,
+            s.Id, s.Folio.Id,
             s.RoomId, s.Room.Number, s.Room.Name,
             s.CustomerId, s.Customer.Name,
             s.ArrivalUtc, s.ExpectedDepartureUtc,
             s.AdultCount, s.ChildCount,
-            s.NightlyRate, s.RateOverride,
-            s.Folio.Items.Sum(i => i.LineTotal))).ToList();
+            s.RateOverride ?? s.NightlyRate,
+            s.Folio.Items.Sum(i => i.LineTotal),
+            s.Folio.Items.Count(i => i.Kind == FolioItemKind.RoomCharge))).ToList();
     }
 }

@@ -17,10 +17,10 @@ public sealed class GetStayDetailHandler(IJalteTiaDbContext db)
             ?? throw new KeyNotFoundException($"Stay {q.StayId} not found.");
 
         var lines = stay.Folio.Items
-            .OrderBy(i => i.CreatedAtUtc).ThenBy(i => i.Id)
+            .OrderBy(i => i.PostedAtUtc).ThenBy(i => i.Id)
             .Select(i => new FolioLine(
-                i.Id, i.Kind, i.Description, i.Quantity, i.UnitPrice, i.LineTotal,
-                i.ProductId, i.SourceHotelId, i.SourcePosTicketId, i.CreatedAtUtc))
+                i.Id, i.Kind, i.Description, i.UnitPrice, i.Quantity, i.LineTotal,
+                i.PostedAtUtc, i.IsActive))
             .ToList();
 
         return new StayDetail(

@@ -25,3 +25,5 @@ public record OpenStayListItem(
     decimal NightlyRate,
     decimal FolioTotal,
     int    NightsPosted);
+
+public record GetOpenStaysQuery() : IRequest<IReadOnlyList<OpenStayListItem>>;

@@ -30,3 +30,5 @@ public record StayDetail(
     StayStatus Status,
     IReadOnlyList<FolioLine> FolioLines,
     decimal FolioTotal);
+
+public record GetStayDetailQuery(int StayId) : IRequest<StayDetail>;

@@ -1,0 +1,27 @@
+namespace JalteTia.Application.Common.Interfaces;
+
+/// <summary>
+/// Setting keys read and written through the Settings table by name; the same strings the settings
+/// sections save.
+/// </summary>
+public static class SettingKeys
+{
+    public const string PropertyKind = "Store.PropertyKind";
+    public const string PropertyName = "Branding.CompanyName";
+
+    public const string StockTrackingEnabled = "Inventory.ManagementEnabled";
+    public const string AutoDeductStockOnSale = "Inventory.AutoDeductStockOnSale";
+
+    public const string DeviceId = "Sync.DeviceId";
+    public const string DeviceIdIdle = "Sync.DeviceIdIdle";
+    public const string DeviceName = "Sync.DeviceName";
+    public const string AssignedStoreProfileName = "Sync.StoreName";
+
+    public const string SdcHost = "Sdc.Host";
+    public const string SdcPort = "Sdc.Port";
+    public const string HotelModeEnabled = "Hotel.ModeEnabled";
+    public const string RestaurantModeEnabled = "Restaurant.ModeEnabled";
+    public const string InventoryEnabled = "Inventory.ManagementEnabled";
+    public const string BackupPath = "System.BackupPath";
+    public const string BackupOnShiftClose = "Sync.AutoBackupOnShiftClose";
+}

@@ -1,0 +1,38 @@
+using JalteTia.Domain.Enums;
+using MediatR;
+
+namespace JalteTia.Application.Promotions.Commands;
+
+/// <summary>
+/// One condition of a promotion as the editor sends it; the set replaces the stored conditions.
+/// </summary>
+public record PromotionConditionInput(
+    PromotionConditionType ConditionType,
+    int? TargetId,
+    int? MinQuantity,
+    int? FreeQuantity,
+    decimal? MinCartTotal);
+
+/// <summary>
+/// New promotion; DiscountType is the editor's text ("free" allows a zero value).
+/// </summary>
+public record CreatePromotionCommand(
+    string Name,
+    PromotionType Type,
+    string DiscountType,
+    decimal Value,
+    DateTime ValidFrom,
+    DateTime ValidTo,
+    List<PromotionConditionInput> Conditions) : IRequest<int>;
+
+public record UpdatePromotionCommand(
+    int Id,
+    string Name,
+    PromotionType Type,
+    DiscountType DiscountType,
+    decimal Value,
+    DateTime ValidFrom,
+    DateTime ValidTo,
+    List<PromotionConditionInput> Conditions) : IRequest<bool>;
+
+public record DeactivatePromotionCommand(int Id) : IRequest<bool>;

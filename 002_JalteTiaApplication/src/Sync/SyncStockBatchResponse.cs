@@ -1,0 +1,6 @@
+namespace JalteTia.Application.Sync;
+
+public record SyncStockBatchResponse(
+    int Accepted,
+    int Duplicates,
+    int Rejected);

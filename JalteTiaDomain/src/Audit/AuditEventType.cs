@@ -1,0 +1,7 @@
+namespace JalteTia.Domain.Audit;
+
+public enum AuditEventType
+{
+    CashierCreated,
+    FiscalBatchClosed,
+}
