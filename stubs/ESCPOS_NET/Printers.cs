@@ -55,8 +55,8 @@ public sealed class NetworkPrinter : BasePrinter
             if (_stream is null)
             {
                 _client = new TcpClient();
-                if (!_client.ConnectAsync(_host, _port).Wait(TimeSpan.FromSeconds(5)))
-                    throw new TimeoutException($"Printer {_host}:{_port} did not answer.");
+                using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+                _client.ConnectAsync(_host, _port, timeout.Token).AsTask().GetAwaiter().GetResult();
                 _stream = _client.GetStream();
             }
             return _stream;

@@ -1,4 +1,6 @@
 using System.Text.Json;
+using ESCPOS_NET;
+using ESCPOS_NET.Emitters;
 using JalteTia.Application.Common.Interfaces;
 using Microsoft.Extensions.Logging;
 
@@ -8,8 +10,10 @@ namespace JalteTia.Infrastructure.Printing;
 /// Kitchen print routing (09.6). Items are grouped by their product's kitchen station; each station is
 /// routed to a printer via the "Kitchen.StationPrinterMap" JSON ({"station":"address"}).
 ///
-/// No printer transport is wired: every ticket is logged — at information level for a station that has
-/// an entry in the map, as a warning for a station that has none.
+/// Every ticket is logged — at information level for a station that has an entry in the map, as a
+/// warning for a station that has none. A mapped ticket then goes to the station's ESC/POS printer
+/// ("Network|IP:port", the port defaulting to 9100, or "USB|COMx"); a "Windows" entry is only logged.
+/// A send that fails throws, so the caller leaves the items marked unprinted.
 /// </summary>
 public class KitchenPrinterService : IKitchenPrinter
 {
@@ -51,12 +55,29 @@ public class KitchenPrinterService : IKitchenPrinter
             if (address is not null)
             {
                 _logger.LogInformation("Kitchen print to {Station} ({Address}): Order {OrderId}\n{Ticket}", station, address, orderId, ticket);
+                var type = mapped!.Contains('|') ? mapped[..mapped.IndexOf('|')] : "Network";
+                if (type != "Windows")
+                    await Task.Run(() => SendToPrinter(type, address, station, ticket));
             }
             else
             {
                 _logger.LogWarning("No printer mapped for station {Station}. Order {OrderId} ticket:\n{Ticket}", station, orderId, ticket);
             }
         }
+    }
+
+    private static void SendToPrinter(string type, string address, string station, string ticket)
+    {
+        var emitter = new EPSON();
+        using BasePrinter printer = type == "USB"
+            ? new SerialPrinter(address, 115200)
+            : new NetworkPrinter(new NetworkPrinterSettings
+            {
+                PrinterName = station,
+                ConnectionString = address.Contains(':') ? address : $"{address}:9100",
+            });
+        foreach (var command in new[] { emitter.Initialize(), emitter.PrintLine(ticket), emitter.FeedLines(3), emitter.FullCut() })
+            printer.Write(command);
     }
 
     private static string BuildTicket(string tableName, string station, List<KitchenPrintItem> items)

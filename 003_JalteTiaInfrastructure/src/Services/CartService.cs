@@ -60,7 +60,8 @@ public class CartService : ICartService
             Barcode = product.Barcode,
             TaxLabel = product.TaxLabel,
             UnitPrice = product.UnitPrice,
-            Quantity = quantity
+            Quantity = quantity,
+            StockTracked = product.StockTracked
         });
         RaiseCartChanged();
     }
@@ -212,6 +213,7 @@ public class CartService : ICartService
                 DiscountType = item.DiscountType,
                 DiscountValue = item.DiscountValue,
                 LineTotal = item.LineTotal,
+                StockTracked = item.StockTracked,
                 SortOrder = i
             });
         }
@@ -276,7 +278,8 @@ public class CartService : ICartService
                 UnitPrice = item.UnitPrice,
                 Quantity = item.Quantity,
                 DiscountType = item.DiscountType,
-                DiscountValue = item.DiscountValue
+                DiscountValue = item.DiscountValue,
+                StockTracked = item.StockTracked
             });
         }
 

@@ -40,7 +40,7 @@ public class StaySyncService : IStaySyncService
                 return;
             }
 
-            var tenantIdStr = await settings.GetAsync("Sync.StoreName", null);
+            var tenantIdStr = await settings.GetAsync("Sync.StoreId", null);
             // A missing or non-numeric value gives tenant 0; the push still goes ahead with that
             // id.
             var tenantId = int.TryParse(tenantIdStr, out var tid) ? tid : 0;

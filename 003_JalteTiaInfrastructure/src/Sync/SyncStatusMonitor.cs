@@ -238,6 +238,7 @@ public class SyncStatusMonitor : ISyncStatusMonitor
         // the poll is cancelled.
         await mediator.Send(new SaveSettingCommand("Sync.DeviceName", p.Name));
         await mediator.Send(new SaveSettingCommand("Sync.StoreName", p.StoreName));
+        await mediator.Send(new SaveSettingCommand("Sync.StoreId", p.StoreId.ToString()));
         await mediator.Send(new SaveSettingCommand("Sync.DeviceId",  p.Id.ToString()));
         // A null tier leaves any previously saved tier in place instead of clearing it.
         if (p.LicenseTier != null)

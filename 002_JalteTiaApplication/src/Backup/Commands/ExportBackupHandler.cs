@@ -31,7 +31,7 @@ public class ExportBackupHandler : IRequestHandler<ExportBackupCommand, ExportBa
             // when encryption throws.
             var tempPath = Path.Combine(Path.GetTempPath(), $".ft-backup-{Guid.NewGuid():N}.tmp");
             // Local time to the second; two exports in the same second target the same name.
-            var finalFileName = $"ft-backup-{DateTime.Now:yyyyMMdd-HHmmss}.fpb";
+            var finalFileName = $"ft-backup-{DateTime.Now:yyyyMMdd-HHmmss}.fiscobackup";
             var finalPath = Path.Combine(command.OutputDirectory, finalFileName);
 
             // Pools are released before the copy so open connections do not hold the file during

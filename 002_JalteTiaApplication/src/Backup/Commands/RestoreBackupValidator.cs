@@ -8,6 +8,6 @@ public class RestoreBackupValidator : AbstractValidator<RestoreBackupCommand>
     {
         RuleFor(x => x.BackupFilePath).NotEmpty();
         // The exact phrase, case included, must be typed to allow overwriting the database.
-        RuleFor(x => x.ConfirmationPhrase).Equal("CONFIRMO RESTAURAR").WithMessage("Frase de confirmación incorrecta");
+        RuleFor(x => x.ConfirmationPhrase).Equal("RESTORE").WithMessage("Frase de confirmación incorrecta");
     }
 }

@@ -5,5 +5,5 @@ namespace JalteTia.Application.Common.Helpers;
 /// </summary>
 public static class PrintingSettingsKeys
 {
-    public const string WindowsDriverPrinter = "Printer.WindowsDriverPrinter";
+    public const string WindowsDriverPrinter = "Printer.Address";
 }

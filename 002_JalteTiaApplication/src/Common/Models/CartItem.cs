@@ -18,6 +18,7 @@ public class CartItem
     public decimal Quantity { get; set; }
     public DiscountType? DiscountType { get; set; }
     public decimal? DiscountValue { get; set; }
+    public bool StockTracked { get; set; }
 
     public decimal LineTotal
     {

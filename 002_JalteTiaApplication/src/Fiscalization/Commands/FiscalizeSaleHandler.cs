@@ -82,21 +82,22 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                 DiscountType = item.DiscountType,
                 DiscountValue = item.DiscountValue,
                 LineTotal = item.LineTotal,
+                StockTracked = item.StockTracked,
                 SortOrder = i
             });
         }
 
-        // Amount of the cart total not covered by cash payments.
-        var cashPaid = command.Payments
-            .Where(p => p.PaymentType == PaymentType.Cash)
+        // Amount of the cart total not covered by non-cash payments.
+        var nonCashPaid = command.Payments
+            .Where(p => p.PaymentType != PaymentType.Cash)
             .Sum(p => p.Amount);
-        var cashChangeDue = Math.Max(0m, cart.Total - cashPaid);
+        var cashChangeDue = Math.Max(0m, cart.Total - nonCashPaid);
 
         // Track how much has already been allocated to cash payment lines.
         decimal cashChangeLeftToDraw = 0m;
         // Remaining amount available to non-cash payment lines, so no payment
         // record is larger than the invoice.
-        decimal remainingForNonCash = Math.Min(cashPaid, cart.Total);
+        decimal remainingForNonCash = Math.Min(nonCashPaid, cart.Total);
         foreach (var payment in command.Payments)
         {
             decimal amountApplied;

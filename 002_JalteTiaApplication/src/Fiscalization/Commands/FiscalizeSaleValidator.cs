@@ -1,5 +1,6 @@
 using JalteTia.Application.Common.Interfaces;
 using FluentValidation;
+using JalteTia.Domain.Enums;
 
 namespace JalteTia.Application.Fiscalization.Commands;
 
@@ -29,8 +30,10 @@ public class FiscalizeSaleValidator : AbstractValidator<FiscalizeSaleCommand>
             );
 
         // ── Guard: the paid total cannot exceed the registered cart amount ────
+        // unless cash is among the payments: the overpayment is then change (see the handler).
         RuleFor(x => x.Payments)
-            .Must(payments => payments.Sum(p => p.Amount) <= cartService.CurrentCart.Total)
+            .Must(payments => payments.Sum(p => p.Amount) <= cartService.CurrentCart.Total
+                              || payments.Any(p => p.PaymentType == PaymentType.Cash))
             .WithMessage("Allocated payment amount cannot exceed the registered amount.");
 
         // ── Guard: valid cashier identity ─────────────────────────────────────

@@ -11,7 +11,18 @@ public record PromotionConditionInput(
     int? TargetId,
     int? MinQuantity,
     int? FreeQuantity,
-    decimal? MinCartTotal);
+    decimal? MinCartTotal)
+{
+    /// <summary>
+    /// What the promotion engine matches the condition against: the cart total when a minimum
+    /// total is given, otherwise the category or product the condition type names.
+    /// </summary>
+    public PromotionTargetType TargetType => MinCartTotal.HasValue
+        ? PromotionTargetType.CartTotal
+        : ConditionType is PromotionConditionType.CategoryIds or PromotionConditionType.ExcludedCategoryIds
+            ? PromotionTargetType.Category
+            : PromotionTargetType.Product;
+}
 
 /// <summary>
 /// New promotion; DiscountType is the editor's text ("free" allows a zero value).

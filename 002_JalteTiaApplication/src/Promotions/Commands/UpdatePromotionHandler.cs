@@ -40,6 +40,7 @@ public class UpdatePromotionHandler : IRequestHandler<UpdatePromotionCommand, bo
             promo.Conditions.Add(new PromotionCondition
             {
                 ConditionType = cond.ConditionType,
+                TargetType = cond.TargetType,
                 TargetId = cond.TargetId,
                 MinQuantity = cond.MinQuantity,
                 FreeQuantity = cond.FreeQuantity,

@@ -75,7 +75,9 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
                         c.ConditionType,
                         c.TargetId,
                         GetTargetName(c, categoryNames, productNames),
-                        c.MinQuantity))
+                        c.MinQuantity,
+                        c.FreeQuantity,
+                        c.MinCartTotal))
                 .ToList()
         )).ToList();
 

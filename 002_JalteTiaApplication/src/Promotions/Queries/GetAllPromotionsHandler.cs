@@ -78,7 +78,10 @@ public class GetAllPromotionsHandler : IRequestHandler<GetAllPromotionsQuery, Li
                     c.Id,
                     c.ConditionType,
                     c.TargetId,
-                    ResolveTargetName(c, categoryMap, productMap)
+                    ResolveTargetName(c, categoryMap, productMap),
+                    c.MinQuantity,
+                    c.FreeQuantity,
+                    c.MinCartTotal
                     )).ToList()
             ))
             .ToList();

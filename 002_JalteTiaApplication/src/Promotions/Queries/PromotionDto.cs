@@ -23,13 +23,16 @@ public record PromotionDto(
 );
 
 /// <summary>
-/// One condition with the name of the product or category it targets (null when unknown).
+/// One condition with the name of the product or category it targets (null when unknown); the
+/// quantities and cart minimum let the editor show a stored promotion again.
 /// </summary>
 public record PromotionConditionDto(
     int Id,
     PromotionConditionType ConditionType,
     int? TargetId,
     string? TargetName,
-    int? MinQuantity = null);
+    int? MinQuantity = null,
+    int? FreeQuantity = null,
+    decimal? MinCartTotal = null);
 
 public record GetAllPromotionsQuery(bool IncludeInactive = false) : IRequest<List<PromotionDto>>;

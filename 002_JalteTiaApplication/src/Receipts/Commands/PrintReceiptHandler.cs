@@ -176,9 +176,9 @@ public class PrintReceiptHandler : IRequestHandler<PrintReceiptCommand, PrintRec
     private async Task<ThermalReceiptData> CreateThermalReceiptDataAsync(FiscalInvoice invoice, Sale? sale)
     {
         // The fallback covers both a missing setting and a null result from the settings service.
-        var paperSizeStr = await _settingsService.GetAsync("Printer.PaperSize", "80mm") ?? "80mm";
-        // Any setting other than exactly "58mm" falls back to the 80 mm width.
-        var paperWidth = paperSizeStr == "58mm" ? 58 : 80;
+        var paperSizeStr = await _settingsService.GetAsync("Printer.PaperWidth", "80") ?? "80";
+        // Any setting other than exactly "58" falls back to the 80 mm width.
+        var paperWidth = paperSizeStr == "58" ? 58 : 80;
 
         // Thermal data carries only the journal, QR, payment summary and width; change and
         // discount summary are left empty here.

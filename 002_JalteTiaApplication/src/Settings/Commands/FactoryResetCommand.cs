@@ -38,10 +38,10 @@ public class FactoryResetValidator : AbstractValidator<FactoryResetCommand>
 {
     public FactoryResetValidator()
     {
-        // Case-sensitive exact match, so "cancella" or "CANCELLA " with a trailing space is
-        // rejected.
+        // Case-sensitive exact match of the word the view asks for, so "reset" or "RESET " with a
+        // trailing space is rejected.
         RuleFor(x => x.ConfirmationPhrase)
-            .Equal("CANCELLA")
-            .WithMessage("La frase di conferma non corrisponde ('CANCELLA').");
+            .Equal("RESET")
+            .WithMessage("La frase di conferma non corrisponde ('RESET').");
     }
 }

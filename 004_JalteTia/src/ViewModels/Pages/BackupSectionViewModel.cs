@@ -18,6 +18,8 @@ public partial class BackupSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "Backup";
+
     [ObservableProperty]
     private string _backupPath = string.Empty;
 

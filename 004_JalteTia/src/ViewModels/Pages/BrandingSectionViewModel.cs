@@ -17,6 +17,8 @@ public partial class BrandingSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "Branding";
+
     [ObservableProperty] private string _companyName = string.Empty;
     [ObservableProperty] private string _companyAddress = string.Empty;
     [ObservableProperty] private string _companyTin = string.Empty;

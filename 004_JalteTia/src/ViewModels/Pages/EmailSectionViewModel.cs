@@ -13,6 +13,8 @@ public partial class EmailSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "Email (SMTP)";
+
     [ObservableProperty] private string _smtpHost = string.Empty;
     [ObservableProperty] private string _smtpPort = "587";
     [ObservableProperty] private string _smtpUsername = string.Empty;

@@ -16,6 +16,8 @@ namespace JalteTia.ViewModels.Pages;
 public partial class HardwareSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
+
+    public string DisplayName => "Hardware";
     private bool _isLoading;
 
     [ObservableProperty] private string _cashDrawerMode = "Disabled";

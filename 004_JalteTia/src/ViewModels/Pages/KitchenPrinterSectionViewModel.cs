@@ -14,6 +14,8 @@ public partial class KitchenPrinterSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "Kitchen Printers";
+
     /// <summary>The Kitchen station printer (Station = "Kitchen").</summary>
     public PrinterConnectionViewModel Kitchen { get; } = new();
 

@@ -14,6 +14,8 @@ public partial class LicenseSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "License";
+
     [ObservableProperty] private string _tierText = "Lite";
     [ObservableProperty] private string _licensedTo = "Unlicensed";
     [ObservableProperty] private string _expiresAtText = "—";

@@ -15,6 +15,8 @@ public partial class PrinterSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "Printer";
+
     public PrinterConnectionViewModel Connection { get; } = new();
 
     /// <summary>

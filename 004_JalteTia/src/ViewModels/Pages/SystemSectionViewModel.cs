@@ -13,6 +13,8 @@ public partial class SystemSectionViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
 
+    public string DisplayName => "System";
+
     [ObservableProperty] private bool _trainingMode;
     [ObservableProperty] private bool _inventoryEnabled;
     [ObservableProperty] private bool _restaurantModeEnabled;

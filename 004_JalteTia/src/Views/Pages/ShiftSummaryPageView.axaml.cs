@@ -3,13 +3,17 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 
+using JalteTia.Application.Shifts.Commands;
+using JalteTia.Application.Shifts.Queries;
 using JalteTia.ViewModels.Pages;
 
 namespace JalteTia.Views.Pages;
@@ -25,6 +29,8 @@ public partial class ShiftSummaryPageView : UserControl
     /// </summary>
     private static readonly IBrush OverlayBrush = new ImmutableSolidColorBrush(0x80000000u);
     private static readonly IBrush WhiteBrush = new ImmutableSolidColorBrush(Colors.White);
+
+    public ShiftSummaryPageView() => PopulateContent(null!, this);
 
     /// <summary>
     /// Builds the whole page in code. Children added later draw above earlier ones when their
@@ -51,6 +57,8 @@ public partial class ShiftSummaryPageView : UserControl
         // both are open at once it draws above the PIN dialog.
         root.Children.Add(BuildCashMovementDialog());
         root.Children.Add(BuildCloseShiftView());
+        // Added last so it covers the empty summary while no shift is open.
+        root.Children.Add(BuildOpenShiftView());
 
         // Gives the view a name scope of its own and marks it complete right away; no names are
         // registered in it here.
@@ -375,6 +383,98 @@ public partial class ShiftSummaryPageView : UserControl
         BindValue(scroll, Visual.IsVisibleProperty, "IsCloseShiftMode");
         return scroll;
     }
+
+    /// <summary>
+    /// Shown while the cashier has no open shift: the opening float and Open Shift, and the
+    /// result of the last close.
+    /// </summary>
+    private static Control BuildOpenShiftView()
+    {
+        var panel = new StackPanel { MaxWidth = 700, Spacing = 24, Margin = new Thickness(40) };
+
+        var title = new TextBlock { Text = "Open Shift", FontSize = 24, FontWeight = FontWeight.Bold };
+        BindResource(title, TextBlock.FontFamilyProperty, "FontDisplay");
+        panel.Children.Add(title);
+
+        var status = new TextBlock { FontSize = 15, FontWeight = FontWeight.Bold, TextWrapping = TextWrapping.Wrap };
+        BindValue(status, TextBlock.TextProperty, "StatusMessage");
+        BindValue(status, Visual.IsVisibleProperty, "StatusMessage", converter: StringConverters.IsNotNullOrEmpty);
+        panel.Children.Add(status);
+
+        var form = new StackPanel { Spacing = 16 };
+        form.Children.Add(SectionTitle("No shift is open"));
+        var floatField = new StackPanel { Spacing = 6 };
+        floatField.Children.Add(FieldLabel("Opening Float"));
+        var openingFloat = new TextBox
+        {
+            Watermark = "0.00",
+            FontSize = 20,
+            FontWeight = FontWeight.Bold,
+            Height = 52,
+            Padding = new Thickness(12, 0),
+            CornerRadius = new CornerRadius(10),
+            Width = 200,
+            HorizontalAlignment = HorizontalAlignment.Left,
+            VerticalContentAlignment = VerticalAlignment.Center
+        };
+        BindValue(openingFloat, TextBox.TextProperty, "OpeningFloatText");
+        BindResource(openingFloat, TemplatedControl.FontFamilyProperty, "FontDisplay");
+        floatField.Children.Add(openingFloat);
+        form.Children.Add(floatField);
+        form.Children.Add(ErrorText("OpenShiftError"));
+        form.Children.Add(StyledButton("primary", "Open Shift", "OpenShiftCommand", 160, 48));
+        panel.Children.Add(Card(form, 16));
+
+        var scroll = new ScrollViewer { Content = panel };
+        BindResource(scroll, TemplatedControl.BackgroundProperty, "BgRootBrush");
+        BindValue(scroll, Visual.IsVisibleProperty, "!HasOpenShift");
+        return scroll;
+    }
+
+    /// <summary>A "Cash (2)" label and its amount per payment type.</summary>
+    private static IDataTemplate CreatePaymentTypeItemTemplate() =>
+        new FuncDataTemplate<PaymentTypeSummary>((_, _) =>
+        {
+            var row = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), Margin = new Thickness(0, 4) };
+            var name = new TextBlock { FontSize = 14 };
+            name.Bind(TextBlock.TextProperty, new MultiBinding
+            {
+                StringFormat = "{0} ({1})",
+                Bindings = { new Binding("PaymentType"), new Binding("Count") }
+            });
+            BindResource(name, TextBlock.ForegroundProperty, "TextSecondaryBrush");
+            row.Children.Add(name);
+            var amount = new TextBlock { FontSize = 14, FontWeight = FontWeight.Bold };
+            Grid.SetColumn(amount, 1);
+            BindValue(amount, TextBlock.TextProperty, "Amount", "{0:N2}");
+            row.Children.Add(amount);
+            return row;
+        });
+
+    /// <summary>Time, In/Out, reason and amount of one cash movement.</summary>
+    private static IDataTemplate CreateCashMovementItemTemplate() =>
+        new FuncDataTemplate<CashMovementDto>((_, _) =>
+        {
+            var row = new Grid { ColumnDefinitions = new ColumnDefinitions("60,50,*,Auto"), Margin = new Thickness(0, 4) };
+            var time = new TextBlock { FontSize = 14 };
+            BindValue(time, TextBlock.TextProperty, "CreatedAt", "{0:HH:mm}");
+            BindResource(time, TextBlock.ForegroundProperty, "TextTertiaryBrush");
+            row.Children.Add(time);
+            var type = new TextBlock { FontSize = 14, FontWeight = FontWeight.Bold };
+            Grid.SetColumn(type, 1);
+            BindValue(type, TextBlock.TextProperty, "Type");
+            row.Children.Add(type);
+            var reason = new TextBlock { FontSize = 14, TextTrimming = TextTrimming.CharacterEllipsis };
+            Grid.SetColumn(reason, 2);
+            BindValue(reason, TextBlock.TextProperty, "Reason");
+            BindResource(reason, TextBlock.ForegroundProperty, "TextSecondaryBrush");
+            row.Children.Add(reason);
+            var amount = new TextBlock { FontSize = 14, FontWeight = FontWeight.Bold };
+            Grid.SetColumn(amount, 3);
+            BindValue(amount, TextBlock.TextProperty, "Amount", "{0:N2}");
+            row.Children.Add(amount);
+            return row;
+        });
 
     private static Border Card(Control child, double spacing)
     {

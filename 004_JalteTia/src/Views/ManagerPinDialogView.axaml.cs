@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace JalteTia.Views;
+
+public partial class ManagerPinDialogView : UserControl
+{
+    public ManagerPinDialogView()
+    {
+        InitializeComponent();
+    }
+}

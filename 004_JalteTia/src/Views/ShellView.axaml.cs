@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace JalteTia.Views;
+
+public partial class ShellView : UserControl
+{
+    public ShellView()
+    {
+        InitializeComponent();
+    }
+}
