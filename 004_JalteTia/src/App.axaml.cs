@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using JalteTia.ViewModels;
@@ -28,10 +29,16 @@ public partial class App : Avalonia.Application
 
             var viewModel = provider.GetRequiredService<MainWindowViewModel>();
             desktop.MainWindow = new MainWindow { DataContext = viewModel };
+            // The customer display is a second window; closing the main window ends the program.
+            desktop.ShutdownMode = ShutdownMode.OnMainWindowClose;
             desktop.Exit += (_, _) =>
             {
-                CompositionRoot.StopBackgroundServicesAsync(provider).GetAwaiter().GetResult();
-                provider.Dispose();
+                // Off the UI thread, so the stops' continuations need not wait for the blocked dispatcher.
+                Task.Run(async () =>
+                {
+                    await CompositionRoot.StopBackgroundServicesAsync(provider);
+                    await provider.DisposeAsync();
+                }).GetAwaiter().GetResult();
             };
 
             // Migrates the database, starts the background parts, then shows first-run setup or

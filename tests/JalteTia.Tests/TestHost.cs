@@ -26,9 +26,8 @@ public sealed class TestHost : IDisposable
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataDir);
 
         var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddApplicationLayer();
-        services.AddInfrastructureLayer();
+        // The program's own registrations (application, infrastructure and UI).
+        CompositionRoot.ConfigureServices(services);
         Services = services.BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true });
 
         using var scope = Services.CreateScope();

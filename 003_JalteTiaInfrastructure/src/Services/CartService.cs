@@ -287,6 +287,7 @@ public class CartService : ICartService
         // SaleId keeps the link to this row.
         sale.Status = SaleStatus.Draft;
         await dbContext.SaveChangesAsync();
+        RaiseCartChanged();
     }
 
     public async Task<List<ParkedCartSummary>> GetParkedCartsAsync()

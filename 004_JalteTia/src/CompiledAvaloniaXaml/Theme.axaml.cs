@@ -219,7 +219,8 @@ namespace CompiledAvaloniaXaml {
             // Unlike ContentPresenterOf, this does not filter by name, so it matches every
             // ContentPresenter inside the sidebar button's template.
             rootStyles.Add(CreateStyle(Selectors.OfType(Selectors.Template(ButtonSelector("sidebar-btn", ":pointerover")), typeof(ContentPresenter)),
-                SetResource(ContentPresenter.BackgroundProperty, "BgSidebarHoverBrush")));
+                SetResource(ContentPresenter.BackgroundProperty, "BgSidebarHoverBrush"),
+                SetResource(ContentPresenter.ForegroundProperty, "TextSidebarBrush")));
             // The active sidebar button is a separate class rather than a :selected-style state. A
             // button should carry either sidebar-btn or sidebar-btn-active; with both, the hover
             // rule for sidebar-btn would still apply.

@@ -11,7 +11,7 @@ public sealed class SyncStatusDotConverter : IValueConverter
     public static readonly SyncStatusDotConverter Instance = new();
 
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        ResourceBrush.Get(value as string switch
+        ResourceBrush.Get((value as string) switch
         {
             "online" => "SuccessBrush",
             "offline" => "WarningBrush",

@@ -29,6 +29,9 @@ public partial class MainWindowViewModel : ObservableObject
         _serviceProvider = serviceProvider;
     }
 
+    /// <summary>Completes when the background parts have started (their first polls included).</summary>
+    public Task BackgroundStarted { get; private set; } = Task.CompletedTask;
+
     public async Task StartAsync()
     {
         try
@@ -42,7 +45,8 @@ public partial class MainWindowViewModel : ObservableObject
             return;
         }
 
-        _ = CompositionRoot.StartBackgroundServicesAsync(_serviceProvider);
+        // Not awaited: a host that is slow to answer must not hold up the login.
+        BackgroundStarted = CompositionRoot.StartBackgroundServicesAsync(_serviceProvider);
 
         // Opens the customer display window when the hardware settings enable it.
         if (_serviceProvider.GetRequiredService<ICustomerDisplay>() is CustomerDisplayService display)
@@ -65,8 +69,6 @@ public partial class MainWindowViewModel : ObservableObject
 
     private void OnLoggedIn(VerifyPinResponse cashier)
     {
-        var shell = new ShellViewModel(_serviceProvider, cashier, ShowLogin);
-        Content = shell;
-        _ = shell.LoadAsync();
+        Content = new ShellViewModel(_serviceProvider, cashier, ShowLogin);
     }
 }

@@ -63,7 +63,11 @@ public partial class ShellViewModel : ObservableObject
         CashierId = cashier.CashierId;
         CashierName = cashier.CashierName;
         CashierRole = cashier.Role.ToString();
+        Loaded = LoadAsync();
     }
+
+    /// <summary>Completes when the navigation is filled and its first page is open.</summary>
+    public Task Loaded { get; }
 
     public int CashierId { get; }
 
@@ -73,8 +77,7 @@ public partial class ShellViewModel : ObservableObject
 
     public ObservableCollection<NavItemViewModel> NavItems { get; } = new();
 
-    /// <summary>Fills the navigation and opens its first page.</summary>
-    public async Task LoadAsync()
+    private async Task LoadAsync()
     {
         NavItems.Clear();
         foreach (var page in await GetAvailablePagesAsync(_serviceProvider))
@@ -121,10 +124,17 @@ public partial class ShellViewModel : ObservableObject
     /// </summary>
     private ObservableObject CreatePage(NavPage page) => page.Key switch
     {
+        "pos" => new PosProductGridPageViewModel(_serviceProvider, CashierId),
         "shift" => new ShiftSummaryPageViewModel(_serviceProvider, CashierId),
         "shift-history" => new ShiftHistoryPageViewModel(_serviceProvider, CashierId),
         "products" => new ProductManagementPageViewModel(_serviceProvider, CashierId),
         "promotions" => new PromotionManagementPageViewModel(_serviceProvider, CashierId),
+        "inventory" => new InventoryManagementPageViewModel(_serviceProvider, CashierId),
+        "settings" => new SettingsViewModel(_serviceProvider, CashierId),
+        "invoices" => new InvoiceHistoryPageViewModel(_serviceProvider, CashierId),
+        "reports" => new ReportsPageViewModel(_serviceProvider, CashierId),
+        "customers" => new CustomerManagementPageViewModel(_serviceProvider),
+        "advance" => new AdvanceInvoicesPageViewModel(_serviceProvider, CashierId),
         _ => new PlaceholderPageViewModel(page.Title, "This page is not built yet."),
     };
 

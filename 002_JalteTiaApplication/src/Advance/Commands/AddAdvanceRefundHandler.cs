@@ -56,7 +56,7 @@ public class AddAdvanceRefundHandler(
             BuyerId: latest.BuyerId,
             BuyerCostCenterId: null,
             InvoiceType: "ADVANCE-REFUND",
-            TransactionType: "hp",
+            TransactionType: "Refund",
             Payment: sdcPayments,
             Items: sdcItems,
             ReferentDocumentNumber: latest.InvoiceNumber);

@@ -65,7 +65,7 @@ public class AddAdvanceSaleHandler : IRequestHandler<AddAdvanceSaleCommand, AddA
         var applyPayments = command.Payments.Select(payment => new SdcPaymentItem(payment.Amount, payment.PaymentType.ToString())).ToList();
 
         var advanceRequest = new SdcInvoiceRequest(DateTime.Now, registeredCashier.Name, anchor.BuyerId, null,
-            "", "1234567890", applyPayments, applyItems,
+            "Advance", "Sale", applyPayments, applyItems,
             anchor.InvoiceNumber);
 
         var sdcResponse = await _sdcClient.CreateInvoiceAsync(

@@ -54,9 +54,12 @@ public class FinalizeAdvanceCollectionHandler : IRequestHandler<FinalizeAdvanceC
         var advanceReceived = chain
             .Where(i => i.InvoiceType == InvoiceType.Advance)
             .Sum(i => i.TotalAmount);
-        // The open balance is the advance received minus all earlier collections. Example: 100
-        // received and 40 collected leaves 60.
-        var remainingBalance = advanceReceived - alreadyCollected;
+        var advanceRefunded = chain
+            .Where(i => i.InvoiceType == InvoiceType.AdvanceRefund)
+            .Sum(i => i.TotalAmount);
+        // The open balance is the advance received minus advance refunds and all earlier
+        // collections. Example: 100 received, 10 refunded and 40 collected leaves 50.
+        var remainingBalance = advanceReceived - advanceRefunded - alreadyCollected;
 
         var submittedTotal = command.FinalItems.Sum(i => i.Total);
         var additionalCharging = submittedTotal - remainingBalance;

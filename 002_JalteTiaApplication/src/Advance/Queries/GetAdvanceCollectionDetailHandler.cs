@@ -2,6 +2,7 @@ using JalteTia.Application.Advance.Internal;
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Common.Models;
 using JalteTia.Domain.Entities;
+using JalteTia.Domain.Enums;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
@@ -10,7 +11,7 @@ namespace JalteTia.Application.Advance.Queries;
 /// <summary>
 /// Assembles the AdvanceCollectionDetail window payload:
 ///   - Walk the SCD chain.
-///   - Build the summary (RemainingAmount = Type 0 total - Type 1 total, closure date).
+///   - Build the summary (RemainingAmount = advance total - advance refund total, closure date).
 ///   - Flatten each chain row for the grid.
 ///   - Fetch the SDC-side recap for the YELLOW widgets, falling back to a recap built
 ///     locally from the chain.
@@ -41,13 +42,13 @@ public class GetAdvanceCollectionDetailHandler
         var anchor  = chain[0];
         var isClosed = AdvanceChainWalker.IsClosed(chain);
 
-        // The remaining balance is advances (type 0) minus collections (type 1), e.g. 500 advanced
-        // and 120 + 80 collected leaves 300.
+        // The remaining balance is advances minus advance refunds, e.g. 500 advanced and 120 + 80
+        // refunded leaves 300.
         var totalAdvance = chain
-            .Where(i => i.OriginalInvoiceType == 0)
+            .Where(i => i.InvoiceType == InvoiceType.Advance)
             .Sum(i => i.TotalAmount);
         var totalCollected = chain
-            .Where(i => i.OriginalInvoiceType == 1)
+            .Where(i => i.InvoiceType == InvoiceType.AdvanceRefund)
             .Sum(i => i.TotalAmount);
 
         string? customerName = null;
@@ -68,7 +69,7 @@ public class GetAdvanceCollectionDetailHandler
             totalAdvance - totalCollected,
             anchor.CreatedAt,
             chain.Max(i => i.CreatedAt),
-            chain.Count(i => i.OriginalInvoiceType == 1),
+            chain.Count(i => i.InvoiceType == InvoiceType.AdvanceRefund),
             isClosed
                 ? (chain[chain.Count - 1].SdcDateTime ?? chain[chain.Count - 1].CreatedAt)
                 : (DateTime?)null);
@@ -76,7 +77,7 @@ public class GetAdvanceCollectionDetailHandler
         var rows = chain.Select((i, index) => new AdvanceChainRow(
             Position: index + 1,
             InvoiceNumber: i.InvoiceNumber,
-            OriginalInvoiceType: i.OriginalInvoiceType,
+            OriginalInvoiceType: (int)i.InvoiceType,
             TotalAmount: i.TotalAmount,
             OperatorName: i.CashierName,
             CreatedAt: i.CreatedAt,
@@ -120,8 +121,8 @@ public class GetAdvanceCollectionDetailHandler
         IReadOnlyList<FiscalInvoice> chain,
         bool isClosed)
     {
-        var advance = chain.Where(i => i.OriginalInvoiceType == 0).Sum(i => i.TotalAmount);
-        var collected = chain.Where(i => i.OriginalInvoiceType == 1).Sum(i => i.TotalAmount);
+        var advance = chain.Where(i => i.InvoiceType == InvoiceType.Advance).Sum(i => i.TotalAmount);
+        var collected = chain.Where(i => i.InvoiceType == InvoiceType.AdvanceRefund).Sum(i => i.TotalAmount);
         // A closed chain reports the last invoice's total as the final amount; an open chain
         // reports zero.
         var finalAmount = isClosed ? chain[chain.Count - 1].TotalAmount : decimal.Zero;

@@ -15,10 +15,10 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
 
     public async Task<List<AdvanceCollectionSummary>> Handle(ListClosedAdvanceCollectionsQuery query, CancellationToken cancellationToken)
     {
-        // Both advance types are loaded in one query, so the chain walk below runs in memory
-        // without further database round trips.
+        // Advances, advance refunds and the final invoices that close them are loaded in one
+        // query, so the chain walk below runs in memory without further database round trips.
         var allAdvanceInvoices = await _dbContext.FiscalInvoices
-            .Where(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice || i.InvoiceType == Domain.Enums.InvoiceType.AdvanceCollection)
+            .Where(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice || i.InvoiceType == Domain.Enums.InvoiceType.AdvanceRefund || i.TransactionType == Domain.Enums.TransactionType.AdvanceCollection)
             .ToListAsync(cancellationToken);
 
         // Invoices with no number cannot be looked up and are dropped. When several share a
@@ -33,14 +33,14 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
         var customers = await _dbContext.Customers.ToDictionaryAsync(c => c.Id, c => c.Name, cancellationToken);
 
         var advanceCollectionInvoices = allAdvanceInvoices
-            .Where(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceCollection);
+            .Where(i => i.TransactionType == Domain.Enums.TransactionType.AdvanceCollection);
 
         var allCollections = new List<AdvanceCollectionSummary>();
 
         foreach (var col in advanceCollectionInvoices)
         {
             var chain = new List<Domain.Entities.FiscalInvoice> { col };
-            var refNum = col.InvoiceNumber;
+            var refNum = col.ReferentDocumentNumber;
             Domain.Entities.FiscalInvoice? advInv = null;
 
             while (refNum != null && invoiceDictionary.TryGetValue(refNum, out var other))
@@ -49,13 +49,13 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
                 // from looping forever.
                 if (chain.Contains(other)) break;
                 chain.Add(other);
-                if (other.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice)
+                if (other.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice && other.ReferentDocumentNumber == null)
                 {
                     // Found the root advance invoice
                     advInv = other;
                     break;
                 }
-                refNum = other.InvoiceNumber;
+                refNum = other.ReferentDocumentNumber;
             }
 
             // A collection whose walk reaches no advance invoice is left out of the result.
@@ -78,14 +78,14 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
                 : null;
 
             allCollections.Add(new AdvanceCollectionSummary(
-                AnchorInvoiceNumber: col.InvoiceNumber!,
+                AnchorInvoiceNumber: advInv.InvoiceNumber!,
                 CustomerId: col.CustomerId,
                 CustomerName: custName,
                 AdvanceAmount: remainingBalance,
-                AdvanceDate: col.CreatedAt,
+                AdvanceDate: advInv.CreatedAt,
                 ClosingDate: chain.Max(i => i.CreatedAt),
                 ProcessedInvoicesCount: chain.Count(i => i.InvoiceType == Domain.Enums.InvoiceType.AdvanceInvoice),
-                ClosedAt: advInv.SdcDateTime ?? advInv.CreatedAt
+                ClosedAt: col.SdcDateTime ?? col.CreatedAt
             ));
         }
 
@@ -100,7 +100,7 @@ public class ListClosedAdvanceCollectionsHandler : IRequestHandler<ListClosedAdv
             ).ToList();
         }
 
-        // Sorting runs after filtering, newest collection CreatedAt first.
+        // Sorting runs after filtering, newest anchor CreatedAt first.
         return allCollections.OrderByDescending(c => c.AdvanceDate).ToList();
     }
 }

@@ -1,3 +1,4 @@
+using JalteTia.Application.Advance.Internal;
 using JalteTia.Application.Common.Interfaces;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +15,7 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
     public async Task<List<AdvanceCollectionSummary>> Handle(ListOpenAdvanceCollectionsQuery query, CancellationToken cancellationToken)
     {
         var invoices = await _dbContext.FiscalInvoices
-            .Where(i => i.InvoiceType == InvoiceType.NCAdvance || i.InvoiceType == InvoiceType.Advance)
+            .Where(i => i.InvoiceType == InvoiceType.NCAdvance || i.InvoiceType == InvoiceType.Advance || i.TransactionType == TransactionType.AdvanceCollection)
             .ToListAsync(cancellationToken);
 
         var advances = invoices.Where(i => i.InvoiceType == InvoiceType.Advance).ToList();
@@ -26,17 +27,19 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
 
         foreach (var advance in advances)
         {
-            // An advance is skipped when following its linked invoices forward reaches another
-            // Advance, so each collection is listed once rather than once per advance in it.
+            // An advance reached by following the chain forward from an earlier invoice is not an
+            // anchor, so each collection is listed once rather than once per advance in it; a
+            // chain closed by its final invoice is not open.
             if (linkedOriginals.Contains(advance.InvoiceNumber)) continue;
             var chain = GetChain(invoices, advance);
+            if (AdvanceChainWalker.IsClosed(chain)) continue;
             var billedAmount = chain.Where(i => i.InvoiceType == InvoiceType.NormalBill || i.InvoiceType == InvoiceType.NormalReturn || i.InvoiceType == InvoiceType.NCAdvance).Sum(i => i.TotalAmount);
-            var collectedAmount = chain.Where(i => i.InvoiceType == InvoiceType.Advance || i.InvoiceType == InvoiceType.FinalBill || i.InvoiceType == InvoiceType.FinalReturn).Sum(i => i.TotalAmount);
+            var collectedAmount = chain.Where(i => i.InvoiceType == InvoiceType.Advance || i.InvoiceType == InvoiceType.FinalBill).Sum(i => i.TotalAmount);
             var customerName = advance.CustomerId.HasValue && customers.TryGetValue(advance.CustomerId.Value, out var name) ? name : null;
-            // The balance is billed minus collected; e.g. 500 billed against a 300 advance gives
-            // 200. Last activity is the newest CreatedAt in the chain. The count includes only
-            // invoices that require FBR and already carry an FBR number.
-            result.Add(new AdvanceCollectionSummary(advance.InvoiceNumber, advance.CustomerId, customerName, billedAmount - collectedAmount, advance.CreatedAt, chain.Max(i => i.CreatedAt), chain.Count(i => i.RequiresFBR == true && !string.IsNullOrWhiteSpace(i.FBRInvoiceNumber)), null));
+            // The balance is collected minus billed; e.g. 500 in advances against a 200 advance
+            // refund gives 300. Last activity is the newest CreatedAt in the chain. The count
+            // includes only invoices that already carry a fiscal number.
+            result.Add(new AdvanceCollectionSummary(advance.InvoiceNumber, advance.CustomerId, customerName, collectedAmount - billedAmount, advance.CreatedAt, chain.Max(i => i.CreatedAt), chain.Count(i => !string.IsNullOrWhiteSpace(i.InvoiceNumber)), null));
         }
 
         if (!string.IsNullOrWhiteSpace(query.SearchTerm))
@@ -52,18 +55,18 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
 
     private static HashSet<string> GetLinkedOriginalInvoiceNumbers(List<FiscalInvoice> invoices)
     {
-        // When several invoices name the same original, only the first one loaded is followed, as
+        // When several invoices name the same referent, only the first one loaded is followed, as
         // in GetChain.
-        var byOriginalInvoiceNumber = invoices.Where(i => !string.IsNullOrEmpty(i.OriginalInvoiceNumber)).GroupBy(i => i.OriginalInvoiceNumber!).ToDictionary(g => g.Key, g => g.First());
+        var byOriginalInvoiceNumber = invoices.Where(i => !string.IsNullOrEmpty(i.ReferentDocumentNumber)).GroupBy(i => i.ReferentDocumentNumber!).ToDictionary(g => g.Key, g => g.First());
         var linked = new HashSet<string>();
         foreach (var invoice in invoices.Where(i => !string.IsNullOrWhiteSpace(i.InvoiceNumber)))
         {
             var current = invoice.InvoiceNumber;
             // This follows the chain forward, from an invoice to the one that names it as its
-            // original.
+            // referent; the advance reached that way is linked.
             while (current != null && byOriginalInvoiceNumber.TryGetValue(current, out var next))
             {
-                if (next.InvoiceType == InvoiceType.Advance) { linked.Add(invoice.InvoiceNumber!); break; }
+                if (next.InvoiceType == InvoiceType.Advance) { linked.Add(next.InvoiceNumber!); break; }
                 current = next.InvoiceNumber;
             }
         }
@@ -80,9 +83,9 @@ public class ListOpenAdvanceCollectionsHandler : IRequestHandler<ListOpenAdvance
         var currentNumber = advance.InvoiceNumber;
         while (currentNumber != null)
         {
-            // Only the first invoice naming the current one as its original is taken; any others
+            // Only the first invoice naming the current one as its referent is taken; any others
             // are left out of the chain.
-            var child = invoices.FirstOrDefault(i => i.OriginalInvoiceNumber == currentNumber);
+            var child = invoices.FirstOrDefault(i => i.ReferentDocumentNumber == currentNumber);
             if (child == null) break;
             chain.Add(child);
             currentNumber = child.InvoiceNumber;

@@ -25,7 +25,8 @@ public class GetAdvanceActivityHandler(IJalteTiaDbContext dbContext)
         var rows = await dbContext.FiscalInvoices
             .Where(i =>
                 (int)i.InvoiceType == 4 ||
-                (int)i.InvoiceType == 0)
+                (int)i.InvoiceType == 8 ||
+                i.TransactionType == TransactionType.AdvanceCollection)
             .Where(i => i.CreatedAt >= query.From && i.CreatedAt < query.To)
             .Select(i => new
             {
@@ -45,22 +46,22 @@ public class GetAdvanceActivityHandler(IJalteTiaDbContext dbContext)
                 PeriodStart = g.Key,
                 IssuedCount = g.Count(r =>
                     (int)r.InvoiceType == 4 &&
-                    r.TransactionType == TransactionType.Goods),
+                    r.TransactionType == TransactionType.Sale),
                 IssuedAmount = g.Where(r =>
                     (int)r.InvoiceType == 4 &&
-                    r.TransactionType == TransactionType.Goods)
+                    r.TransactionType == TransactionType.Sale)
                     .Sum(r => r.TotalAmount),
                 ConsumedCount = g.Count(r =>
-                    (int)r.InvoiceType == 4 &&
-                    r.TransactionType == TransactionType.ServiceInvoice),
+                    (int)r.InvoiceType == 0 &&
+                    r.TransactionType == TransactionType.AdvanceCollection),
                 ConsumedAmount = g.Where(r =>
-                    (int)r.InvoiceType == 4 &&
-                    r.TransactionType == TransactionType.ServiceInvoice)
+                    (int)r.InvoiceType == 0 &&
+                    r.TransactionType == TransactionType.AdvanceCollection)
                     .Sum(r => r.TotalAmount),
                 CancelledCount = g.Count(r =>
-                    (int)r.InvoiceType == 0),
+                    (int)r.InvoiceType == 8),
                 CancelledAmount = g.Where(r =>
-                    (int)r.InvoiceType == 0)
+                    (int)r.InvoiceType == 8)
                     .Sum(r => r.TotalAmount)
             })
             .ToList();

@@ -7,8 +7,8 @@ using JalteTia.Domain.Enums;
 namespace JalteTia.Application.AdvanceReports.Queries;
 
 // Istorija zatvaranja računa.
-// Lanac se prati preko InvoiceNumber do relevantne fakture, te se računa
-// razlika u danima.
+// Lanac se prati od avansa preko ReferentDocumentNumber do konačne fakture, te se
+// računa razlika u danima.
 public class GetClosedCollectionsHistoryHandler : IRequestHandler<GetClosedCollectionsHistoryQuery, List<ClosedCollectionRow>>
 {
     private readonly IJalteTiaDbContext _dbContext;
@@ -20,33 +20,33 @@ public class GetClosedCollectionsHistoryHandler : IRequestHandler<GetClosedColle
 
     public async Task<List<ClosedCollectionRow>> Handle(GetClosedCollectionsHistoryQuery query, CancellationToken cancellationToken)
     {
-        // All credit notes and normal invoices are loaded once, so the chain walk below needs no
-        // further queries.
+        // All advances, advance refunds and final invoices are loaded once, so the chain walk below
+        // needs no further queries.
         var allInvoices = await _dbContext.FiscalInvoices
-            .Where(x => x.InvoiceType == InvoiceType.CreditNote || x.InvoiceType == InvoiceType.Normal)
+            .Where(x => x.InvoiceType == InvoiceType.Advance || x.InvoiceType == InvoiceType.AdvanceRefund || x.TransactionType == TransactionType.AdvanceCollection)
             .ToListAsync(cancellationToken);
 
-        // Invoices without a number cannot be linked. When several share a number, only the first
-        // one loaded is kept.
+        // Keyed by the document each invoice refers to, so the walk goes forward from the anchor.
+        // When several refer to one number, only the first one loaded is kept.
         var invoicesByNumber = allInvoices
-            .Where(x => x.InvoiceNumber is not null)
-            .GroupBy(x => x.InvoiceNumber!)
+            .Where(x => x.ReferentDocumentNumber is not null)
+            .GroupBy(x => x.ReferentDocumentNumber!)
             .ToDictionary(g => g.Key, g => g.First());
 
         var customerNames = await _dbContext.Customers.ToDictionaryAsync(x => x.Id, x => x.Name, cancellationToken);
 
         var rows = new List<ClosedCollectionRow>();
-        foreach (var credit in allInvoices.Where(x => x.InvoiceType == InvoiceType.CreditNote))
+        foreach (var credit in allInvoices.Where(x => x.InvoiceType == InvoiceType.Advance && x.ReferentDocumentNumber == null))
         {
             var chain = new List<FiscalInvoice> { credit };
             var cursor = credit.InvoiceNumber;
             FiscalInvoice? relevantInvoice = null;
-            // The walk stops at the first normal invoice, or when the current number has no match
-            // in the lookup.
+            // The walk stops at the final invoice, or when the current number has no match in the
+            // lookup.
             while (cursor != null && invoicesByNumber.TryGetValue(cursor, out var link))
             {
                 chain.Add(link);
-                if (link.InvoiceType == InvoiceType.Normal)
+                if (link.TransactionType == TransactionType.AdvanceCollection)
                 {
                     relevantInvoice = link;
                     break;
@@ -54,7 +54,7 @@ public class GetClosedCollectionsHistoryHandler : IRequestHandler<GetClosedColle
                 cursor = link.InvoiceNumber;
             }
 
-            // A credit note that never reaches a normal invoice is left out of the report.
+            // An advance that never reaches a final invoice is left out of the report.
             if (relevantInvoice is null) continue;
 
             var issueDate = credit.CreatedAt;
@@ -66,8 +66,8 @@ public class GetClosedCollectionsHistoryHandler : IRequestHandler<GetClosedColle
             // 23:59.
             if (query.To.HasValue && closureDate >= query.To.Value.AddDays(1)) continue;
 
-            var sumCredit = chain.Where(x => x.InvoiceType == InvoiceType.CreditNote).Sum(x => x.TotalAmount);
-            var sumStorno = chain.Where(x => x.InvoiceType == InvoiceType.StornoCreditNote).Sum(x => x.TotalAmount);
+            var sumCredit = chain.Where(x => x.InvoiceType == InvoiceType.Advance).Sum(x => x.TotalAmount);
+            var sumStorno = chain.Where(x => x.InvoiceType == InvoiceType.AdvanceRefund).Sum(x => x.TotalAmount);
             var totalAmount = sumCredit - sumStorno;
             // For example, an invoice of 1000 against 600 net paid leaves 400.
             var outstandingBalance = relevantInvoice.TotalAmount - totalAmount;

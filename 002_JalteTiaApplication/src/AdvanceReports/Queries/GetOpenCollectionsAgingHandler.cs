@@ -18,20 +18,20 @@ public class GetOpenCollectionsAgingHandler : IRequestHandler<GetOpenCollections
     public async Task<OpenCollectionsAgingDto> Handle(GetOpenCollectionsAgingQuery query, CancellationToken cancellationToken)
     {
         var invoices = await _dbContext.FiscalInvoices
-            .Where(i => i.InvoiceType == InvoiceType.Credit || i.InvoiceType == InvoiceType.Sale)
+            .Where(i => i.InvoiceType == InvoiceType.Advance || i.InvoiceType == InvoiceType.AdvanceRefund || i.TransactionType == TransactionType.AdvanceCollection)
             .ToListAsync(cancellationToken);
 
-        // Diccionario para búsqueda rápida
+        // Diccionario para búsqueda rápida: documento referido -> factura que lo refiere
         var map = invoices
-            .Where(i => !string.IsNullOrEmpty(i.InvoiceNumber))
-            .GroupBy(i => i.InvoiceNumber!)
+            .Where(i => !string.IsNullOrEmpty(i.ReferentDocumentNumber))
+            .GroupBy(i => i.ReferentDocumentNumber!)
             .ToDictionary(g => g.Key, g => g.First());
 
         int bucket0To7 = 0, bucket8To30 = 0, bucket31To90 = 0, bucketOver90 = 0;
         decimal amount0To7 = 0, amount8To30 = 0, amount31To90 = 0, amountOver90 = 0;
 
         var now = DateTime.UtcNow;
-        var creditNotes = invoices.Where(i => i.InvoiceType == InvoiceType.Credit);
+        var creditNotes = invoices.Where(i => i.InvoiceType == InvoiceType.Advance && i.ReferentDocumentNumber == null);
 
         foreach (var c in creditNotes)
         {
@@ -44,8 +44,9 @@ public class GetOpenCollectionsAgingHandler : IRequestHandler<GetOpenCollections
             while (target != null && map.TryGetValue(target, out var parent) && !chain.Contains(parent))
             {
                 chain.Add(parent);
-                // Reaching a sale marks the chain settled, and it is left out of every group.
-                if (parent.InvoiceType == InvoiceType.Sale)
+                // Reaching the final invoice marks the chain settled, and it is left out of every
+                // group.
+                if (parent.TransactionType == TransactionType.AdvanceCollection)
                 {
                     isSettled = true;
                     break;
@@ -55,11 +56,11 @@ public class GetOpenCollectionsAgingHandler : IRequestHandler<GetOpenCollections
 
             if (!isSettled)
             {
-                decimal openAmount = chain.Where(x => x.InvoiceType == InvoiceType.Sale).Sum(x => x.TotalAmount) 
-                                   - chain.Where(x => x.InvoiceType == InvoiceType.Credit).Sum(x => x.TotalAmount);
+                decimal openAmount = chain.Where(x => x.InvoiceType == InvoiceType.Advance).Sum(x => x.TotalAmount) 
+                                   - chain.Where(x => x.InvoiceType == InvoiceType.AdvanceRefund).Sum(x => x.TotalAmount);
                 
-                // This takes the newest date in the chain, not the oldest.
-                var rootSaleDate = chain.Max(x => x.CreatedAt);
+                // The age runs from the oldest date in the chain, the anchor's.
+                var rootSaleDate = chain.Min(x => x.CreatedAt);
                 // The cast truncates toward zero, so 7.9 days counts as 7. A future date gives a
                 // negative count.
                 var daysOverdue = (int)(now - rootSaleDate).TotalDays;

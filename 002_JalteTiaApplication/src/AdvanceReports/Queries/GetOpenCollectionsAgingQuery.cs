@@ -3,6 +3,6 @@ using MediatR;
 namespace JalteTia.Application.AdvanceReports.Queries;
 
 /// <summary>
-/// Current uncollected retail credit sales grouped into standard aging buckets.
+/// Open advance collections (no final invoice yet) grouped into standard aging buckets.
 /// </summary>
 public record GetOpenCollectionsAgingQuery : IRequest<OpenCollectionsAgingDto>;

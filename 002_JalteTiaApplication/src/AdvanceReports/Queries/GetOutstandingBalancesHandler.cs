@@ -17,9 +17,9 @@ public class GetOutstandingBalancesHandler : IRequestHandler<GetOutstandingBalan
 
     public async Task<List<OutstandingBalanceDto>> Handle(GetOutstandingBalancesQuery query, CancellationToken cancellationToken)
     {
-        // Load the advances together with the final invoices that may settle them
+        // Load the advances and advance refunds together with the final invoices that may settle them
         var allAdvances = await _db.FiscalInvoices
-            .Where(i => i.InvoiceType == InvoiceType.DownPayment || i.InvoiceType == InvoiceType.FinalInvoice)
+            .Where(i => i.InvoiceType == InvoiceType.DownPayment || i.InvoiceType == InvoiceType.AdvanceRefund || i.TransactionType == TransactionType.AdvanceCollection)
             .ToListAsync(cancellationToken);
 
         // Map each referenced document number to the first invoice that references it
@@ -34,7 +34,7 @@ public class GetOutstandingBalancesHandler : IRequestHandler<GetOutstandingBalan
         // Keyed by nullable customer id, so advances without a customer gather into a single null
         // row.
         var dtoMap = new Dictionary<int?, (int Qty, decimal Balance, decimal UnsettledTaxable, DateTime Earliest)>();
-        foreach (var adv in allAdvances.Where(i => i.InvoiceType == InvoiceType.DownPayment))
+        foreach (var adv in allAdvances.Where(i => i.InvoiceType == InvoiceType.DownPayment && i.ReferentDocumentNumber == null))
         {
             var chain = new List<FiscalInvoice> { adv };
             var inv = adv.InvoiceNumber;
@@ -44,7 +44,7 @@ public class GetOutstandingBalancesHandler : IRequestHandler<GetOutstandingBalan
             while (inv != null && settlements.TryGetValue(inv, out var settlement))
             {
                 chain.Add(settlement);
-                if (settlement.InvoiceType == InvoiceType.FinalInvoice)
+                if (settlement.TransactionType == TransactionType.AdvanceCollection)
                 {
                     settled = true;
                     break;
@@ -55,11 +55,11 @@ public class GetOutstandingBalancesHandler : IRequestHandler<GetOutstandingBalan
             // nothing to its customer's row.
             if (settled) continue;
 
-            // Sums every down payment in the chain, so an advance referenced by a later advance is
-            // counted again when that later advance is walked itself.
+            // Sums every down payment in the chain less its advance refunds; only chains are walked
+            // from their anchor, so no advance is counted twice.
             var balance = chain
                 .Where(i => i.InvoiceType == InvoiceType.DownPayment)
-                .Sum(i => i.TotalAmountDZD);
+                .Sum(i => i.TotalAmount) - chain.Where(i => i.InvoiceType == InvoiceType.AdvanceRefund).Sum(i => i.TotalAmount);
             var unsettledTaxable = chain
                 .Where(i => i.InvoiceType == InvoiceType.DownPayment)
                 .Sum(i => i.HTAmountExchangeCurrency);

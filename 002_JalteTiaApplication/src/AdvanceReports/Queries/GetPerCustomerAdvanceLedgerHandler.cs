@@ -18,16 +18,16 @@ public class GetPerCustomerAdvanceLedgerHandler : IRequestHandler<GetPerCustomer
     public async Task<List<AdvanceLedgerEntry>> Handle(GetPerCustomerAdvanceLedgerQuery query, CancellationToken cancellationToken)
     {
         var invoices = await _db.FiscalInvoices
-            .Where(i => i.CustomerId == query.CustomerId && (i.InvoiceType == InvoiceType.DownPayment || (i.InvoiceType == InvoiceType.FinalInvoice && i.ReferentDocumentNumber != null)))
+            .Where(i => i.CustomerId == query.CustomerId && (i.InvoiceType == InvoiceType.DownPayment || ((i.InvoiceType == InvoiceType.AdvanceRefund || i.TransactionType == TransactionType.AdvanceCollection) && i.ReferentDocumentNumber != null)))
             .OrderBy(i => i.CreatedAt)
             .ToListAsync(cancellationToken);
 
         // Build adjacency: invoice number -> root advance number
         var invoiceToRoot = new Dictionary<string, string>();
-        foreach (var inv in invoices.Where(i => i.InvoiceType == InvoiceType.DownPayment))
+        foreach (var inv in invoices.Where(i => i.InvoiceType == InvoiceType.DownPayment && i.ReferentDocumentNumber == null))
         {
-            // Each advance is its own root, so an advance referencing another advance keeps itself
-            // as root rather than joining the earlier chain.
+            // Each anchor advance is its own root; an advance referencing another joins the
+            // earlier chain below.
             invoiceToRoot[inv.InvoiceNumber!] = inv.InvoiceNumber!;
         }
 
@@ -55,10 +55,10 @@ public class GetPerCustomerAdvanceLedgerHandler : IRequestHandler<GetPerCustomer
                 InvoiceNumber = inv.InvoiceNumber,
                 InvoiceType = inv.InvoiceType,
                 IssueDate = inv.CreatedAt,
-                TotalAmountDZD = inv.TotalAmountDZD,
+                TotalAmountDZD = inv.TotalAmount,
                 TotalHTAmountDZD = inv.HTAmountExchangeCurrency,
                 TotalTVAmountDZD = inv.TVAmountExchangeCurrency,
-                CreditedAmountDZD = inv.InvoiceType == InvoiceType.CreditNote ? inv.TotalAmountDZD : null,
+                CreditedAmountDZD = inv.InvoiceType == InvoiceType.AdvanceRefund ? inv.TotalAmount : null,
                 ReferentDocumentNumber = inv.ReferentDocumentNumber,
             })
             .ToList();

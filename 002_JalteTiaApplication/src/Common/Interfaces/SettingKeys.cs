@@ -10,7 +10,8 @@ public static class SettingKeys
     public const string PropertyName = "Branding.CompanyName";
 
     public const string StockTrackingEnabled = "Inventory.ManagementEnabled";
-    public const string AutoDeductStockOnSale = "Inventory.AutoDeductStockOnSale";
+    // No setting or section writes a separate auto-deduct switch: sales deduct while inventory is on.
+    public const string AutoDeductStockOnSale = "Inventory.ManagementEnabled";
 
     public const string DeviceId = "Sync.DeviceId";
     public const string DeviceIdIdle = "Sync.DeviceIdIdle";

@@ -68,7 +68,7 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
                     item.ProductName,
                     item.Quantity,
                     new List<string> { item.TaxLabel },
-                    item.LineNet,
+                    item.UnitPrice,
                     item.LineTotal
                 )).ToList();
 

@@ -33,7 +33,11 @@ public record InvoiceListDto(
     decimal TotalAmount,
     InvoiceStatus Status,
     bool IsTotalPaid,
-    string? FractureNumber
+    string? FractureNumber,
+    // read by the invoice history card (InvoiceHistoryPageView)
+    TransactionType TransactionType,
+    string CashierName,
+    string? BuyerId
 );
 
 public class GetInvoicesHandler : IRequestHandler<GetInvoicesQuery, GetInvoicesResponse>
@@ -103,7 +107,10 @@ public class GetInvoicesHandler : IRequestHandler<GetInvoicesQuery, GetInvoicesR
                 i.TotalAmount,
                 i.Status,
                 i.IsTotalPaid,
-                i.FractureNumber))
+                i.FractureNumber,
+                i.TransactionType,
+                i.CashierName,
+                i.BuyerId))
             .ToList();
 
         return new GetInvoicesResponse(invoices, totalCount, query.PageNumber, query.PageSize);

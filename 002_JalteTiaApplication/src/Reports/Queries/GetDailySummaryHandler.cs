@@ -28,8 +28,7 @@ public class GetDailySummaryHandler : IRequestHandler<GetDailySummaryQuery, List
         var invoices = await _dbContext.FiscalInvoices
             .Where(i => i.CreatedAt >= query.DateFrom
                         && i.CreatedAt < endDate
-                        && (i.InvoiceType == InvoiceType.FI
-                            || i.InvoiceType == InvoiceType.FR)
+                        && i.InvoiceType == InvoiceType.Normal
                         && i.Status != InvoiceStatus.Void)
             .ToListAsync(cancellationToken);
 
@@ -41,10 +40,10 @@ public class GetDailySummaryHandler : IRequestHandler<GetDailySummaryQuery, List
             .Select(g => new DailySummaryDto(
                 g.Key,
                 g.Count(),
-                g.Where(i => i.InvoiceType == InvoiceType.FI).Sum(i => i.TotalAmount),
-                g.Where(i => i.InvoiceType == InvoiceType.FR).Sum(i => i.TotalAmount),
-                g.Where(i => i.InvoiceType == InvoiceType.FI).Sum(i => i.TotalAmount)
-                    - g.Where(i => i.InvoiceType == InvoiceType.FR).Sum(i => i.TotalAmount)))
+                g.Where(i => i.TransactionType == TransactionType.Sale).Sum(i => i.TotalAmount),
+                g.Where(i => i.TransactionType == TransactionType.Refund).Sum(i => i.TotalAmount),
+                g.Where(i => i.TransactionType == TransactionType.Sale).Sum(i => i.TotalAmount)
+                    - g.Where(i => i.TransactionType == TransactionType.Refund).Sum(i => i.TotalAmount)))
             .OrderBy(s => s.Date)
             .ToList();
 

@@ -31,15 +31,16 @@ public class GetDashboardOverviewHandler : IRequestHandler<GetDashboardOverviewQ
                          && fi.Status != InvoiceStatus.Error)
             .ToListAsync(cancellationToken);
 
-        // Credit notes are summed separately and not subtracted from this total.
+        // Refunds (and cancellations) are stored as refund transactions; they are summed
+        // separately and not subtracted from this total.
         var totalSales = invoices
-            .Where(fi => fi.InvoiceType == InvoiceType.Factura)
+            .Where(fi => fi.InvoiceType == InvoiceType.Factura && fi.TransactionType == TransactionType.Sale)
             .Sum(fi => fi.TotalAmount);
-        var totalTransactions = invoices.Count(fi => fi.InvoiceType == InvoiceType.Factura);
+        var totalTransactions = invoices.Count(fi => fi.InvoiceType == InvoiceType.Factura && fi.TransactionType == TransactionType.Sale);
         var totalCreditNotes = invoices
-            .Where(fi => fi.InvoiceType == InvoiceType.NotaCredito)
+            .Where(fi => fi.TransactionType == TransactionType.Refund)
             .Sum(fi => fi.TotalAmount);
-        var totalCreditNoteCount = invoices.Count(fi => fi.InvoiceType == InvoiceType.NotaCredito);
+        var totalCreditNoteCount = invoices.Count(fi => fi.TransactionType == TransactionType.Refund);
 
         // --- Sale IDs from approved sale invoices ---
         var saleInvoices = await _dbContext.FiscalInvoices

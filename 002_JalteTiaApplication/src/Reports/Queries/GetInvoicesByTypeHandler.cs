@@ -37,7 +37,7 @@ public class GetInvoicesByTypeHandler
                 g.Key.InvoiceType,
                 g.Key.TransactionType,
                 g.Count(),
-                g.Sum(i => i.TotalGrossAmount)))
+                g.Sum(i => i.TotalAmount)))
             .OrderBy(r => r.InvoiceType)
             .ThenBy(r => r.TransactionType)
             .ToList();

@@ -212,7 +212,7 @@ public partial class BackupSectionViewModel : ObservableObject
         {
             // If the folder can't be resolved, the start location stays null and the picker opens
             // in its own default place.
-            try { startFolder = await provider.TryGetFolderFromPathAsync(BackupPath); } catch { }
+            try { startFolder = await provider.TryGetFolderFromPathAsync(new Uri(BackupPath)); } catch { }
         }
 
         var result = await provider.OpenFolderPickerAsync(
@@ -244,7 +244,7 @@ public partial class BackupSectionViewModel : ObservableObject
         Avalonia.Platform.Storage.IStorageFolder startFolder = null;
         if (Directory.Exists(BackupPath))
         {
-            try { startFolder = await provider.TryGetFolderFromPathAsync(BackupPath); } catch { }
+            try { startFolder = await provider.TryGetFolderFromPathAsync(new Uri(BackupPath)); } catch { }
         }
 
         var result = await provider.OpenFilePickerAsync(

@@ -62,6 +62,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
     private List<Promotion> _activePromotions = new();
     private bool _discountStackingAllowed;
     private readonly Dictionary<int, ProductDto> _productsById = new();
+    private readonly EventHandler _cartChangedHandler;
 
     public ObservableCollection<PosCategoryItem> Categories { get; } = new();
     public ObservableCollection<PosCategoryItem> SubCategories { get; } = new();
@@ -114,13 +115,17 @@ public partial class PosProductGridPageViewModel : ObservableObject
         _cashierId = cashierId;
         _cartService = serviceProvider.GetRequiredService<ICartService>();
         ManagerPinDialog = serviceProvider.GetRequiredService<ManagerPinDialogViewModel>();
-        _cartService.CartChanged += (_, _) => OnCartChanged();
+        _cartChangedHandler = (_, _) => OnCartChanged();
+        _cartService.CartChanged += _cartChangedHandler;
         // A cart left by another cashier is not taken over; an own cart (e.g. after navigating
         // away) stays.
         if (_cartService.CurrentCart.CashierId != cashierId)
             _cartService.NewCart(cashierId);
         Loaded = LoadAsync();
     }
+
+    /// <summary>Stops following the shared cart (the view calls it when the page is closed).</summary>
+    public void Detach() => _cartService.CartChanged -= _cartChangedHandler;
 
     /// <summary>The first load (categories, products, promotions, parked carts).</summary>
     public Task Loaded { get; }
@@ -580,7 +585,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
                 BuyerId: string.IsNullOrWhiteSpace(cart.BuyerId) ? null! : cart.BuyerId.Trim(),
                 Payments: payments,
                 IsTrainingMode: isTrainingMode,
-                ShiftId: shift?.Id,
+                ShiftId: shift?.ShiftId,
                 CustomerId: cart.CustomerId));
 
             if (!result.Success)
@@ -659,7 +664,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
             string? lowStock = null;
             if (item.StockTracked && item.ProductId is { } id && _productsById.TryGetValue(id, out var product)
                 && item.Quantity > product.CurrentStock)
-                lowStock = $"Only {product.CurrentStock:G} in stock";
+                lowStock = $"Only {product.CurrentStock:0.###} in stock";
             CartLines.Add(new CartLineItem(i, item.ProductName, item.Quantity, item.UnitPrice, item.LineTotal,
                 discountText, lowStock));
         }

@@ -63,7 +63,7 @@ public partial class PrinterConnectionViewModel : ObservableObject
         var port = SelectedSerialPort;
         InstalledPrinters.Clear();
         // The printer list needs the Windows print spooler; elsewhere it stays empty.
-        if (OperatingSystem.IsWindows())
+        if (OperatingSystem.IsWindowsVersionAtLeast(6, 1))
         {
             try
             {

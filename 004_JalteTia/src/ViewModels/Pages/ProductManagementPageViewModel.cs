@@ -196,6 +196,9 @@ public partial class ProductManagementPageViewModel : ObservableObject
         ProductPlu = string.Empty;
         ProductPrice = string.Empty;
         SelectedUnit = Units[0];
+        // Cleared first: after its items are rebuilt a picker keeps its old value unselected, and
+        // setting the same id again would not select it.
+        ProductCategoryId = null;
         ProductCategoryId = SelectedCategory?.Id;
         SelectedPrepStation = NoStation;
         ProductTrackStock = false;
@@ -222,6 +225,7 @@ public partial class ProductManagementPageViewModel : ObservableObject
             if (!Units.Contains(fresh.Unit))
                 Units.Add(fresh.Unit);
             SelectedUnit = fresh.Unit;
+            ProductCategoryId = null;
             ProductCategoryId = fresh.CategoryId;
             SelectedPrepStation = fresh.PreparationStation ?? NoStation;
             ProductTrackStock = fresh.StockTracked;
@@ -339,6 +343,7 @@ public partial class ProductManagementPageViewModel : ObservableObject
     {
         EditingCategory = null;
         CategoryName = string.Empty;
+        CategoryParentId = null;
         CategoryParentId = SelectedCategory?.Id;
         FillParentOptions(null);
         IsCategoryEditorOpen = true;
@@ -350,6 +355,7 @@ public partial class ProductManagementPageViewModel : ObservableObject
         EditingCategory = category;
         CategoryName = category.Name;
         FillParentOptions(category.Id);
+        CategoryParentId = null;
         CategoryParentId = category.ParentId;
         IsCategoryEditorOpen = true;
     }

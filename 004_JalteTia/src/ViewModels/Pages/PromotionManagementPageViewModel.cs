@@ -239,9 +239,10 @@ public partial class PromotionManagementPageViewModel : ObservableObject
             condition = new PromotionConditionInput(PromotionConditionType.ProductIds, null, null, null, ParseDecimal(FormMinCartTotal) ?? 0m);
         }
 
-        // Buy X get Y has no value (its field is hidden); the others go on as typed, and an
-        // unreadable value as 0, which the validator refuses.
-        var value = ShowBuyGetFields ? 0m : ParseDecimal(FormValue) ?? 0m;
+        // Buy X get Y has no value field: its free units are 100 % off (the update validator wants
+        // a value above 0). The others go on as typed, an unreadable value as 0, which the
+        // validator refuses.
+        var value = ShowBuyGetFields ? 100m : ParseDecimal(FormValue) ?? 0m;
         var discountType = type switch
         {
             PromotionType.NxM => "free",

@@ -123,8 +123,11 @@ public partial class ShiftSummaryPageViewModel : ObservableObject
     {
         OpenShiftError = null;
         StatusMessage = null;
-        // Text that is not a number is sent as -1 so the validator's message answers it.
-        var openingFloat = ParseAmount(OpeningFloatText) ?? -1m;
+        if (ParseAmount(OpeningFloatText) is not decimal openingFloat)
+        {
+            OpenShiftError = "Enter the opening float as an amount, e.g. 100.00.";
+            return;
+        }
         try
         {
             using var scope = _serviceProvider.CreateScope();
@@ -165,6 +168,9 @@ public partial class ShiftSummaryPageViewModel : ObservableObject
         var amount = ParseAmount(CashMovementAmount) ?? 0m;
         var type = _cashMovementType;
         var reason = CashMovementReason ?? string.Empty;
+        // The PIN prompt lies under this dialog in the page, so the dialog steps aside while it
+        // asks and comes back with the error if the movement is refused.
+        IsCashMovementDialogOpen = false;
         ManagerPinDialog.RequestPin(() => _ = SendCashMovementAsync(type, amount, reason));
     }
 
@@ -177,11 +183,11 @@ public partial class ShiftSummaryPageViewModel : ObservableObject
             using var scope = _serviceProvider.CreateScope();
             var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
             await mediator.Send(new RecordCashMovementCommand(shiftId, type, amount, reason, approverId));
-            IsCashMovementDialogOpen = false;
             await LoadAsync();
         }
         catch (ValidationException ex)
         {
+            IsCashMovementDialogOpen = true;
             CashMovementError = ValidationMessage(ex);
         }
     }

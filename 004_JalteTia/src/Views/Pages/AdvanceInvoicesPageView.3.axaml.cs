@@ -1,13 +1,16 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using JalteTia.Application.Advance.Queries;
 using JalteTia.Converters;
+using JalteTia.ViewModels.Pages;
 
 namespace JalteTia.Views.Pages;
 
@@ -16,6 +19,15 @@ public partial class AdvanceInvoicesPageView : UserControl
     public AdvanceInvoicesPageView()
     {
         InitializeComponent();
+        ChainList.ItemTemplate = new FuncDataTemplate<AdvanceChainRow>((_, _) => (Control)ViewBuilder.BuildView(null!));
+    }
+
+    /// <summary>The page checks the SDC licence and loads its list once it is shown.</summary>
+    protected override void OnDataContextChanged(EventArgs e)
+    {
+        base.OnDataContextChanged(e);
+        if (DataContext is AdvanceInvoicesPageViewModel viewModel)
+            _ = viewModel.InitializeAsync();
     }
 
     /// <summary>
@@ -62,7 +74,7 @@ public partial class AdvanceInvoicesPageView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(typeText, 1);
-            typeText.Bind(TextBlock.TextProperty, new Binding("DocumentType"));
+            typeText.Bind(TextBlock.TextProperty, new Binding("OriginalInvoiceType"));
             grid.Children.Add(typeText);
 
             var statusText = new TextBlock
@@ -71,7 +83,7 @@ public partial class AdvanceInvoicesPageView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(statusText, 2);
-            statusText.Bind(TextBlock.TextProperty, new Binding("Status"));
+            statusText.Bind(TextBlock.TextProperty, new Binding("Position"));
             grid.Children.Add(statusText);
 
             var dateText = new TextBlock
@@ -91,7 +103,7 @@ public partial class AdvanceInvoicesPageView : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(customerText, 4);
-            customerText.Bind(TextBlock.TextProperty, new Binding("CustomerName"));
+            customerText.Bind(TextBlock.TextProperty, new Binding("OperatorName"));
             // A dynamic resource lets the colour follow theme changes at runtime.
             customerText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
             grid.Children.Add(customerText);
@@ -123,7 +135,7 @@ public partial class AdvanceInvoicesPageView : UserControl
             // The item has no command, so the lookup climbs to the enclosing ListBox and uses the
             // page's DataContext. The row only works when hosted inside a ListBox; elsewhere the
             // button gets no command.
-            viewButton.Bind(Button.CommandProperty, new Binding("DataContext.ViewInvoiceCommand")
+            viewButton.Bind(Button.CommandProperty, new Binding("DataContext.ViewChainInvoiceCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
             });

@@ -13,8 +13,6 @@ namespace JalteTia.Views.Pages;
 
 public partial class InventoryManagementPageView : UserControl
 {
-    public InventoryManagementPageView() => InitializeComponent();
-
     private partial class InventoryPageBuilder
     {
         // Builds one row of the stock overview list.

@@ -1,7 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
@@ -46,7 +46,7 @@ public partial class InventoryManagementPageView
             var nameText = new TextBlock();
             grid.Children.Add(nameText);
             Grid.SetColumn(nameText, 0);
-            nameText.Bind(TextBlock.TextProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierNameInfo()));
+            nameText.Bind(TextBlock.TextProperty, RowBinding("Name"));
             nameText.FontWeight = FontWeight.Bold;
             nameText.FontSize = 16;
             nameText.VerticalAlignment = VerticalAlignment.Center;
@@ -58,7 +58,7 @@ public partial class InventoryManagementPageView
             var contactText = new TextBlock();
             grid.Children.Add(contactText);
             Grid.SetColumn(contactText, 1);
-            contactText.Bind(TextBlock.TextProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierContactNameInfo()));
+            contactText.Bind(TextBlock.TextProperty, RowBinding("ContactName"));
             contactText.FontWeight = FontWeight.Bold;
             contactText.FontSize = 15;
             contactText.VerticalAlignment = VerticalAlignment.Center;
@@ -67,7 +67,7 @@ public partial class InventoryManagementPageView
             var phoneText = new TextBlock();
             grid.Children.Add(phoneText);
             Grid.SetColumn(phoneText, 2);
-            phoneText.Bind(TextBlock.TextProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierPhoneInfo()));
+            phoneText.Bind(TextBlock.TextProperty, RowBinding("Phone"));
             phoneText.FontWeight = FontWeight.Bold;
             phoneText.FontSize = 15;
             phoneText.VerticalAlignment = VerticalAlignment.Center;
@@ -75,7 +75,7 @@ public partial class InventoryManagementPageView
             var emailText = new TextBlock();
             grid.Children.Add(emailText);
             Grid.SetColumn(emailText, 3);
-            emailText.Bind(TextBlock.TextProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierEmailInfo()));
+            emailText.Bind(TextBlock.TextProperty, RowBinding("Email"));
             emailText.FontWeight = FontWeight.Bold;
             emailText.FontSize = 15;
             emailText.VerticalAlignment = VerticalAlignment.Center;
@@ -91,7 +91,7 @@ public partial class InventoryManagementPageView
             activeText.VerticalAlignment = VerticalAlignment.Center;
             // The Active and Inactive labels share column 4 and bind visibility to the same flag,
             // one of them negated, so exactly one of them shows.
-            activeText.Bind(Visual.IsVisibleProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierIsActiveInfo()));
+            activeText.Bind(Visual.IsVisibleProperty, RowBinding("IsActive"));
 
             var inactiveText = new TextBlock();
             grid.Children.Add(inactiveText);
@@ -101,7 +101,7 @@ public partial class InventoryManagementPageView
             inactiveText.FontSize = 15;
             inactiveText.Foreground = new ImmutableSolidColorBrush(4288455599u);
             inactiveText.VerticalAlignment = VerticalAlignment.Center;
-            inactiveText.Bind(Visual.IsVisibleProperty, RowBinding(CompiledAvaloniaXaml.XamlIlHelpers.SupplierIsActiveInfo(), negate: true));
+            inactiveText.Bind(Visual.IsVisibleProperty, RowBinding("IsActive", negate: true));
 
             var editButton = new Button();
             grid.Children.Add(editButton);
@@ -118,13 +118,10 @@ public partial class InventoryManagementPageView
             // nearest ItemsControl ancestor and reading its DataContext as the page view model. If
             // the row is hosted outside an ItemsControl, or that DataContext is a different type,
             // the button gets no command.
-            var commandPath = new CompiledBindingPathBuilder(1)
-                .Ancestor(typeof(ItemsControl), 0)
-                .Property((IPropertyInfo)StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                .TypeCast<InventoryManagementPageViewModel>()
-                .Property(CompiledAvaloniaXaml.XamlIlHelpers.InventoryPageEditSupplierCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build();
-            editButton.Bind(Button.CommandProperty, new CompiledBindingExtension(commandPath));
+            editButton.Bind(Button.CommandProperty, new Binding("DataContext.EditSupplierCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+            });
             // An empty path binds to the row's own DataContext, so the command receives the
             // supplier shown in this row.
             editButton.Bind(Button.CommandParameterProperty, new CompiledBindingExtension());
@@ -136,16 +133,10 @@ public partial class InventoryManagementPageView
         /// Paths are relative to the row's DataContext. The INPC accessor lets a row refresh when a
         /// supplier property raises PropertyChanged.
         /// </summary>
-        private static CompiledBindingExtension RowBinding(IPropertyInfo property, bool negate = false)
+        private static Binding RowBinding(string path, bool negate = false)
         {
-            var builder = new CompiledBindingPathBuilder(1);
             // Negation flips the bound boolean. Only the Inactive label uses it.
-            if (negate)
-            {
-                builder = builder.Not();
-            }
-
-            return new CompiledBindingExtension(builder.Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build());
+            return new Binding(negate ? "!" + path : path);
         }
     }
 }

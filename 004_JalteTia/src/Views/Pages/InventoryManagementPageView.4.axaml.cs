@@ -5,9 +5,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using JalteTia.Application.Features.Product.Queries.Search;
 using JalteTia.Converters;
-using JalteTia.Extensions;
 using System;
 
 namespace JalteTia.Views.Pages
@@ -111,11 +109,9 @@ namespace JalteTia.Views.Pages
                 };
                 Grid.SetColumn(varianceText, 4);
                 varianceText.Bind(TextBlock.TextProperty, new Binding("Variance") { StringFormat = "{0:F2}" });
-                varianceText.Bind(Visual.IsVisibleProperty, new Binding("!Variance")
-                {
-                    Converter = EqualConverter.Instance,
-                    ConverterParameter = "negative"
-                });
+                // Shown whenever the red one is hidden ("!Variance" would negate the number before
+                // the converter saw it).
+                varianceText.Bind(Visual.IsVisibleProperty, new Binding("!IsVisible") { Source = negativeVarianceText });
                 grid.Children.Add(varianceText);
 
                 return border;

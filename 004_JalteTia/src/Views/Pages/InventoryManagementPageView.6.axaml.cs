@@ -10,7 +10,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class InventoryManagementPageView : UserControl
 {
-    private class InventoryPageBuilder
+    private partial class InventoryPageBuilder
     {
         /// <summary>
         /// Builds one product row. The bindings name no source, so they resolve against the row's

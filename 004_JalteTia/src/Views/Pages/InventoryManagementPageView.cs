@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
@@ -67,14 +68,7 @@ public partial class InventoryManagementPageView : UserControl
                                         // the formatting culture's date separator, not a literal
                                         // slash.
                                         [Grid.ColumnProperty] = 0,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
-                                        {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderDisplayIdInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
-                                        },
+                                        [!TextBlock.TextProperty] = new Binding("DisplayId"),
                                         FontWeight = FontWeight.Bold,
                                         FontSize = 15,
                                         VerticalAlignment = VerticalAlignment.Center,
@@ -83,14 +77,7 @@ public partial class InventoryManagementPageView : UserControl
                                 new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 1,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
-                                        {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderSupplierNameInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
-                                        },
+                                        [!TextBlock.TextProperty] = new Binding("SupplierName"),
                                         FontWeight = FontWeight.Bold,
                                         FontSize = 15,
                                         VerticalAlignment = VerticalAlignment.Center,
@@ -99,14 +86,7 @@ public partial class InventoryManagementPageView : UserControl
                                 new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 2,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
-                                        {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderStatusTextInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
-                                        },
+                                        [!TextBlock.TextProperty] = new Binding("StatusText"),
                                         FontWeight = FontWeight.Bold,
                                         FontSize = 15,
                                         VerticalAlignment = VerticalAlignment.Center,
@@ -114,14 +94,7 @@ public partial class InventoryManagementPageView : UserControl
                                 new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 3,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
-                                        {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderNotesInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
-                                        },
+                                        [!TextBlock.TextProperty] = new Binding("Notes"),
                                         FontSize = 14,
                                         VerticalAlignment = VerticalAlignment.Center,
                                         TextTrimming = TextTrimming.CharacterEllipsis,
@@ -131,13 +104,8 @@ public partial class InventoryManagementPageView : UserControl
                                 new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 4,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
+                                        [!TextBlock.TextProperty] = new Binding("CreatedAt")
                                         {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderCreatedAtInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
                                             StringFormat = "{0:MM/dd/yyyy}",
                                         },
                                         FontWeight = FontWeight.Bold,
@@ -147,14 +115,7 @@ public partial class InventoryManagementPageView : UserControl
                                 new TextBlock
                                     {
                                         [Grid.ColumnProperty] = 5,
-                                        [!TextBlock.TextProperty] = new CompiledBindingExtension
-                                        {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.PurchaseOrderLineCountInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
-                                        },
+                                        [!TextBlock.TextProperty] = new Binding("LineCount"),
                                         FontWeight = FontWeight.Bold,
                                         FontSize = 15,
                                         VerticalAlignment = VerticalAlignment.Center,
@@ -172,19 +133,12 @@ public partial class InventoryManagementPageView : UserControl
                                         Height = 38,
                                         Padding = new global::Avalonia.Thickness(14, 6, 14, 6),
                                         VerticalAlignment = VerticalAlignment.Center,
-                                        [!Button.CommandProperty] = new CompiledBindingExtension
+                                        [!Button.CommandProperty] = new Binding("DataContext.ViewPODetailCommand")
                                         {
-                                            Path = new CompiledBindingPathBuilder(1)
-                                                .Ancestor(typeof(ItemsControl), 0)
-                                                .Property(
-                                                    StyledElement.DataContextProperty,
-                                                    PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                                                .TypeCast<global::JalteTia.ViewModels.Pages
-                                                    .InventoryManagementPageViewModel>()
-                                                .Property(
-                                                    global::CompiledAvaloniaXaml.XamlIlHelpers.InventoryPageViewPODetailCommandInfo(),
-                                                    PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                                                .Build(),
+                                            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                                            {
+                                                AncestorType = typeof(ItemsControl),
+                                            },
                                         },
                                         [!Button.CommandParameterProperty] = new CompiledBindingExtension(),
                                     },

@@ -10,10 +10,10 @@ namespace JalteTia.Views.Pages;
 
 public partial class InvoiceHistoryPageView : UserControl
 {
-    private class InvoiceHistoryPageBuilder
+    private partial class InvoiceHistoryPageBuilder
     {
         /// <summary>
-        /// Builds one invoice line row. Quantity, ProductName, TaxLabel and LineTotal are bound by
+        /// Builds one invoice line row. Quantity, Name, TaxLabel and LineTotal are bound by
         /// path, so they resolve against whatever DataContext the row receives.
         /// </summary>
         public static object BuildView(IServiceProvider serviceProvider)
@@ -45,7 +45,7 @@ public partial class InvoiceHistoryPageView : UserControl
                 FontSize = 15,
                 FontWeight = FontWeight.Bold
             };
-            productNameText.Bind(TextBlock.TextProperty, new Binding("ProductName"));
+            productNameText.Bind(TextBlock.TextProperty, new Binding("Name"));
             detailsPanel.Children.Add(productNameText);
 
             var taxLabelText = new TextBlock

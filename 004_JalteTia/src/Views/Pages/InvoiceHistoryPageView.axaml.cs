@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
@@ -20,6 +21,9 @@ public partial class InvoiceHistoryPageView : UserControl
     public InvoiceHistoryPageView()
     {
         InitializeComponent();
+        // The builders are the page's item templates; they do not use their service provider.
+        InvoiceList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)InvoiceHistoryPageBuilder.BuildContent(null!));
+        LineList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)InvoiceHistoryPageBuilder.BuildView(null!));
     }
 
     private partial class InvoiceHistoryPageBuilder

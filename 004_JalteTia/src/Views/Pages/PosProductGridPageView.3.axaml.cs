@@ -14,11 +14,6 @@ namespace JalteTia.Views.Pages;
 
 public partial class PosProductGridPageView : UserControl
 {
-    public PosProductGridPageView()
-    {
-        InitializeComponent();
-    }
-
     private partial class PageViewBuilders
     {
         /// <summary>

@@ -39,7 +39,7 @@ public partial class PosProductGridPageView : UserControl
     /// <summary>
     /// Each call builds a new control tree, so every item gets its own controls.
     /// </summary>
-    private class PageViewBuilders
+    private partial class PageViewBuilders
     {
         public static object BuildWrapPanel2(IServiceProvider serviceProvider)
         {

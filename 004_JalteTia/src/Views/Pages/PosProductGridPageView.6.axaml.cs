@@ -8,7 +8,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class PosProductGridPageView : UserControl
 {
-    private static partial class PageViewBuilders
+    private partial class PageViewBuilders
     {
         /// <summary>
         /// Builds one result row; its bindings resolve against whichever customer becomes the

@@ -13,7 +13,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class PosProductGridPageView : UserControl
 {
-    private class PageViewBuilders
+    private partial class PageViewBuilders
     {
         public static object BuildPageContent(IServiceProvider serviceProvider)
         {

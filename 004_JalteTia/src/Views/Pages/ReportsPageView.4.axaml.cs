@@ -10,12 +10,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class ReportsPageView : UserControl
 {
-    public ReportsPageView()
-    {
-        InitializeComponent();
-    }
-
-    private class ReportsPageBuilder
+    private partial class ReportsPageBuilder
     {
         // One daily summary row: date, invoice count, revenue, refunds, net revenue.
         public static object BuildRoot(IServiceProvider serviceProvider)

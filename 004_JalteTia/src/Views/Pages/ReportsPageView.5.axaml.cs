@@ -12,7 +12,7 @@ public partial class ReportsPageView : UserControl
 {
     #region ───────────────────── ROW BUILDER ─────────────────────
 
-    private class ReportsPageBuilder
+    private partial class ReportsPageBuilder
     {
         public static object BuildView(IServiceProvider serviceProvider)
         {

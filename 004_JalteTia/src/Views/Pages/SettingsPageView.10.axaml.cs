@@ -1,15 +1,16 @@
 using Avalonia.Controls;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class BrandingSettingsView : UserControl
 {
+    public BrandingSettingsView() => Content = SettingsPageBuilder.BuildContent11(null!);
+
     private class SettingsPageBuilder
     {
         public static object BuildContent11(IServiceProvider serviceProvider)
@@ -27,31 +28,31 @@ public partial class SettingsPageView : UserControl
             subtitle.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
             root.Children.Add(subtitle);
 
-            root.Children.Add(CreateField("Company Name", CompiledAvaloniaXaml.XamlIlHelpers.BrandingCompanyNameInfo(), out _));
-            root.Children.Add(CreateField("Company Address", CompiledAvaloniaXaml.XamlIlHelpers.BrandingCompanyAddressInfo(), out _));
+            root.Children.Add(CreateField("Company Name", "CompanyName", out _));
+            root.Children.Add(CreateField("Company Address", "CompanyAddress", out _));
 
             // Only this field keeps its text box, so the tax number input can be narrowed while
             // the other inputs stretch.
-            var tinField = CreateField("Company TIN", CompiledAvaloniaXaml.XamlIlHelpers.BrandingCompanyTinInfo(), out var tinBox);
+            var tinField = CreateField("Company TIN", "CompanyTin", out var tinBox);
             tinBox.Width = 300;
             tinBox.HorizontalAlignment = HorizontalAlignment.Left;
             root.Children.Add(tinField);
 
             var saveButton = new Button { Content = "Save" };
             saveButton.Classes.Add("primary");
-            saveButton.Bind(Button.CommandProperty, BindTo(CompiledAvaloniaXaml.XamlIlHelpers.BrandingSaveCommandInfo()));
+            saveButton.Bind(Button.CommandProperty, BindTo("SaveCommand"));
             saveButton.Width = 120;
             saveButton.HorizontalAlignment = HorizontalAlignment.Left;
             root.Children.Add(saveButton);
 
             var status = new TextBlock();
-            status.Bind(TextBlock.TextProperty, BindTo(CompiledAvaloniaXaml.XamlIlHelpers.BrandingStatusMessageInfo()));
+            status.Bind(TextBlock.TextProperty, BindTo("StatusMessage"));
             status.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("AccentBrush"));
             status.FontWeight = FontWeight.Bold;
             // A second, separate binding is needed because its converter would otherwise turn the
             // message text itself into a boolean. The text block is hidden whenever the message is
             // null or empty, so it only appears when there is something to report.
-            var statusVisibility = BindTo(CompiledAvaloniaXaml.XamlIlHelpers.BrandingStatusMessageInfo());
+            var statusVisibility = BindTo("StatusMessage");
             statusVisibility.Converter = StringConverters.IsNotNullOrEmpty;
             status.Bind(IsVisibleProperty, statusVisibility);
             root.Children.Add(status);
@@ -63,7 +64,7 @@ public partial class SettingsPageView : UserControl
         /// Returns the caption and input stacked together. The out parameter lets callers adjust
         /// the box after binding.
         /// </summary>
-        private static StackPanel CreateField(string label, IPropertyInfo property, out TextBox input)
+        private static StackPanel CreateField(string label, string property, out TextBox input)
         {
             var field = new StackPanel { Spacing = 6 };
 
@@ -85,12 +86,9 @@ public partial class SettingsPageView : UserControl
         }
 
         /// <summary>
-        /// Builds a one-step compiled path with no explicit source, so it resolves against the
-        /// control's DataContext and follows PropertyChanged notifications.
+        /// Builds a one-step path with no explicit source, so it resolves against the control's
+        /// DataContext and follows PropertyChanged notifications.
         /// </summary>
-        private static CompiledBindingExtension BindTo(IPropertyInfo property) =>
-            new(new CompiledBindingPathBuilder(1)
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+        private static Binding BindTo(string property) => new(property);
     }
 }

@@ -11,16 +11,16 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using JalteTia.Application.Interfaces;
-using JalteTia.Application.Features.Admin;
 using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
 using JalteTia.ViewModels;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class CashierSettingsView : UserControl
 {
+    public CashierSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>

@@ -10,7 +10,7 @@ using Avalonia.Media.Immutable;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class CashierSettingsView : UserControl
 {
     private partial class SettingsPageBuilder
     {

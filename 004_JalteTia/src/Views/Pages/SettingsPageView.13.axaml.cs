@@ -15,15 +15,14 @@ using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
-using Avalonia.Markup.Xaml.NameScopes;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Metadata;
-using CompiledAvaloniaXaml;
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class FactoryResetSettingsView : UserControl
 {
+    public FactoryResetSettingsView() => Content = SettingsPageBuilder.BuildView(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>
@@ -32,12 +31,9 @@ public partial class SettingsPageView : UserControl
         /// </summary>
         public static object BuildView(global::System.IServiceProvider serviceProvider)
         {
-            // Each call creates a new compiled binding that listens for INotifyPropertyChanged on
-            // the data context, so the controls follow view-model changes.
-            static CompiledBindingExtension CreateBinding(IPropertyInfo property) =>
-                new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                    .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build());
+            // Each call creates a new binding that listens for INotifyPropertyChanged on the data
+            // context, so the controls follow view-model changes.
+            static Binding CreateBinding(string property) => new(property);
 
             var root = new StackPanel { Spacing = 20 };
 
@@ -89,7 +85,7 @@ public partial class SettingsPageView : UserControl
             confirmationBox.Classes.Add("form-input");
             // TextBox.Text binds two-way by default, so each keystroke writes the typed word back
             // to the view model.
-            confirmationBox.Bind(TextBox.TextProperty, CreateBinding(XamlIlHelpers.FactoryResetConfirmationTextInfo()));
+            confirmationBox.Bind(TextBox.TextProperty, CreateBinding("ConfirmationText"));
             confirmationBox.Bind(TextBox.FontFamilyProperty, new DynamicResourceExtension("FontDisplay"));
             confirmationPanel.Children.Add(confirmationBox);
             root.Children.Add(confirmationPanel);
@@ -108,18 +104,18 @@ public partial class SettingsPageView : UserControl
                 HorizontalContentAlignment = HorizontalAlignment.Center,
                 VerticalContentAlignment = VerticalAlignment.Center
             };
-            resetButton.Bind(Button.CommandProperty, CreateBinding(XamlIlHelpers.FactoryResetResetCommandInfo()));
+            resetButton.Bind(Button.CommandProperty, CreateBinding("ResetCommand"));
             // The button is enabled only while CanReset is true, in addition to the bound command.
-            resetButton.Bind(Button.IsEnabledProperty, CreateBinding(XamlIlHelpers.FactoryResetCanResetInfo()));
+            resetButton.Bind(Button.IsEnabledProperty, CreateBinding("CanReset"));
             resetButton.Bind(Button.BackgroundProperty, new DynamicResourceExtension("DangerBrush"));
             root.Children.Add(resetButton);
 
             var errorText = new TextBlock { FontWeight = FontWeight.Bold };
-            errorText.Bind(TextBlock.TextProperty, CreateBinding(XamlIlHelpers.FactoryResetErrorMessageInfo()));
+            errorText.Bind(TextBlock.TextProperty, CreateBinding("ErrorMessage"));
             errorText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("DangerBrush"));
             // This is a second binding to the same property because the converter set on it must
             // not change the displayed text.
-            var errorVisibility = CreateBinding(XamlIlHelpers.FactoryResetErrorMessageInfo());
+            var errorVisibility = CreateBinding("ErrorMessage");
             // The text is hidden while ErrorMessage is null or empty, so no blank line shows below
             // the button.
             errorVisibility.Converter = StringConverters.IsNotNullOrEmpty;

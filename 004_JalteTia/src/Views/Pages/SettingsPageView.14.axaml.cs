@@ -3,18 +3,18 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using CompiledAvaloniaXaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class HardwareSettingsView : UserControl
 {
+    public HardwareSettingsView() => Content = SettingsPageBuilder.BuildContent3(null!);
+
     private class SettingsPageBuilder
     {
         /// <summary>
@@ -57,10 +57,10 @@ public partial class SettingsPageView : UserControl
                 FontSize = 15.0,
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            modeComboBox.Bind(ItemsControl.ItemsSourceProperty, CreateBinding(XamlIlHelpers.HardwareCashDrawerModesInfo()));
+            modeComboBox.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("CashDrawerModes"));
             // The selected item is the mode value itself, so it must equal one of the listed modes
             // to appear selected.
-            modeComboBox.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding(XamlIlHelpers.HardwareCashDrawerModeInfo()));
+            modeComboBox.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding("CashDrawerMode"));
             modePanel.Children.Add(modeComboBox);
 
             var modeHint = new TextBlock
@@ -84,7 +84,7 @@ public partial class SettingsPageView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             serialPortTextBox.Classes.Add("form-input");
-            serialPortTextBox.Bind(TextBox.TextProperty, CreateBinding(XamlIlHelpers.HardwareCashDrawerSerialPortInfo()));
+            serialPortTextBox.Bind(TextBox.TextProperty, CreateBinding("CashDrawerSerialPort"));
             serialPortPanel.Children.Add(serialPortTextBox);
             root.Children.Add(serialPortPanel);
 
@@ -95,7 +95,7 @@ public partial class SettingsPageView : UserControl
             };
             testKickButton.Classes.Add("outline");
             // Enabled state follows the command's CanExecute, if the view model provides one.
-            testKickButton.Bind(Button.CommandProperty, CreateBinding(XamlIlHelpers.HardwareTestKickCommandInfo()));
+            testKickButton.Bind(Button.CommandProperty, CreateBinding("TestKickCommand"));
             root.Children.Add(testKickButton);
 
             // One-pixel divider between the drawer and display groups.
@@ -121,7 +121,7 @@ public partial class SettingsPageView : UserControl
             var enableToggle = new ToggleSwitch();
             // Only switches the setting; opening or closing the display happens through the
             // commands below.
-            enableToggle.Bind(ToggleButton.IsCheckedProperty, CreateBinding(XamlIlHelpers.HardwareCustomerDisplayEnabledInfo()));
+            enableToggle.Bind(ToggleButton.IsCheckedProperty, CreateBinding("CustomerDisplayEnabled"));
             enablePanel.Children.Add(enableToggle);
             enablePanel.Children.Add(new TextBlock
             {
@@ -140,14 +140,14 @@ public partial class SettingsPageView : UserControl
                 FontSize = 15.0,
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            monitorComboBox.Bind(ItemsControl.ItemsSourceProperty, CreateBinding(XamlIlHelpers.HardwareAvailableMonitorsInfo()));
-            monitorComboBox.Bind(SelectingItemsControl.SelectedValueProperty, CreateBinding(XamlIlHelpers.HardwareCustomerDisplayMonitorIndexInfo()));
+            monitorComboBox.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("AvailableMonitors"));
+            monitorComboBox.Bind(SelectingItemsControl.SelectedValueProperty, CreateBinding("CustomerDisplayMonitorIndex"));
             // Selection is matched by each option's index, not by the option object. The stored
             // monitor setting stays a plain index, and it selects nothing if no listed option
             // carries that index.
-            monitorComboBox.SelectedValueBinding = CreateBinding(XamlIlHelpers.MonitorOptionIndexInfo());
+            monitorComboBox.SelectedValueBinding = CreateBinding("Index");
             // Shows the option's label while the index stays the value.
-            monitorComboBox.DisplayMemberBinding = CreateBinding(XamlIlHelpers.MonitorOptionLabelInfo());
+            monitorComboBox.DisplayMemberBinding = CreateBinding("Label");
             monitorPanel.Children.Add(monitorComboBox);
             root.Children.Add(monitorPanel);
 
@@ -164,7 +164,7 @@ public partial class SettingsPageView : UserControl
                 Width = 120.0
             };
             saveButton.Classes.Add("primary");
-            saveButton.Bind(Button.CommandProperty, CreateBinding(XamlIlHelpers.HardwareSaveCommandInfo()));
+            saveButton.Bind(Button.CommandProperty, CreateBinding("SaveCommand"));
             actionPanel.Children.Add(saveButton);
 
             var reopenButton = new Button
@@ -173,7 +173,7 @@ public partial class SettingsPageView : UserControl
                 Width = 180.0
             };
             reopenButton.Classes.Add("outline");
-            reopenButton.Bind(Button.CommandProperty, CreateBinding(XamlIlHelpers.HardwareReopenDisplayCommandInfo()));
+            reopenButton.Bind(Button.CommandProperty, CreateBinding("ReopenDisplayCommand"));
             actionPanel.Children.Add(reopenButton);
             root.Children.Add(actionPanel);
 
@@ -187,11 +187,11 @@ public partial class SettingsPageView : UserControl
             root.Children.Add(tip);
 
             var status = new TextBlock { FontWeight = FontWeight.Bold };
-            status.Bind(TextBlock.TextProperty, CreateBinding(XamlIlHelpers.HardwareStatusMessageInfo()));
+            status.Bind(TextBlock.TextProperty, CreateBinding("StatusMessage"));
             BindResource(status, TextBlock.ForegroundProperty, "AccentBrush");
             // A separate binding on the same message carries the converter, so the text binding
             // above stays unconverted.
-            var statusVisibility = CreateBinding(XamlIlHelpers.HardwareStatusMessageInfo());
+            var statusVisibility = CreateBinding("StatusMessage");
             // Hides the bold line while the message is null or empty, so no blank row is left
             // under the buttons.
             statusVisibility.Converter = StringConverters.IsNotNullOrEmpty;
@@ -224,13 +224,11 @@ public partial class SettingsPageView : UserControl
             control.Bind(property, control.GetResourceObservable(key));
         }
 
-        private static CompiledBindingExtension CreateBinding(IPropertyInfo property)
+        private static Binding CreateBinding(string property)
         {
             // The path is a single property read through INotifyPropertyChanged. The control
             // updates only when the view model raises PropertyChanged for that exact property.
-            return new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+            return new Binding(property);
         }
     }
 }

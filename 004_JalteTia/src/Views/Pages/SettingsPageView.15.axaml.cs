@@ -14,8 +14,13 @@ using JalteTia.ViewModels.Pages;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class LicenseSettingsView : UserControl
 {
+    public LicenseSettingsView() => Content = SettingsPageBuilder.BuildContent4(null!);
+
+    /* Out of the build: handlers of the single-VM settings page (SettingsPageViewModel with
+       MachineId and OpenActivationHelpAsync), which is not built; no view wires them.
+
     /// <summary>
     /// The returned task is discarded, so the handler returns at once and does not wait for the
     /// help to open.
@@ -41,6 +46,7 @@ public partial class SettingsPageView : UserControl
                 await Avalonia.Input.ClipboardExtensions.SetTextAsync(clipboard, vm.MachineId);
         }
     }
+    */
 
     private partial class SettingsPageBuilder
     {

@@ -10,8 +10,10 @@ using Avalonia.Media.Immutable;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class BackupSectionView : UserControl
 {
+    public BackupSectionView() => Content = SettingsPageBuilder.BuildSettingsPage(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>
@@ -19,7 +21,7 @@ public partial class SettingsPageView : UserControl
         /// status line. Every Binding resolves against the inherited DataContext, so that object
         /// must expose these property and command names. Fonts and brushes use DynamicResource so
         /// they follow theme switches at runtime. The status line is hidden while
-        /// BackupStatusMessage is null or empty, so an empty message takes up no space.
+        /// StatusMessage is null or empty, so an empty message takes up no space.
         /// </summary>
         public static object BuildSettingsPage(IServiceProvider serviceProvider) =>
             new StackPanel { Spacing=20, Children =
@@ -35,21 +37,21 @@ public partial class SettingsPageView : UserControl
                 BackupRestoreCard(),
 
                 // Status
-                new TextBlock { [!TextBlock.TextProperty]=new Binding("BackupStatusMessage"),
+                new TextBlock { [!TextBlock.TextProperty]=new Binding("StatusMessage"),
                     [!TextBlock.ForegroundProperty]=new DynamicResourceExtension("AccentBrush"),
                     FontWeight=FontWeight.Bold,
                     TextWrapping=TextWrapping.Wrap,
-                    [!TextBlock.IsVisibleProperty]=new Binding("BackupStatusMessage") { Converter=StringConverters.IsNotNullOrEmpty } }
+                    [!TextBlock.IsVisibleProperty]=new Binding("StatusMessage") { Converter=StringConverters.IsNotNullOrEmpty } }
             }
         };
     }
 
     /// <summary>
     /// Manual backup card. The folder box is read-only, so BackupPath changes only through
-    /// BackupBrowseFolderCommand. Its watermark is a hint and is never used as a default path. The
+    /// BrowseBackupFolderCommand. Its watermark is a hint and is never used as a default path. The
     /// grid keeps an 8 px gap between the stretching box and the auto-sized button. Export is
-    /// disabled while BackupIsWorking is true through the "!" negation binding. Browse is not gated
-    /// by BackupIsWorking.
+    /// disabled while IsWorking is true through the "!" negation binding. Browse is not gated
+    /// by IsWorking.
     /// </summary>
     private static Border BackupManualCard() => new Border { [!Border.BackgroundProperty]=new DynamicResourceExtension("BgCardBrush"), CornerRadius=new Avalonia.CornerRadius(12), Padding=new Avalonia.Thickness(20),
                 Child=new StackPanel { Spacing=10, Children=
@@ -71,7 +73,7 @@ public partial class SettingsPageView : UserControl
                                 new Button {
                                     [Grid.ColumnProperty]=2, Classes={"outline"},
                                     Content="Browse...",
-                                    [!Button.CommandProperty]=new Binding("BackupBrowseFolderCommand"),
+                                    [!Button.CommandProperty]=new Binding("BrowseBackupFolderCommand"),
                                     Width=120
                                 }
                             }
@@ -82,20 +84,20 @@ public partial class SettingsPageView : UserControl
                     new Button {
                         Classes={"primary"},
                         Content="Export Backup Now",
-                        [!Button.CommandProperty]=new Binding("BackupExportCommand"),
-                        [!Button.IsEnabledProperty]=new Binding("!BackupIsWorking"),
+                        [!Button.CommandProperty]=new Binding("ExportBackupCommand"),
+                        [!Button.IsEnabledProperty]=new Binding("!IsWorking"),
                         Width=220
                     },
 
                     // Last backup
-                    new TextBlock { [!TextBlock.TextProperty]=new Binding("BackupLastBackupInfo"),
+                    new TextBlock { [!TextBlock.TextProperty]=new Binding("LastBackupInfo"),
                         [!TextBlock.ForegroundProperty]=new DynamicResourceExtension("TextSecondaryBrush") },
                 }}};
 
     /// <summary>
     /// Cloud sync card. The auto-upload checkbox and Upload Now are enabled only while
-    /// BackupIsSyncActivated is true. A disabled checkbox still shows its bound value. Neither
-    /// control is gated by BackupIsWorking. The last-sync line is hidden when its text is null or
+    /// IsSyncActivated is true. A disabled checkbox still shows its bound value. Neither
+    /// control is gated by IsWorking. The last-sync line is hidden when its text is null or
     /// empty.
     /// </summary>
     private static Border BackupCloudCard() => new Border { [!Border.BackgroundProperty]=new DynamicResourceExtension("BgCardBrush"), CornerRadius=new Avalonia.CornerRadius(12), Padding=new Avalonia.Thickness(20),
@@ -103,36 +105,36 @@ public partial class SettingsPageView : UserControl
                 {
                     new TextBlock { Text="Cloud Backup (Sync)", FontSize=16, FontWeight=FontWeight.Bold },
 
-                    new TextBlock { [!TextBlock.TextProperty]=new Binding("BackupSyncStatusText"),
+                    new TextBlock { [!TextBlock.TextProperty]=new Binding("SyncStatusText"),
                         [!TextBlock.ForegroundProperty]=new DynamicResourceExtension("TextSecondaryBrush"),
                         TextWrapping=TextWrapping.Wrap },
 
                     new CheckBox {
                         Content="Upload a backup automatically when a shift is closed",
-                        [!CheckBox.IsCheckedProperty]=new Binding("BackupAutoUploadOnShiftClose"),
-                        [!CheckBox.IsEnabledProperty]=new Binding("BackupIsSyncActivated")
+                        [!CheckBox.IsCheckedProperty]=new Binding("AutoUploadOnShiftClose"),
+                        [!CheckBox.IsEnabledProperty]=new Binding("IsSyncActivated")
                     },
 
                     new Button {
                         Classes={"primary"},
                         Content="Upload Now",
-                        [!Button.CommandProperty]=new Binding("BackupUploadToSyncCommand"),
-                        [!Button.IsEnabledProperty]=new Binding("BackupIsSyncActivated"),
+                        [!Button.CommandProperty]=new Binding("UploadToSyncCommand"),
+                        [!Button.IsEnabledProperty]=new Binding("IsSyncActivated"),
                         Width=180
                     },
 
-                    new TextBlock { [!TextBlock.TextProperty]=new Binding("BackupLastSyncBackupInfo"),
+                    new TextBlock { [!TextBlock.TextProperty]=new Binding("LastSyncBackupInfo"),
                         [!TextBlock.ForegroundProperty]=new DynamicResourceExtension("TextSecondaryBrush"),
                         TextWrapping=TextWrapping.Wrap,
-                        [!TextBlock.IsVisibleProperty]=new Binding("BackupLastSyncBackupInfo") { Converter=StringConverters.IsNotNullOrEmpty } },
+                        [!TextBlock.IsVisibleProperty]=new Binding("LastSyncBackupInfo") { Converter=StringConverters.IsNotNullOrEmpty } },
                 }}};
 
     /// <summary>
     /// Restore card. The view never checks the confirmation phrase: the typed text goes to
-    /// BackupConfirmationPhrase through the TextBox's default two-way Text binding, and the Restore
-    /// button's IsEnabled depends only on BackupIsWorking. Any check that the word is RESTORE has
-    /// to stay behind BackupRestoreCommand. The file path box is read-only, so
-    /// BackupRestoreFilePath changes only through the Browse command. "No file selected" is a
+    /// ConfirmationPhrase through the TextBox's default two-way Text binding, and the Restore
+    /// button's IsEnabled depends only on IsWorking. Any check that the word is RESTORE has
+    /// to stay behind RestoreBackupCommand. The file path box is read-only, so
+    /// RestoreBackupFilePath changes only through the Browse command. "No file selected" is a
     /// watermark, shown only while the bound text is empty. It is never a value. The warning colour
     /// is a fixed ARGB brush rather than a DynamicResource, so unlike the rest of the page it
     /// ignores theme changes.
@@ -157,12 +159,12 @@ public partial class SettingsPageView : UserControl
                             Children=
                             {
                                 new TextBox { [Grid.ColumnProperty]=0, Classes={"form-input"},
-                                              [!TextBox.TextProperty]=new Binding("BackupRestoreFilePath"),
+                                              [!TextBox.TextProperty]=new Binding("RestoreBackupFilePath"),
                                               Watermark="No file selected", IsReadOnly=true },
                                 new Button {
                                     [Grid.ColumnProperty]=2, Classes={"outline"},
                                     Content="Browse...",
-                                    [!Button.CommandProperty]=new Binding("BackupBrowseRestoreFileCommand"),
+                                    [!Button.CommandProperty]=new Binding("BrowseRestoreFileCommand"),
                                     Width=120
                                 }
                             }
@@ -175,15 +177,15 @@ public partial class SettingsPageView : UserControl
                         new TextBlock { Text="Type RESTORE to confirm", FontSize=14, FontWeight=FontWeight.Bold,
                                         [!TextBlock.ForegroundProperty]=new DynamicResourceExtension("TextSecondaryBrush") },
                         new TextBox { Classes={"form-input"},
-                                      [!TextBox.TextProperty]=new Binding("BackupConfirmationPhrase"),
+                                      [!TextBox.TextProperty]=new Binding("ConfirmationPhrase"),
                                       Width=260, HorizontalAlignment=HorizontalAlignment.Left }
                     }},
 
                     new Button {
                         Classes={"primary"},
                         Content="Restore",
-                        [!Button.CommandProperty]=new Binding("BackupRestoreCommand"),
-                        [!Button.IsEnabledProperty]=new Binding("!BackupIsWorking"),
+                        [!Button.CommandProperty]=new Binding("RestoreBackupCommand"),
+                        [!Button.IsEnabledProperty]=new Binding("!IsWorking"),
                         Width=160
                     },
                 }}};

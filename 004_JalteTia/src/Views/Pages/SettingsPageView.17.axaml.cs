@@ -4,9 +4,9 @@ using Avalonia.Interactivity;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class AboutSectionView : UserControl
 {
-    public SettingsPageView()
+    public AboutSectionView()
     {
         // Loads the XAML markup. Its bindings rely on a DataContext inherited from the parent.
         InitializeComponent();

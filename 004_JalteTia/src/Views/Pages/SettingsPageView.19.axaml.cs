@@ -3,9 +3,9 @@ using Avalonia.Markup.Xaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class PlaceholderSectionView : UserControl
 {
-    public SettingsPageView()
+    public PlaceholderSectionView()
     {
         // Loads the AXAML layout; without it the page shows nothing.
         InitializeComponent();

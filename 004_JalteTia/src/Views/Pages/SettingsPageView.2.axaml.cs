@@ -3,10 +3,10 @@ using Avalonia.Markup.Xaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class PrinterSettingsView : UserControl
 {
     /// <summary>
-    /// Loads the XAML whose DataTemplates map each section view model to its editor.
+    /// Loads the printer section's XAML.
     /// </summary>
-    public SettingsPageView() => AvaloniaXamlLoader.Load(this);
+    public PrinterSettingsView() => AvaloniaXamlLoader.Load(this);
 }

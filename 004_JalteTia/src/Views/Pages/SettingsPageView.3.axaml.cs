@@ -2,17 +2,16 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
-using CompiledAvaloniaXaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class ConnectionSettingsView : UserControl
 {
+    public ConnectionSettingsView() => Content = SettingsPageBuilder.BuildContent6(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>
@@ -25,13 +24,9 @@ public partial class SettingsPageView : UserControl
             // that resource, so fonts and brushes update if the resources are replaced.
             static IBinding Resource(string key) => new DynamicResourceExtension(key);
 
-            // Every binding here is a single-property path against the inherited DataContext. It
-            // reads through the INotifyPropertyChanged accessor, so the view refreshes when the
-            // view model raises PropertyChanged.
-            static CompiledBindingExtension Binding(IPropertyInfo property) =>
-                new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                    .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build());
+            // Every binding here is a single-property path against the inherited DataContext, so
+            // the view refreshes when the view model raises PropertyChanged.
+            static Binding Binding(string path) => new(path);
 
             // The order of the Add calls fixes the top-to-bottom order of the sections.
             var root = new StackPanel { Spacing = 20d };
@@ -62,7 +57,7 @@ public partial class SettingsPageView : UserControl
             hostInput.Classes.Add("form-input");
             // TextBox.Text binds two-way by default, so edits flow back to the view model as they
             // are typed.
-            hostInput.Bind(TextBox.TextProperty, Binding(XamlIlHelpers.SdcHostInfo()));
+            hostInput.Bind(TextBox.TextProperty, Binding("SdcHost"));
             // The watermark only shows while the box is empty and is never written to the bound
             // host value.
             hostInput.Watermark = "localhost";
@@ -94,7 +89,7 @@ public partial class SettingsPageView : UserControl
 
             var portInput = new TextBox();
             portInput.Classes.Add("form-input");
-            portInput.Bind(TextBox.TextProperty, Binding(XamlIlHelpers.SdcPortInfo()));
+            portInput.Bind(TextBox.TextProperty, Binding("SdcPort"));
             portInput.Width = 200d;
             portInput.HorizontalAlignment = HorizontalAlignment.Left;
             portInput.Bind(TextBox.FontFamilyProperty, Resource("FontDisplay"));
@@ -115,7 +110,7 @@ public partial class SettingsPageView : UserControl
 
             var intervalInput = new TextBox();
             intervalInput.Classes.Add("form-input");
-            intervalInput.Bind(TextBox.TextProperty, Binding(XamlIlHelpers.CheckIntervalInfo()));
+            intervalInput.Bind(TextBox.TextProperty, Binding("CheckInterval"));
             intervalInput.Width = 120d;
             intervalInput.HorizontalAlignment = HorizontalAlignment.Left;
             intervalInput.Bind(TextBox.FontFamilyProperty, Resource("FontDisplay"));
@@ -133,24 +128,24 @@ public partial class SettingsPageView : UserControl
             saveButton.Classes.Add("primary");
             saveButton.Content = "Save";
             // A bound command also drives the button's enabled state through CanExecute.
-            saveButton.Bind(Button.CommandProperty, Binding(XamlIlHelpers.SaveCommandInfo()));
+            saveButton.Bind(Button.CommandProperty, Binding("SaveCommand"));
             saveButton.Width = 120d;
             buttonRow.Children.Add(saveButton);
 
             var testButton = new Button();
             testButton.Classes.Add("outline");
             testButton.Content = "Test Connection";
-            testButton.Bind(Button.CommandProperty, Binding(XamlIlHelpers.TestConnectionCommandInfo()));
+            testButton.Bind(Button.CommandProperty, Binding("TestConnectionCommand"));
             buttonRow.Children.Add(testButton);
 
             var statusText = new TextBlock();
-            statusText.Bind(TextBlock.TextProperty, Binding(XamlIlHelpers.StatusMessageInfo4()));
+            statusText.Bind(TextBlock.TextProperty, Binding("StatusMessage"));
             statusText.Bind(TextBlock.ForegroundProperty, Resource("AccentBrush"));
             statusText.FontWeight = FontWeight.Bold;
             // A second binding instance is needed because putting the converter on the text
             // binding above would feed a boolean to Text. IsNotNullOrEmpty hides the block
             // whenever the message is null or empty.
-            var statusVisibility = Binding(XamlIlHelpers.StatusMessageInfo4());
+            var statusVisibility = Binding("StatusMessage");
             statusVisibility.Converter = StringConverters.IsNotNullOrEmpty;
             statusText.Bind(TextBlock.IsVisibleProperty, statusVisibility);
             root.Children.Add(statusText);

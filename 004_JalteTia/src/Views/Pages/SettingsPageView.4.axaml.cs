@@ -1,4 +1,5 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Presenters;
@@ -9,12 +10,13 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Styling;
-using JalteTia.Views.Windows;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class LocaleSettingsView : UserControl
 {
+    public LocaleSettingsView() => Content = SettingsPageBuilder.BuildView3(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>

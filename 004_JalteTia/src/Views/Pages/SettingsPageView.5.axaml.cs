@@ -1,17 +1,17 @@
 using System;
 using Avalonia.Controls;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
-using CompiledAvaloniaXaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class BusinessRuleSettingsView : UserControl
 {
+    public BusinessRuleSettingsView() => Content = SettingsPageBuilder.BuildContent8(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>
@@ -38,11 +38,11 @@ public partial class SettingsPageView : UserControl
             root.Children.Add(subtitle);
 
             root.Children.Add(CreateToggleRow(
-                XamlIlHelpers.BusinessRulesDiscountStackingInfo(),
+                "DiscountStacking",
                 "Allow Discount Stacking"));
 
             root.Children.Add(CreateToggleRow(
-                XamlIlHelpers.BusinessRulesParkedCartCarryOverInfo(),
+                "ParkedCartCarryOver",
                 "Parked Cart Carry Over to Next Shift"));
 
             var thresholdPanel = new StackPanel { Spacing = 6 };
@@ -65,7 +65,7 @@ public partial class SettingsPageView : UserControl
             thresholdInput.Classes.Add("form-input");
             // The text box edits the manager discount threshold in place. The hint below states
             // that 0 means a manager PIN is always required.
-            thresholdInput.Bind(TextBox.TextProperty, BindTo(XamlIlHelpers.BusinessRulesManagerDiscountThresholdInfo()));
+            thresholdInput.Bind(TextBox.TextProperty, BindTo("ManagerDiscountThreshold"));
             thresholdInput.Bind(TextBox.FontFamilyProperty, new DynamicResourceExtension("FontDisplay"));
             thresholdPanel.Children.Add(thresholdInput);
 
@@ -86,16 +86,16 @@ public partial class SettingsPageView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Left
             };
             saveButton.Classes.Add("primary");
-            saveButton.Bind(Button.CommandProperty, BindTo(XamlIlHelpers.BusinessRulesSaveCommandInfo()));
+            saveButton.Bind(Button.CommandProperty, BindTo("SaveCommand"));
             root.Children.Add(saveButton);
 
             var statusText = new TextBlock { FontWeight = FontWeight.Bold };
-            statusText.Bind(TextBlock.TextProperty, BindTo(XamlIlHelpers.BusinessRulesStatusMessageInfo()));
+            statusText.Bind(TextBlock.TextProperty, BindTo("StatusMessage"));
             statusText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("AccentBrush"));
             // A second binding object is needed here because setting Converter on the text binding
             // would turn the message into a bool. This one maps a null or empty message to false,
             // so the status line is hidden until there is something to show.
-            var statusVisibility = BindTo(XamlIlHelpers.BusinessRulesStatusMessageInfo());
+            var statusVisibility = BindTo("StatusMessage");
             statusVisibility.Converter = StringConverters.IsNotNullOrEmpty;
             statusText.Bind(TextBlock.IsVisibleProperty, statusVisibility);
             root.Children.Add(statusText);
@@ -107,7 +107,7 @@ public partial class SettingsPageView : UserControl
         /// Builds one horizontal row with an On/Off switch bound two ways to the given property and
         /// its label centred beside it.
         /// </summary>
-        private static StackPanel CreateToggleRow(IPropertyInfo property, string label)
+        private static StackPanel CreateToggleRow(string property, string label)
         {
             var row = new StackPanel
             {
@@ -133,14 +133,10 @@ public partial class SettingsPageView : UserControl
         }
 
         /// <summary>
-        /// Each call builds a new one-step compiled binding, so callers can set a Converter without
-        /// affecting other bindings. It resolves against the inherited DataContext and reads the
-        /// property through INotifyPropertyChanged, so updates only appear if the source raises
-        /// PropertyChanged.
+        /// Each call builds a new one-step binding, so callers can set a Converter without
+        /// affecting other bindings. It resolves against the inherited DataContext, so updates
+        /// only appear if the source raises PropertyChanged.
         /// </summary>
-        private static CompiledBindingExtension BindTo(IPropertyInfo property) =>
-            new(new CompiledBindingPathBuilder(1)
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+        private static Binding BindTo(string property) => new(property);
     }
 }

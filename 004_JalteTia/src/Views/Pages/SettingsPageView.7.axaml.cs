@@ -11,8 +11,10 @@ using System;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class KitchenPrinterSettingsView : UserControl
 {
+    public KitchenPrinterSettingsView() => Content = SettingsPageBuilder.BuildContent9(null!);
+
     private class SettingsPageBuilder
     {
         public static object BuildContent9(IServiceProvider serviceProvider)
@@ -53,8 +55,8 @@ public partial class SettingsPageView : UserControl
             };
             // Each PrinterConnectionView takes its own DataContext from a property on the page's
             // view model, so one control type serves both stations. Its inner bindings resolve
-            // against KitchenPrinter rather than the page.
-            kitchenPrinter.Bind(StyledElement.DataContextProperty, new Binding("KitchenPrinter"));
+            // against Kitchen rather than the page.
+            kitchenPrinter.Bind(StyledElement.DataContextProperty, new Binding("Kitchen"));
             panel.Children.Add(kitchenPrinter);
 
             panel.Children.Add(new Border
@@ -74,9 +76,9 @@ public partial class SettingsPageView : UserControl
             {
                 HorizontalAlignment = HorizontalAlignment.Left
             };
-            // Same control as the kitchen one, pointed at BarPrinter, so edits here stay separate
-            // from the kitchen settings.
-            barPrinter.Bind(StyledElement.DataContextProperty, new Binding("BarPrinter"));
+            // Same control as the kitchen one, pointed at Bar, so edits here stay separate from the
+            // kitchen settings.
+            barPrinter.Bind(StyledElement.DataContextProperty, new Binding("Bar"));
             panel.Children.Add(barPrinter);
 
             var saveButton = new Button

@@ -3,17 +3,17 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data.Converters;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
-using CompiledAvaloniaXaml;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class EmailSettingsView : UserControl
 {
+    public EmailSettingsView() => Content = SettingsPageBuilder.BuildContent10(null!);
+
     private partial class SettingsPageBuilder
     {
         /// <summary>
@@ -25,10 +25,7 @@ public partial class SettingsPageView : UserControl
             // Each call makes a fresh binding that tracks the property through
             // INotifyPropertyChanged. That way edits from the form and changes from the model both
             // reach the other side.
-            static CompiledBindingExtension BindTo(IPropertyInfo property) =>
-                new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
-                    .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build());
+            static Binding BindTo(string property) => new(property);
 
             static TextBlock FieldLabel(string text)
             {
@@ -43,7 +40,7 @@ public partial class SettingsPageView : UserControl
                 return label;
             }
 
-            static TextBox FormInput(IPropertyInfo property)
+            static TextBox FormInput(string property)
             {
                 var input = new TextBox();
                 // The shared style class gives every input the same look.
@@ -76,7 +73,7 @@ public partial class SettingsPageView : UserControl
             var hostPanel = new StackPanel { Spacing = 6 };
             Grid.SetColumn(hostPanel, 0);
             hostPanel.Children.Add(FieldLabel("SMTP Host"));
-            var hostInput = FormInput(XamlIlHelpers.EmailSmtpHostInfo());
+            var hostInput = FormInput("SmtpHost");
             // A watermark is only a hint. An untouched field stays empty and is not filled with
             // this text.
             hostInput.Watermark = "smtp.gmail.com";
@@ -86,7 +83,7 @@ public partial class SettingsPageView : UserControl
             var portPanel = new StackPanel { Spacing = 6, Margin = new Thickness(16, 0, 0, 0) };
             Grid.SetColumn(portPanel, 1);
             portPanel.Children.Add(FieldLabel("Port"));
-            var portInput = FormInput(XamlIlHelpers.EmailSmtpPortInfo());
+            var portInput = FormInput("SmtpPort");
             portInput.Width = 100;
             portPanel.Children.Add(portInput);
             hostGrid.Children.Add(portPanel);
@@ -94,12 +91,12 @@ public partial class SettingsPageView : UserControl
             // Credentials
             var usernamePanel = new StackPanel { Spacing = 6 };
             usernamePanel.Children.Add(FieldLabel("Username"));
-            usernamePanel.Children.Add(FormInput(XamlIlHelpers.EmailSmtpUsernameInfo()));
+            usernamePanel.Children.Add(FormInput("SmtpUsername"));
             root.Children.Add(usernamePanel);
 
             var passwordPanel = new StackPanel { Spacing = 6 };
             passwordPanel.Children.Add(FieldLabel("Password"));
-            var passwordInput = FormInput(XamlIlHelpers.EmailSmtpPasswordInfo());
+            var passwordInput = FormInput("SmtpPassword");
             // The mask only changes what is shown. The bound property still gets the plain
             // password.
             passwordInput.PasswordChar = '●';
@@ -109,7 +106,7 @@ public partial class SettingsPageView : UserControl
             // SSL/TLS
             var sslPanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 16 };
             var sslSwitch = new ToggleSwitch();
-            sslSwitch.Bind(ToggleButton.IsCheckedProperty, BindTo(XamlIlHelpers.EmailSmtpUseSslInfo()));
+            sslSwitch.Bind(ToggleButton.IsCheckedProperty, BindTo("SmtpUseSsl"));
             sslSwitch.OnContent = "On";
             sslSwitch.OffContent = "Off";
             sslPanel.Children.Add(sslSwitch);
@@ -123,14 +120,14 @@ public partial class SettingsPageView : UserControl
             // Sender
             var fromAddressPanel = new StackPanel { Spacing = 6 };
             fromAddressPanel.Children.Add(FieldLabel("From Address"));
-            var fromAddressInput = FormInput(XamlIlHelpers.EmailFromAddressInfo());
+            var fromAddressInput = FormInput("FromAddress");
             fromAddressInput.Watermark = "receipts@yourcompany.com";
             fromAddressPanel.Children.Add(fromAddressInput);
             root.Children.Add(fromAddressPanel);
 
             var fromNamePanel = new StackPanel { Spacing = 6 };
             fromNamePanel.Children.Add(FieldLabel("From Name"));
-            var fromNameInput = FormInput(XamlIlHelpers.EmailFromNameInfo());
+            var fromNameInput = FormInput("FromName");
             fromNameInput.Watermark = "AlleLix POS";
             fromNamePanel.Children.Add(fromNameInput);
             root.Children.Add(fromNamePanel);
@@ -141,19 +138,19 @@ public partial class SettingsPageView : UserControl
             saveButton.Content = "Save";
             // The button follows the command's CanExecute, so saving is disabled whenever the
             // command says it cannot run.
-            saveButton.Bind(Button.CommandProperty, BindTo(XamlIlHelpers.EmailSaveCommandInfo()));
+            saveButton.Bind(Button.CommandProperty, BindTo("SaveCommand"));
             saveButton.Width = 120;
             saveButton.HorizontalAlignment = HorizontalAlignment.Left;
             root.Children.Add(saveButton);
 
             // Status message
             var status = new TextBlock();
-            status.Bind(TextBlock.TextProperty, BindTo(XamlIlHelpers.EmailStatusMessageInfo()));
+            status.Bind(TextBlock.TextProperty, BindTo("StatusMessage"));
             status.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("AccentBrush"));
             status.FontWeight = FontWeight.Bold;
             // This needs its own binding instance because it gets a converter. Reusing the Text
             // binding would run the converter on the message text too.
-            var statusVisible = BindTo(XamlIlHelpers.EmailStatusMessageInfo());
+            var statusVisible = BindTo("StatusMessage");
             // The status line is hidden when the message is null or empty, so no blank bold line
             // takes up space.
             statusVisible.Converter = StringConverters.IsNotNullOrEmpty;

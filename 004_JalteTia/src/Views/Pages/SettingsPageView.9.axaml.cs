@@ -11,8 +11,10 @@ namespace JalteTia.Views.Pages
     using Avalonia.Media;
     using Avalonia.Media.Immutable;
 
-    public partial class SettingsPageView : UserControl
+    public partial class SystemSettingsView : UserControl
     {
+        public SystemSettingsView() => Content = SettingsPageBuilder.BuildPageContent(null!);
+
         private partial class SettingsPageBuilder
         {
             /// <summary>
