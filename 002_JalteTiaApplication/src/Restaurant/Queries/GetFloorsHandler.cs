@@ -35,6 +35,7 @@ public class GetFloorsHandler : IRequestHandler<GetFloorsQuery, GetFloorsRespons
             .Select(o => new
             {
                 TableId = o.TableId,
+                OrderId = o.Id,
                 CreatedAt = o.CreatedAt,
                 Total = o.Items.Sum(i => i.UnitPrice * i.Quantity),
                 ItemCount = o.Items.Count
@@ -45,7 +46,7 @@ public class GetFloorsHandler : IRequestHandler<GetFloorsQuery, GetFloorsRespons
         // are not summed across orders.
         var ordersByTable = openOrders
             .GroupBy(o => o.TableId)
-            .ToDictionary(g => g.Key, g => (OpenedAt: g.First().CreatedAt, Total: g.First().Total, ItemCount: g.First().ItemCount));
+            .ToDictionary(g => g.Key, g => (OrderId: g.First().OrderId, OpenedAt: g.First().CreatedAt, Total: g.First().Total, ItemCount: g.First().ItemCount));
 
         // Floors keep SortOrder order; a floor with no active tables still appears with an empty
         // list.
@@ -64,8 +65,8 @@ public class GetFloorsHandler : IRequestHandler<GetFloorsQuery, GetFloorsRespons
                     PositionY: t.PositionY,
                     Width: t.Width,
                     Height: t.Height,
-                    Status: ordersByTable.ContainsKey(t.Id) ? "occupied" : "available",
-                    ActiveOrderId: null,
+                    Status: ordersByTable.ContainsKey(t.Id) || t.Status == TableStatus.Occupied ? "occupied" : "available",
+                    ActiveOrderId: ordersByTable.TryGetValue(t.Id, out var order0) ? order0.OrderId : null,
                     ActiveOrderOpenedAt: ordersByTable.TryGetValue(t.Id, out var order) ? order.OpenedAt : null,
                     ActiveOrderTotal: ordersByTable.TryGetValue(t.Id, out var order2) ? order2.Total : null,
                     ActiveOrderItemCount: ordersByTable.TryGetValue(t.Id, out var order3) ? order3.ItemCount : null

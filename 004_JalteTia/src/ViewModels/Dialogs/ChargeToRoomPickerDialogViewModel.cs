@@ -252,7 +252,7 @@ public partial class ChargeToRoomPickerDialogViewModel : ObservableObject
             await mediator.Send(new PostRoomServiceToFolioCommand(
                 FolioId: SelectedStay.FolioId,
                 Lines: lines,
-                OrderId: _orderId,
+                SourceOrderId: _orderId,
                 CashierId: _cashierId,
                 ShiftId: _shiftId));
             return true;
@@ -335,7 +335,7 @@ public partial class ChargeToRoomPickerDialogViewModel : ObservableObject
                 : item.UnitPrice;
             result.Add(new RoomServiceLine(
                 ProductId: item.ProductId,
-                Name: item.ProductName,
+                Description: item.ProductName,
                 UnitPrice: unitPrice,
                 Quantity: item.Quantity,
                 TaxLabel: item.TaxLabel));

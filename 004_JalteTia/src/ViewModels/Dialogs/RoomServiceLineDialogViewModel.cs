@@ -215,7 +215,7 @@ public partial class RoomServiceLineDialogViewModel : ObservableObject
                 lines.Add(new RoomServiceLine(
                     ProductId: picked.ProductId,
                     Description: picked.ProductName,
-                    Price: picked.UnitPrice,
+                    UnitPrice: picked.UnitPrice,
                     Quantity: picked.Quantity,
                     TaxLabel: taxLabel));
             }
@@ -226,7 +226,7 @@ public partial class RoomServiceLineDialogViewModel : ObservableObject
             var response = await mediator.Send(new PostRoomServiceToFolioCommand(
                 FolioId: _folioId,
                 Lines: lines,
-                OrderingGuestId: null,
+                SourceOrderId: null,
                 CashierId: _cashierId,
                 ShiftId: _shiftId));
 

@@ -222,7 +222,7 @@ public partial class WalkInDialogViewModel : ObservableObject
             // Blank optional fields are sent as null, not empty strings. Nationality is trimmed
             // and upper-cased.
             var guest = new WalkInGuestInput(
-                FullName: GuestName.Trim(),
+                Name: GuestName.Trim(),
                 Phone: string.IsNullOrWhiteSpace(Phone) ? null : Phone.Trim(),
                 Email: string.IsNullOrWhiteSpace(Email) ? null : Email.Trim(),
                 DateOfBirth: DateOfBirth?.DateTime,
@@ -235,8 +235,8 @@ public partial class WalkInDialogViewModel : ObservableObject
             var command = new CheckInWalkInCommand(
                 RoomId: SelectedRoom.RoomId,
                 Guest: guest,
-                ArrivalDate: DateTime.SpecifyKind(arrival, DateTimeKind.Utc),
-                ExpectedDepartureDate: DateTime.SpecifyKind(departure, DateTimeKind.Utc),
+                ArrivalUtc: DateTime.SpecifyKind(arrival, DateTimeKind.Utc),
+                ExpectedDepartureUtc: DateTime.SpecifyKind(departure, DateTimeKind.Utc),
                 AdultCount: adultCount,
                 ChildCount: childCount,
                 NightlyRateOverride: nightlyOverride,

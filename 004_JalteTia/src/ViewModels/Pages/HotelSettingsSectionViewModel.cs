@@ -20,6 +20,8 @@ public partial class HotelSettingsSectionViewModel : ObservableObject
     /// </summary>
     private readonly int _cashierId;
 
+    public string DisplayName => "Hotel catalogs";
+
     [ObservableProperty]
     private string _companyName = string.Empty;
 

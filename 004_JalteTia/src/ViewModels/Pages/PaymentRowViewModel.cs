@@ -25,6 +25,9 @@ public partial class PaymentRowViewModel : ObservableObject
 
     [ObservableProperty] private decimal? _amount;
     [ObservableProperty] private PaymentMethodOption _selectedMethod;
+    /// <summary>Bank and reference (card slip, transfer) of the payment; the restaurant bill sends them.</summary>
+    [ObservableProperty] private string? _bank;
+    [ObservableProperty] private string? _reference;
 
     public PaymentRowViewModel(PaymentMethodOption method, decimal? amount, bool isRemovable)
     {

@@ -31,7 +31,7 @@ public partial class RestaurantTablesPageViewModel : ObservableObject
             // fiscal command.
             var items = PaymentRows
                 .Where(r => r.Amount > 0)
-                .Select(r => new PaymentEntry(r.Method, r.Amount, r.Bank, r.Reference))
+                .Select(r => new PaymentEntry(r.Method, r.Amount!.Value, r.Bank, r.Reference))
                 .ToList();
 
             using var scope = _serviceProvider.CreateScope();
@@ -47,7 +47,7 @@ public partial class RestaurantTablesPageViewModel : ObservableObject
             // With no open shift for this cashier the sale is sent with a null ShiftId rather than
             // rejected.
             var activeShift = await dbContext.Shifts
-                .FirstOrDefaultAsync(s => s.CashierId == _cashierId && s.Status == (int)ShiftStatus.Open);
+                .FirstOrDefaultAsync(s => s.CashierId == _cashierId && s.Status == ShiftStatus.Open);
 
             var command = new FiscalizeSaleCommand(
                 CashierId: _cashierId,

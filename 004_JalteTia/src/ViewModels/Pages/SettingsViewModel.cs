@@ -31,6 +31,7 @@ public partial class SettingsViewModel : ObservableObject
             new HardwareSectionViewModel(services),
             new LicenseSectionViewModel(services),
             new BackupSectionViewModel(services),
+            new HotelSettingsSectionViewModel(services, cashierId),
             new AboutSectionViewModel(),
         ];
         SelectedSection = Sections[0];

@@ -2,20 +2,24 @@ using System;
 using System.Text.Json;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
-using JalteTia.Application.Interfaces;
 using JalteTia.ViewModels.Pages;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace JalteTia.Views.Pages;
 
-public partial class SettingsPageView : UserControl
+public partial class HotelSettingsSectionView : UserControl
 {
-    public SettingsPageView()
+    public HotelSettingsSectionView()
     {
         InitializeComponent();
+        // The rows of the three catalog lists (SettingsPageView.3.axaml) come from the builders below.
+        RoomTypeList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildRowWithArchive(null!));
+        BedTypeList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildThreeColumnRow(null!));
+        AmenityList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildRowWithArchiveAlt(null!));
     }
 
     private static class SettingsPageBuilder
