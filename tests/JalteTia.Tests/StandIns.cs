@@ -8,7 +8,8 @@ namespace JalteTia.Tests;
 
 /// <summary>
 /// Starts the stubs/ stand-ins once per test run, in this process, on free loopback ports:
-/// the SDC fiscal device, and the printer + SMTP listener writing each job and mail to a file.
+/// the SDC fiscal device, the printer + SMTP listener writing each job and mail to a file, and the
+/// sync back office.
 /// </summary>
 public static class StandIns
 {
@@ -30,7 +31,20 @@ public static class StandIns
         return (outDir, printer, kitchen, smtp);
     });
 
+    /// <summary>The registration code the sync back office stand-in is started with.</summary>
+    public const string SyncCode = "ABC-123-XYZ";
+
+    private static readonly Lazy<int> SyncLazy = new(() =>
+    {
+        var port = FreePort();
+        var backups = Path.Combine(Path.GetTempPath(), "jaltetia-standin", Guid.NewGuid().ToString("N"), "sync-backups");
+        Start("SyncStandIn", "--urls", $"http://127.0.0.1:{port}", "--code", SyncCode, "--out", backups);
+        WaitForPort(port);
+        return port;
+    });
+
     public static int SdcPort => SdcLazy.Value;
+    public static int SyncPort => SyncLazy.Value;
     public static string PrinterOutDir => PrinterLazy.Value.OutDir;
     public static int PrinterPort => PrinterLazy.Value.PrinterPort;
     public static int KitchenPort => PrinterLazy.Value.KitchenPort;

@@ -145,8 +145,9 @@ public class StaySyncHandler
                 }
 
                 // Stays whose guest has no document number are skipped, because the document type
-                // and number are the only key used to match a customer.
-                if (customer is null) continue;
+                // and number are the only key used to match a customer; a new stay without a room
+                // is skipped too, because a stay row needs its room.
+                if (customer is null || (stay is null && dto.RoomId is null)) continue;
 
                 // Unrecognised status strings fall back to Active and Open rather than failing the
                 // item.
@@ -158,7 +159,7 @@ public class StaySyncHandler
                     stay = new Stay
                     {
                         RequestId = dto.StayRequestId,
-                        RoomId = dto.RoomId ?? 0,
+                        RoomId = dto.RoomId!.Value,
                         CustomerId = customer.Id,
                         ArrivalUtc = dto.ArrivalUtc,
                         ExpectedDepartureUtc = dto.ExpectedDepartureUtc,
@@ -214,8 +215,8 @@ public class StaySyncHandler
                 else
                 {
                     stay.CustomerId = customer.Id;
-                    // A null RoomId keeps the current room, while a new stay gets RoomId 0 in the
-                    // same case.
+                    // A null RoomId keeps the current room (a new stay without one was skipped
+                    // above).
                     stay.RoomId = dto.RoomId ?? stay.RoomId;
                     stay.ArrivalUtc = dto.ArrivalUtc;
                     stay.ExpectedDepartureUtc = dto.ExpectedDepartureUtc;

@@ -167,8 +167,10 @@ public class SyncStatusMonitor : ISyncStatusMonitor
                         var hub = scope.ServiceProvider.GetRequiredService<ISyncHubClient>();
                         // The start task is not awaited, so a poll never waits on the connection,
                         // and a failed start surfaces only through the hub's state on a later
-                        // poll; any non-Disconnected state is left alone.
-                        if (hub.State == SyncHubState.Disconnected)
+                        // poll. A hub left Blocked by an earlier DeviceBlocked message starts again
+                        // once the back office reports the device authorised; a connecting or
+                        // connected hub is left alone.
+                        if (hub.State is SyncHubState.Disconnected or SyncHubState.Blocked)
                             _ = hub.StartAsync(ct);
                         break;
                     }

@@ -135,6 +135,8 @@ public partial class ShellViewModel : ObservableObject
         "reports" => new ReportsPageViewModel(_serviceProvider, CashierId),
         "customers" => new CustomerManagementPageViewModel(_serviceProvider),
         "advance" => new AdvanceInvoicesPageViewModel(_serviceProvider, CashierId),
+        "hotel" => new HotelPageViewModel(_serviceProvider, CashierId),
+        "restaurant" => new RestaurantTablesPageViewModel(_serviceProvider, CashierId),
         _ => new PlaceholderPageViewModel(page.Title, "This page is not built yet."),
     };
 

@@ -29,7 +29,7 @@ public record UpdateRoomCommand(
     int RoomId,
     int FloorId,
     string Number,
-    string Name,
+    string? Name,
     int RoomTypeId,
     int Capacity,
     decimal? SizeSqm,

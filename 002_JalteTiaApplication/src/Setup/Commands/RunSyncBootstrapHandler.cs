@@ -82,10 +82,9 @@ public class RunSyncBootstrapHandler : IRequestHandler<RunSyncBootstrapCommand, 
 
         // ── 1. Enhetsaktivering ──
         var deviceIdRaw = await _settings.GetAsync(SettingKeys.DeviceId, "");
-        // Activation is skipped only when the stored device id equals SettingKeys.DeviceIdIdle,
-        // compared case-insensitively. Any other value, including the empty default, runs a new
-        // activation.
-        var alreadyActivated = string.Equals(deviceIdRaw, SettingKeys.DeviceIdIdle, StringComparison.OrdinalIgnoreCase);
+        // Activation is skipped when a device id is already stored (the activation wrote it); the
+        // empty default runs a new activation.
+        var alreadyActivated = !string.IsNullOrEmpty(deviceIdRaw);
 
         _notifier.RaiseStarted(BootstrapStepNames.Activate);
         if (alreadyActivated)

@@ -10,7 +10,7 @@ public partial class AmenitySelectionViewModel : ObservableObject
 {
     public int Id { get; }
     public string Name { get; }
-    public string Icon { get; }
+    public string? Icon { get; }
 
     [ObservableProperty] private bool _isSelected;
 

@@ -195,7 +195,7 @@ public partial class ChargeToRoomPickerDialogViewModel : ObservableObject
             // A cart-level discount type, or a discount type on any single line, counts as
             // explicit.
             bool cartHasExplicitDiscount = cart.CartDiscountType.HasValue
-                || cart.Items.Any(i => i.ItemDiscountType.HasValue);
+                || cart.Items.Any(i => i.DiscountType.HasValue);
             if (cartHasExplicitDiscount)
             {
                 cartService.SetAppliedPromotions(new List<AppliedPromotion>());

@@ -120,6 +120,7 @@ public partial class InvoiceHistoryPageViewModel : ObservableObject
     [RelayCommand]
     private async Task ApplyFilters()
     {
+        StatusMessage = null;
         CurrentPage = 1;
         await LoadAsync();
     }

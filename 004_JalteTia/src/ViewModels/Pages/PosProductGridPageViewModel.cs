@@ -149,6 +149,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
                 .Where(p => p.IsActive && p.ValidFrom <= DateTime.Now && p.ValidTo >= DateTime.Now)
                 .ToListAsync();
             _discountStackingAllowed = await settings.GetAsync("BusinessRules.DiscountStacking", "false") == "true";
+            IsChargeToRoomAvailable = await IsChargeToRoomAllowedAsync();
 
             await LoadProductsAsync(null, null);
             await RefreshParkedCartsAsync();
@@ -446,6 +447,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
         await _cartService.RestoreCartAsync(parked.SaleId);
         await RefreshParkedCartsAsync();
         IsParkedCartsVisible = false;
+        StatusMessage = null;
     }
 
     [RelayCommand]
@@ -665,8 +667,9 @@ public partial class PosProductGridPageViewModel : ObservableObject
             if (item.StockTracked && item.ProductId is { } id && _productsById.TryGetValue(id, out var product)
                 && item.Quantity > product.CurrentStock)
                 lowStock = $"Only {product.CurrentStock:0.###} in stock";
-            CartLines.Add(new CartLineItem(i, item.ProductName, item.Quantity, item.UnitPrice, item.LineTotal,
-                discountText, lowStock));
+            // Dividing by 1.000… drops the trailing zeros a restored quantity carries (1.0 -> 1).
+            CartLines.Add(new CartLineItem(i, item.ProductName, item.Quantity / 1.000000000000000000000000000000000m,
+                item.UnitPrice, item.LineTotal, discountText, lowStock));
         }
 
         AppliedPromotions.Clear();

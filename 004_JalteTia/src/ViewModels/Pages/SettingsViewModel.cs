@@ -30,6 +30,7 @@ public partial class SettingsViewModel : ObservableObject
             new FactoryResetSectionViewModel(services),
             new HardwareSectionViewModel(services),
             new LicenseSectionViewModel(services),
+            new SyncSectionViewModel(services),
             new BackupSectionViewModel(services),
             new HotelSettingsSectionViewModel(services, cashierId),
             new AboutSectionViewModel(),

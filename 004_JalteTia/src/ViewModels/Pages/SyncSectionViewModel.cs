@@ -4,6 +4,8 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Application.Setup.Bootstrap;
+using JalteTia.Application.Setup.Commands;
 using JalteTia.Application.Sync;
 using JalteTia.Application.Sync.Commands;
 using JalteTia.ViewModels;
@@ -31,6 +33,8 @@ public partial class SyncSectionViewModel : ObservableObject, IDisposable
     /// the monitor keeps this view model alive and keeps posting to it.
     /// </summary>
     private readonly Action<SyncStatusSnapshot>? _monitorHandler;
+
+    public string DisplayName => "Sync";
 
     [ObservableProperty] private bool _isActivated;
     [ObservableProperty] private string _apiUrl = "https://localhost:8443";
@@ -163,13 +167,16 @@ public partial class SyncSectionViewModel : ObservableObject, IDisposable
         }
 
         IsWorking = true;
+        // Kept for the store bootstrap after the manager PIN; the code field is cleared on success.
+        var apiUrl = ApiUrl.Trim();
+        var code = RegistrationCode.Trim();
 
         try
         {
             using var scope = _serviceProvider.CreateScope();
             var sender = scope.ServiceProvider.GetRequiredService<IMediator>();
 
-            var result = await sender.Send(new ActivateDeviceWithSyncCommand(ApiUrl.Trim(), RegistrationCode.Trim()));
+            var result = await sender.Send(new ActivateDeviceWithSyncCommand(apiUrl, code));
 
             if (!result.Success)
             {
@@ -196,28 +203,24 @@ public partial class SyncSectionViewModel : ObservableObject, IDisposable
                 await _monitor.RefreshAsync();
             }
 
-            // Prompt for the manager PIN, then pull the store's terminal
-            // layout from the back office.
+            // Prompt for the manager PIN, then run the store bootstrap: metadata, suppliers, the
+            // store's terminal layout (IStoreConfigBootstrapper), customers, catalogue and cashiers
+            // from the back office. The device is activated already, so the bootstrap skips that step.
             ManagerPinDialog.RequestPin(async () =>
             {
-                // Resolves to the per-user local app data folder plus JalteTia/layouts, e.g.
-                // %LOCALAPPDATA%\JalteTia\layouts on Windows.
-                var layoutDir = System.IO.Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                    "JalteTia", "layouts");
-
                 try
                 {
                     // The callback gets its own scope because the activation scope is disposed
                     // when the outer try block ends.
                     using var bootScope = _serviceProvider.CreateScope();
-                    var bootstrapper = bootScope.ServiceProvider.GetRequiredService<IStoreConfigBootstrapper>();
-
-                    var bootstrap = await bootstrapper.RunAsync(layoutDir);
-                    StatusMessage = bootstrap.Success
-                        ? "Store layout synced from back office"
-                        : $"Layout sync failed: {bootstrap.ErrorReason} (you can retry from Settings)";
-                    IsStatusError = !bootstrap.Success;
+                    var bootstrap = await bootScope.ServiceProvider.GetRequiredService<IMediator>()
+                        .Send(new RunSyncBootstrapCommand(apiUrl, code, null, null));
+                    StatusMessage = bootstrap.AnyWarnings
+                        ? "Store data synced with warnings: " + string.Join("; ", bootstrap.Steps
+                            .Where(s => s.Status != BootstrapStepStatus.Succeeded)
+                            .Select(s => $"{s.Name}: {s.Detail}"))
+                        : "Store data synced from back office";
+                    IsStatusError = bootstrap.AnyWarnings;
                 }
                 catch (Exception ex)
                 {

@@ -2,11 +2,11 @@ using Avalonia.Controls;
 
 namespace JalteTia.Views.Pages;
 
-/// <summary>Interaction logic for SettingsPageView.xaml</summary>
-public partial class SettingsPageView : UserControl
+/// <summary>Interaction logic for SyncSectionView.axaml</summary>
+public partial class SyncSectionView : UserControl
 {
     /// <summary>
     /// Sets no DataContext itself; the XAML bindings use whichever one is inherited or assigned.
     /// </summary>
-    public SettingsPageView() { InitializeComponent(); }
+    public SyncSectionView() { InitializeComponent(); }
 }

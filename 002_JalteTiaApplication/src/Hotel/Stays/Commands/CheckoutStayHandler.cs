@@ -55,27 +55,29 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
         if (stay.Status != StayStatus.Active)
             throw new InvalidOperationException($"Stay status is {stay.Status}; only Active stays can be checked out.");
 
-        // Items already linked to an invoice are left out. An empty list stops the checkout so
-        // that no zero-value receipt is issued.
-        var unpaidItems = stay.Folio.Items.Where(i => i.InvoiceId == null).OrderBy(i => i.CreatedAt).ToList();
+        // Items already linked to an invoice and removed lines are left out. An empty list stops
+        // the checkout so that no zero-value receipt is issued.
+        var unpaidItems = stay.Folio.Items.Where(i => i.InvoiceId == null && i.IsActive).OrderBy(i => i.CreatedAt).ToList();
         if (unpaidItems.Count == 0)
             throw new InvalidOperationException("Folio has no unpaid items.");
 
-        var roomNightItems = stay.Folio.Items.Where(i => i.ProductId == null).OrderBy(i => i.CreatedAt).ToList();
+        var roomNightItems = unpaidItems.Where(i => i.Kind == FolioItemKind.RoomCharge).ToList();
+        var otherItems = unpaidItems.Where(i => i.Kind != FolioItemKind.RoomCharge).ToList();
         // Every line uses the first tax label the monitor reports. When it reports none, the fixed
         // label shown here is used instead.
         var taxLabel = _statusMonitor.TaxLabels.Count > 0 ? _statusMonitor.TaxLabels[0].Label : "C";
 
-        // All unpaid items go into one summary line. For example, three unpaid items of 50.00 give
-        // "Room 3 nights stay" with quantity 3 and a line total of 150.00.
-        var unpaidTotal = unpaidItems.Sum(i => i.LineTotal);
-        var nightCount = unpaidItems.Count;
+        // The unpaid room nights go into one summary line. For example, three nights of 50.00 give
+        // "Room 3 nights stay" with quantity 3 and a line total of 150.00; room service and
+        // adjustments follow as lines of their own.
+        var unpaidTotal = roomNightItems.Sum(i => i.LineTotal);
+        var nightCount = roomNightItems.Count;
         var sdcLineItems = new List<SdcLineItem>
         {
             new(null, $"Room {nightCount} night{(nightCount == 1 ? string.Empty : "s")} stay", nightCount,
                 new List<string> { taxLabel }, stay.NightlyRate, unpaidTotal)
         };
-        foreach (var items in roomNightItems)
+        foreach (var items in otherItems)
         {
             sdcLineItems.Add(new SdcLineItem(null, items.Description, items.Quantity,
                 new List<string> { taxLabel }, items.UnitPrice, items.LineTotal));
@@ -122,7 +124,7 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
                     Quantity = nightCount,
                     LineTotal = unpaidTotal, SortOrder = sortOrder++
                 },
-            }.Concat(roomNightItems.Select(i => new SaleItem
+            }.Concat(otherItems.Select(i => new SaleItem
             {
                 ProductId = i.ProductId,
                 ProductName = i.Description,

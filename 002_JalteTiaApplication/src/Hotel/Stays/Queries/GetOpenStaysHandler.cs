@@ -23,7 +23,7 @@ public sealed class GetOpenStaysHandler(IJalteTiaDbContext db)
             .ToListAsync(ct);
 
         // Mapping runs in memory after the query, so the Includes above must stay. The folio total
-        // sums every line whatever its kind.
+        // sums every line that was not removed, whatever its kind.
         return stays.Select(s => new OpenStayListItem(
             s.Id, s.Folio.Id,
             s.RoomId, s.Room.Number, s.Room.Name,
@@ -31,7 +31,7 @@ public sealed class GetOpenStaysHandler(IJalteTiaDbContext db)
             s.ArrivalUtc, s.ExpectedDepartureUtc,
             s.AdultCount, s.ChildCount,
             s.RateOverride ?? s.NightlyRate,
-            s.Folio.Items.Sum(i => i.LineTotal),
+            s.Folio.Items.Where(i => i.IsActive).Sum(i => i.LineTotal),
             s.Folio.Items.Count(i => i.Kind == FolioItemKind.RoomCharge))).ToList();
     }
 }

@@ -31,7 +31,6 @@ public sealed class GetStayDetailHandler(IJalteTiaDbContext db)
             stay.ArrivalUtc, stay.ExpectedDepartureUtc, stay.AdultCount, stay.ChildCount,
             stay.NightlyRate, stay.RateOverride, stay.Status,
             lines,
-            lines.Where(l => l.Kind == JalteTia.Domain.Enums.FolioItemKind.Charge)
-                 .Sum(l => l.LineTotal));
+            lines.Where(l => l.IsActive).Sum(l => l.LineTotal));
     }
 }
