@@ -125,6 +125,7 @@ public sealed class BackOffice
     public void Reset()
     {
         Device = null;
+        _nextDeviceId = _nextId = 0;
         Pushes.Clear();
         _keys.Clear();
         var t = Stamp();

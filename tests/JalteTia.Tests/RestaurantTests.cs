@@ -192,6 +192,7 @@ public class RestaurantTests
         Assert.Equal("Table: T1 · Waiter: Ana · Proforma #1", page.PostFiscalPaymentSummary);
         Assert.Equal(InvoiceType.Proforma, Query(host, db => db.FiscalInvoices.OrderBy(f => f.Id).Last().InvoiceType));
 
+        page.ClosePostFiscalCommand.Execute(null);
         await page.PaySplitPartCommand.ExecuteAsync(page.SplitParts.Single());
         await page.FiscalizeCommand.ExecuteAsync(null);
         await page.LastRefresh;

@@ -55,6 +55,7 @@ public partial class RestaurantTablesPageViewModel
     private int? _selectedCustomerId;
     private List<int>? _splitPaymentItemIds;
     private int _lastFiscalizedInvoiceId;
+    private int? _orderTableId;
 
     public ObservableCollection<FloorDto> Floors { get; } = new();
     public ObservableCollection<TableDto> Tables { get; } = new();
@@ -192,6 +193,7 @@ public partial class RestaurantTablesPageViewModel
         SplitParts.Clear();
         OrderTotal = 0;
         CurrentOrderId = null;
+        _orderTableId = null;
         if (SelectedTable is null)
             return;
 
@@ -211,6 +213,7 @@ public partial class RestaurantTablesPageViewModel
         OrderTotal = OrderLines.Sum(l => l.LineTotal);
         foreach (var part in OrderLines.Where(l => l.SplitGroup is not null).GroupBy(l => l.SplitGroup!.Value).OrderBy(g => g.Key))
             SplitParts.Add(new SplitPartItem(part.Key, part.Select(l => l.Id).ToList(), part.Sum(l => l.LineTotal)));
+        _orderTableId = order.TableId;
         CurrentOrderId = order.Id;
     }
 
@@ -306,10 +309,11 @@ public partial class RestaurantTablesPageViewModel
         ? Task.CompletedTask
         : RunAsync(m => m.Send(new MergeTablesCommand(SelectedTable.Id, TargetTable.Id)));
 
+    /// <summary>Unmerges the table holding the order (the handler frees its partner).</summary>
     [RelayCommand]
     private Task Unmerge() => SelectedTable is null
         ? Task.CompletedTask
-        : RunAsync(m => m.Send(new UnmergeTablesCommand(SelectedTable.Id)));
+        : RunAsync(m => m.Send(new UnmergeTablesCommand(_orderTableId ?? SelectedTable.Id)));
 
     [RelayCommand]
     private Task SetTableStatus(TableStatus target) => SelectedTable is null
@@ -392,6 +396,7 @@ public partial class RestaurantTablesPageViewModel
                 row.PropertyChanged -= OnPaymentRowChanged;
             PaymentRows.Clear();
             AddRow(new PaymentRowViewModel(PaymentRowViewModel.Methods[0], PaymentTotal, isRemovable: false));
+            IsPostFiscalVisible = false;
             IsPaymentDialogVisible = true;
         }
         catch (Exception ex)

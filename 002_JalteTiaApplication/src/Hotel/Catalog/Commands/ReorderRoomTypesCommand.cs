@@ -38,7 +38,7 @@ public sealed class ReorderRoomTypesHandler : IRequestHandler<ReorderRoomTypesCo
         await _db.SaveChangesAsync(ct);
 
         await _audit.LogAsync(
-            c.CashierId, "RoomType", "ROOM_TYPES_REORDERED", null,
+            c.CashierId, "RoomType", "ROOM_TYPES_REORDERED", "all",
             null,
             new { IdsInOrder = c.IdsInOrder },
             null);
