@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using JalteTia.Application.Cashiers.Queries;
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Application.Sync;
 using JalteTia.ViewModels.Pages;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -56,6 +57,12 @@ public partial class ShellViewModel : ObservableObject
     [ObservableProperty]
     private ObservableObject? _currentPage;
 
+    /// <summary>Shown over the pages once the back office blocks this device.</summary>
+    [ObservableProperty]
+    private string? _deviceBlockedMessage;
+
+    private readonly IDeviceBlockedNotifier _blockedNotifier;
+
     public ShellViewModel(IServiceProvider serviceProvider, VerifyPinResponse cashier, Action onLogout)
     {
         _serviceProvider = serviceProvider;
@@ -63,6 +70,8 @@ public partial class ShellViewModel : ObservableObject
         CashierId = cashier.CashierId;
         CashierName = cashier.CashierName;
         CashierRole = cashier.Role.ToString();
+        _blockedNotifier = serviceProvider.GetRequiredService<IDeviceBlockedNotifier>();
+        _blockedNotifier.Blocked += OnDeviceBlocked;
         Loaded = LoadAsync();
     }
 
@@ -140,9 +149,13 @@ public partial class ShellViewModel : ObservableObject
         _ => new PlaceholderPageViewModel(page.Title, "This page is not built yet."),
     };
 
+    private void OnDeviceBlocked() => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+        DeviceBlockedMessage = "This device was blocked by the back office: sync has stopped.");
+
     [RelayCommand]
     private void Logout()
     {
+        _blockedNotifier.Blocked -= OnDeviceBlocked;
         CurrentPage = null;
         _onLogout();
     }
