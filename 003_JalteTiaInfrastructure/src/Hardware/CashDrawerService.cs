@@ -1,6 +1,7 @@
 using ESCPOS_NET;
 using ESCPOS_NET.Emitters;
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Infrastructure.Printing;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace JalteTia.Infrastructure.Hardware;
@@ -41,7 +42,7 @@ public class CashDrawerService : ICashDrawer
                     return false;
                 printer = connectionType == "USB"
                     ? new SerialPrinter(address, 115200)
-                    : CreateNetworkPrinter(address);
+                    : EscPosReceiptPrinter.CreateNetworkPrinter(address, "CashDrawer");
             }
             else if (mode == "DirectSerial")
             {
@@ -70,17 +71,5 @@ public class CashDrawerService : ICashDrawer
         using var scope = _scopeFactory.CreateScope();
         var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
         return await settings.GetAsync("Hardware.CashDrawerMode", "Disabled");
-    }
-
-    /// <summary>"IP:port", the port defaulting to 9100, as for the receipt printer.</summary>
-    private static NetworkPrinter CreateNetworkPrinter(string address)
-    {
-        var parts = address.Split(':');
-        var port = parts.Length > 1 && int.TryParse(parts[1], out var p) ? p : 9100;
-        return new NetworkPrinter(new NetworkPrinterSettings
-        {
-            PrinterName = "CashDrawer",
-            ConnectionString = $"{parts[0]}:{port}",
-        });
     }
 }

@@ -2,6 +2,7 @@ using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Sync;
 using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
+using JalteTia.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -23,8 +24,7 @@ public class AccommodationPostingService
     private readonly IStaySyncService _staySync;
     private readonly ILogger<AccommodationPostingService> _logger;
     private readonly SemaphoreSlim _gate = new(1, 1);
-    private CancellationTokenSource? _cts;
-    private Task? _loop;
+    private readonly PeriodicLoop _loop;
 
     public AccommodationPostingService(
         IServiceScopeFactory scopeFactory,
@@ -34,39 +34,12 @@ public class AccommodationPostingService
         _scopeFactory = scopeFactory;
         _staySync = staySync;
         _logger = logger;
+        _loop = new PeriodicLoop(TickInterval, ct => PostDueNightsAsync(DateTime.UtcNow, ct), logger, "Night audit pass");
     }
 
-    public Task StartAsync()
-    {
-        if (_loop != null && !_loop.IsCompleted)
-            return Task.CompletedTask;
+    public Task StartAsync() => _loop.StartAsync();
 
-        _cts = new CancellationTokenSource();
-        var token = _cts.Token;
-        _loop = Task.Run(async () =>
-        {
-            while (!token.IsCancellationRequested)
-            {
-                try { await PostDueNightsAsync(DateTime.UtcNow, token); }
-                catch (OperationCanceledException) { break; }
-                catch (Exception ex) { _logger.LogWarning(ex, "Night audit pass failed"); }
-
-                try { await Task.Delay(TickInterval, token); }
-                catch (OperationCanceledException) { break; }
-            }
-        }, token);
-        return Task.CompletedTask;
-    }
-
-    public async Task StopAsync()
-    {
-        if (_cts == null) return;
-        _cts.Cancel();
-        try { if (_loop != null) await _loop; } catch { }
-        _cts.Dispose();
-        _cts = null;
-        _loop = null;
-    }
+    public Task StopAsync() => _loop.StopAsync();
 
     /// <summary>
     /// Posts the missing charges for nights before <paramref name="nowUtc"/>'s date and returns

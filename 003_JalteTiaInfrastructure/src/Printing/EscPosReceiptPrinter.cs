@@ -89,7 +89,8 @@ public class EscPosReceiptPrinter
         return true;
     }
 
-    private static NetworkPrinter CreateNetworkPrinter(string address)
+    /// <summary>Also opens the cash drawer's printer (CashDrawerService).</summary>
+    internal static NetworkPrinter CreateNetworkPrinter(string address, string printerName = "Receipt")
     {
         // address is "IP:port" (e.g., "192.168.1.100:9100")
         // NetworkPrinter settings need a NetworkPrinterSettings object
@@ -98,7 +99,7 @@ public class EscPosReceiptPrinter
         var port = parts.Length > 1 && int.TryParse(parts[1], out var p) ? p : 9100;
         var settings = new NetworkPrinterSettings
         {
-            PrinterName = "Receipt",
+            PrinterName = printerName,
             ConnectionString = $"{ip}:{port}"
         };
         return new NetworkPrinter(settings);

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Common.Models;
@@ -27,7 +28,10 @@ public class SdcHttpClient : ISdcClient
 
     // Requests go out as the records are written (PascalCase); answers are read case-insensitively.
     private static readonly JsonSerializerOptions WriteOptions = new();
-    private static readonly JsonSerializerOptions ReadOptions = new(JsonSerializerDefaults.Web);
+    private static readonly JsonSerializerOptions ReadOptions = new(JsonSerializerDefaults.Web)
+    {
+        Converters = { new TaxItemConverter() },
+    };
     private static readonly Regex LocalePattern = new("^[a-z]{2}(-[A-Z][a-z]{3})?-[A-Z]{2}$");
 
     private readonly IHttpClientFactory _httpClientFactory;
@@ -101,16 +105,12 @@ public class SdcHttpClient : ISdcClient
                 $"SDC refused the invoice ({(int)response.StatusCode}): {error}", null, response.StatusCode);
         }
 
-        var result = await response.Content.ReadFromJsonAsync<InvoiceResultDto>(ReadOptions, cancellationToken)
+        return await response.Content.ReadFromJsonAsync<SdcInvoiceResponse>(ReadOptions, cancellationToken)
             ?? throw new HttpRequestException("SDC returned an empty invoice result");
-        return result.ToResponse();
     }
 
-    public async Task<SdcInvoiceResponse?> GetInvoiceByRequestIdAsync(Guid requestId, CancellationToken cancellationToken = default)
-    {
-        var result = await GetOrNullAsync<InvoiceResultDto>($"{InvoicesPath}/{requestId}", cancellationToken);
-        return result?.ToResponse();
-    }
+    public Task<SdcInvoiceResponse?> GetInvoiceByRequestIdAsync(Guid requestId, CancellationToken cancellationToken = default) =>
+        GetOrNullAsync<SdcInvoiceResponse>($"{InvoicesPath}/{requestId}", cancellationToken);
 
     public async Task<SdcPinVerifyResult> VerifyPinAsync(string pin, CancellationToken cancellationToken = default)
     {
@@ -228,26 +228,16 @@ public class SdcHttpClient : ISdcClient
     private record ProLicenseDto(bool IsPro);
     private record TaxItemDto(string Label, string? CategoryName, decimal Rate, decimal Amount);
 
-    private record InvoiceResultDto(
-        string InvoiceNumber,
-        string InvoiceCounter,
-        DateTime SdcDateTime,
-        decimal TotalAmount,
-        string VerificationQRCode,
-        string VerificationUrl,
-        string? Journal,
-        string? SignedBy,
-        string? Signature,
-        List<TaxItemDto>? TaxItems,
-        string? BusinessName,
-        string? Tin,
-        string? LocationName,
-        string? Address)
+    /// <summary>The device names a tax item's category "categoryName"; SdcTaxItem calls it Name.</summary>
+    private sealed class TaxItemConverter : JsonConverter<SdcTaxItem>
     {
-        public SdcInvoiceResponse ToResponse() => new(
-            InvoiceNumber, InvoiceCounter, SdcDateTime, TotalAmount, VerificationQRCode, VerificationUrl,
-            Journal, SignedBy, Signature,
-            TaxItems?.Select(t => new SdcTaxItem(t.Label, t.CategoryName ?? "", t.Rate, t.Amount)).ToList(),
-            BusinessName, Tin, LocationName, Address);
+        public override SdcTaxItem Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+        {
+            var t = JsonSerializer.Deserialize<TaxItemDto>(ref reader, options)!;
+            return new SdcTaxItem(t.Label, t.CategoryName ?? "", t.Rate, t.Amount);
+        }
+
+        public override void Write(Utf8JsonWriter writer, SdcTaxItem value, JsonSerializerOptions options) =>
+            throw new NotSupportedException();
     }
 }

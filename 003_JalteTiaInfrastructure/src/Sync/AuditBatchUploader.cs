@@ -3,6 +3,7 @@ using System.Linq;
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Sync;
 using JalteTia.Domain.Entities;
+using JalteTia.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -25,8 +26,7 @@ public class AuditBatchUploader
 
     private readonly IServiceProvider _serviceProvider;
     private readonly ILogger<AuditBatchUploader> _logger;
-    private CancellationTokenSource? _cts;
-    private Task? _loop;
+    private readonly PeriodicLoop _loop;
 
     public AuditBatchUploader(
         IServiceProvider serviceProvider,
@@ -34,79 +34,14 @@ public class AuditBatchUploader
     {
         _serviceProvider = serviceProvider;
         _logger = logger;
+        // A failed tick is logged and the loop keeps running; unsynced rows stay unstamped and
+        // are retried on the next tick.
+        _loop = new PeriodicLoop(TickInterval, TickAsync, logger, "Audit batch upload tick");
     }
 
-    public Task StartAsync()
-    {
-        // A second start while the loop is still running is ignored, so only one loop ever drains
-        // the queue at a time.
-        if (_loop != null && !_loop.IsCompleted)
-        {
-            return Task.CompletedTask;
-        }
+    public Task StartAsync() => _loop.StartAsync();
 
-        _cts = new CancellationTokenSource();
-        var token = _cts.Token;
-        _loop = Task.Run(() => RunLoopAsync(token), token);
-        return Task.CompletedTask;
-    }
-
-    public async Task StopAsync()
-    {
-        if (_cts == null)
-        {
-            return;
-        }
-
-        // Cancellation ends the delay or the pending query or push; the loop exits on
-        // OperationCanceledException.
-        _cts.Cancel();
-        try
-        {
-            if (_loop != null)
-            {
-                await _loop.ConfigureAwait(false);
-            }
-        }
-        catch
-        {
-        }
-
-        // Clearing the fields lets StartAsync begin a fresh loop later.
-        _cts.Dispose();
-        _cts = null;
-        _loop = null;
-    }
-
-    private async Task RunLoopAsync(CancellationToken stoppingToken)
-    {
-        while (!stoppingToken.IsCancellationRequested)
-        {
-            try
-            {
-                await TickAsync(stoppingToken).ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                break;
-            }
-            catch (Exception ex)
-            {
-                // Any other failure is logged and the loop keeps running; unsynced rows stay
-                // unstamped and are retried on the next tick.
-                _logger.LogWarning(ex, "Audit batch upload tick failed");
-            }
-
-            try
-            {
-                await Task.Delay(TickInterval, stoppingToken).ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                break;
-            }
-        }
-    }
+    public Task StopAsync() => _loop.StopAsync();
 
     /// <summary>
     /// Single audit-batch drain pass. Exposed for testability — the

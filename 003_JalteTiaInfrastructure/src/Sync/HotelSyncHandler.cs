@@ -232,39 +232,7 @@ public class HotelSyncHandler
 
                 if (existingRoom == null)
                 {
-                    db.Rooms.Add(new Domain.Entities.Room
-                    {
-                        Id = r.Id,
-                        FloorId = r.FloorId,
-                        Number = r.Number,
-                        Name = r.Name,
-                        RoomTypeId = r.RoomTypeId,
-                        Capacity = r.Capacity,
-                        SizeSqm = r.SizeSqm,
-                        IsAccessible = r.IsAccessible,
-                        DefaultNightlyRate = r.DefaultNightlyRate,
-                        HousekeepingStatus = r.HousekeepingStatus,
-                        IsActive = r.IsActive,
-                        PositionX = r.PositionX,
-                        PositionY = r.PositionY,
-                        Width = r.Width,
-                        Height = r.Height,
-                        Shape = r.Shape,
-                        Notes = r.Notes,
-                        CreatedAt = roomsEnv.ServerNow,
-                        UpdatedAt = roomsEnv.ServerNow,
-                        BedSlots = r.BedSlots.Select(s => new Domain.Entities.RoomBedSlot
-                        {
-                            RoomId = r.Id,
-                            BedTypeId = s.BedTypeId,
-                            Count = s.Count,
-                        }).ToList(),
-                        Amenities = r.AmenityIds.Select(a => new Domain.Entities.RoomAmenity
-                        {
-                            RoomId = r.Id,
-                            AmenityId = a,
-                        }).ToList(),
-                    });
+                    db.Rooms.Add(NewRoom(r, roomsEnv.ServerNow));
                 }
                 else
                 {
@@ -333,6 +301,45 @@ public class HotelSyncHandler
             _gate.Release();
         }
     }
+
+    /// <summary>
+    /// A new mirror row for a room from the back office, with its bed slots and amenity links;
+    /// <paramref name="at"/> stamps CreatedAt and UpdatedAt. StoreConfigBootstrapper fills the
+    /// layout with it too.
+    /// </summary>
+    internal static Domain.Entities.Room NewRoom(RoomSyncDto r, DateTime at) => new()
+    {
+        Id = r.Id,
+        FloorId = r.FloorId,
+        Number = r.Number,
+        Name = r.Name,
+        RoomTypeId = r.RoomTypeId,
+        Capacity = r.Capacity,
+        SizeSqm = r.SizeSqm,
+        IsAccessible = r.IsAccessible,
+        DefaultNightlyRate = r.DefaultNightlyRate,
+        HousekeepingStatus = r.HousekeepingStatus,
+        IsActive = r.IsActive,
+        PositionX = r.PositionX,
+        PositionY = r.PositionY,
+        Width = r.Width,
+        Height = r.Height,
+        Shape = r.Shape,
+        Notes = r.Notes,
+        CreatedAt = at,
+        UpdatedAt = at,
+        BedSlots = r.BedSlots.Select(s => new Domain.Entities.RoomBedSlot
+        {
+            RoomId = r.Id,
+            BedTypeId = s.BedTypeId,
+            Count = s.Count,
+        }).ToList(),
+        Amenities = r.AmenityIds.Select(a => new Domain.Entities.RoomAmenity
+        {
+            RoomId = r.Id,
+            AmenityId = a,
+        }).ToList(),
+    };
 
     /// <summary>
     /// Rate-overrides delta pull. No-op if no sync API URL is configured.

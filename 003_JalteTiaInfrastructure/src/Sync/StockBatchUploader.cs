@@ -1,5 +1,6 @@
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Sync;
+using JalteTia.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -23,8 +24,7 @@ public class StockBatchUploader
 
     private readonly IServiceProvider _serviceProvider;
     private readonly ILogger<StockBatchUploader> _logger;
-    private CancellationTokenSource? _cts;
-    private Task? _loop;
+    private readonly PeriodicLoop _loop;
 
     public StockBatchUploader(
         IServiceProvider serviceProvider,
@@ -32,74 +32,13 @@ public class StockBatchUploader
     {
         _serviceProvider = serviceProvider;
         _logger = logger;
+        // A failed tick is logged; unsynced rows stay unstamped and are retried on the next tick.
+        _loop = new PeriodicLoop(TickInterval, TickAsync, logger, "Stock batch upload tick");
     }
 
-    public Task StartAsync()
-    {
-        // A second start while the loop is still running is ignored.
-        if (_loop != null && !_loop.IsCompleted)
-        {
-            return Task.CompletedTask;
-        }
+    public Task StartAsync() => _loop.StartAsync();
 
-        _cts = new CancellationTokenSource();
-        var token = _cts.Token;
-        _loop = Task.Run(() => RunLoopAsync(token), token);
-        return Task.CompletedTask;
-    }
-
-    public async Task StopAsync()
-    {
-        if (_cts == null)
-        {
-            return;
-        }
-
-        _cts.Cancel();
-        try
-        {
-            if (_loop != null)
-            {
-                await _loop.ConfigureAwait(false);
-            }
-        }
-        catch
-        {
-        }
-
-        _cts.Dispose();
-        _cts = null;
-        _loop = null;
-    }
-
-    private async Task RunLoopAsync(CancellationToken stoppingToken)
-    {
-        while (!stoppingToken.IsCancellationRequested)
-        {
-            try
-            {
-                await TickAsync(stoppingToken).ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                break;
-            }
-            catch (Exception ex)
-            {
-                // Unsynced rows stay unstamped and are retried on the next tick.
-                _logger.LogWarning(ex, "Stock batch upload tick failed");
-            }
-
-            try
-            {
-                await Task.Delay(TickInterval, stoppingToken).ConfigureAwait(false);
-            }
-            catch (OperationCanceledException)
-            {
-                break;
-            }
-        }
-    }
+    public Task StopAsync() => _loop.StopAsync();
 
     /// <summary>
     /// Single stock-batch drain pass; the background loop calls this every

@@ -108,32 +108,7 @@ public class StoreConfigBootstrapper : IStoreConfigBootstrapper
             _db.Amenities.Add(new Amenity { Id = a.Id, Name = a.Name, Icon = a.Icon, SortOrder = a.SortOrder, IsActive = a.IsActive });
 
         foreach (var r in snapshot.Rooms)
-        {
-            _db.Rooms.Add(new Room
-            {
-                Id = r.Id,
-                FloorId = r.FloorId,
-                Number = r.Number,
-                Name = r.Name,
-                RoomTypeId = r.RoomTypeId,
-                Capacity = r.Capacity,
-                SizeSqm = r.SizeSqm,
-                IsAccessible = r.IsAccessible,
-                DefaultNightlyRate = r.DefaultNightlyRate,
-                HousekeepingStatus = r.HousekeepingStatus,
-                IsActive = r.IsActive,
-                PositionX = r.PositionX,
-                PositionY = r.PositionY,
-                Width = r.Width,
-                Height = r.Height,
-                Shape = r.Shape,
-                Notes = r.Notes,
-                CreatedAt = now,
-                UpdatedAt = now,
-                BedSlots = r.BedSlots.Select(s => new RoomBedSlot { RoomId = r.Id, BedTypeId = s.BedTypeId, Count = s.Count }).ToList(),
-                Amenities = r.AmenityIds.Select(id => new RoomAmenity { RoomId = r.Id, AmenityId = id }).ToList(),
-            });
-        }
+            _db.Rooms.Add(HotelSyncHandler.NewRoom(r, now));
 
         foreach (var f in snapshot.Floors)
             _db.Floors.Add(new Floor { Id = f.Id, Name = f.Name, SortOrder = f.SortOrder });
