@@ -6,11 +6,6 @@ namespace JalteTia.Application.Common.Hash
     internal static class NamespaceMarker { }
 }
 
-namespace JalteTia.Application.Common.ValueObjects
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace JalteTia.Application.Finance.Payments.Commands
 {
     internal static class NamespaceMarker { }

@@ -3,5 +3,4 @@ namespace JalteTia.Domain.Audit;
 public enum AuditEventType
 {
     CashierCreated,
-    FiscalBatchClosed,
 }

@@ -177,14 +177,6 @@ public enum POStatus
     Received = 3,
 }
 
-public enum PaymentMethod
-{
-    Cash = 0,
-    Card = 1,
-    Efectivo = Cash,
-    Tarjeta = Card,
-}
-
 public enum PaymentType
 {
     Cash = 0,
@@ -242,7 +234,6 @@ public enum SaleStatus
     Draft = 0,
     Pending = 1,
     OpenTab = 2,
-    FiscalInProgress = 3,
     Completed = 4,
     Cancelled = 5,
     Refund = 6,
@@ -285,9 +276,6 @@ public enum TransactionType
     Sale = 0,
     Refund = 1,
     AdvanceCollection = 2,
-    AdvanceReceived = 3,
-    Goods = 4,
-    ServiceInvoice = 5,
     ContingencySale = 6,
     Normal = Sale,
     Venta = Sale,

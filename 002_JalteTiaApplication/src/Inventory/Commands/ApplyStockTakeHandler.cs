@@ -143,21 +143,3 @@ public class ApplyStockTakeHandler : IRequestHandler<ApplyStockTakeCommand, int>
         return countedProducts;
     }
 }
-
-/// <summary>
-/// Audit names of the stock-take entry.
-/// </summary>
-public static class AuditActions
-{
-    public const string StockTakeCompleted = "StockTakeCompleted";
-}
-
-public static class AuditCategories
-{
-    public const string Inventory = "Inventory";
-}
-
-public static class AuditEntities
-{
-    public const string StockTake = "StockTake";
-}

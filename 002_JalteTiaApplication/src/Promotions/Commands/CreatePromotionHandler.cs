@@ -36,15 +36,7 @@ public class CreatePromotionHandler : IRequestHandler<CreatePromotionCommand, in
 
         foreach (var cond in command.Conditions)
         {
-            promo.Conditions.Add(new PromotionCondition
-            {
-                ConditionType = cond.ConditionType,
-                TargetType = cond.TargetType,
-                TargetId = cond.TargetId,
-                MinQuantity = cond.MinQuantity,
-                FreeQuantity = cond.FreeQuantity,
-                MinCartTotal = cond.MinCartTotal
-            });
+            promo.Conditions.Add(cond.ToCondition());
         }
 
         _dbContext.Promotions.Add(promo);

@@ -1,3 +1,4 @@
+using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
 using MediatR;
 
@@ -22,6 +23,19 @@ public record PromotionConditionInput(
         : ConditionType is PromotionConditionType.CategoryIds or PromotionConditionType.ExcludedCategoryIds
             ? PromotionTargetType.Category
             : PromotionTargetType.Product;
+
+    /// <summary>
+    /// The stored condition the create and update handlers add to the promotion.
+    /// </summary>
+    public PromotionCondition ToCondition() => new()
+    {
+        ConditionType = ConditionType,
+        TargetType = TargetType,
+        TargetId = TargetId,
+        MinQuantity = MinQuantity,
+        FreeQuantity = FreeQuantity,
+        MinCartTotal = MinCartTotal
+    };
 }
 
 /// <summary>

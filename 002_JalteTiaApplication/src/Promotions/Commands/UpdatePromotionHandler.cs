@@ -37,15 +37,7 @@ public class UpdatePromotionHandler : IRequestHandler<UpdatePromotionCommand, bo
         // leaves the promotion with no conditions, since this handler does not check for that.
         foreach (var cond in command.Conditions)
         {
-            promo.Conditions.Add(new PromotionCondition
-            {
-                ConditionType = cond.ConditionType,
-                TargetType = cond.TargetType,
-                TargetId = cond.TargetId,
-                MinQuantity = cond.MinQuantity,
-                FreeQuantity = cond.FreeQuantity,
-                MinCartTotal = cond.MinCartTotal
-            });
+            promo.Conditions.Add(cond.ToCondition());
         }
 
         // One save commits the field updates, the deletions and the inserts together.

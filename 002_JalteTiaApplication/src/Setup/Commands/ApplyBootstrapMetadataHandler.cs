@@ -190,26 +190,3 @@ public class ApplyBootstrapMetadataHandler : IRequestHandler<ApplyBootstrapMetad
                 rules.ReceiptDefault);
     }
 }
-
-/// <summary>
-/// Setting keys the bootstrap metadata is written to; the same strings the settings sections use.
-/// </summary>
-public static class SettingsKeys
-{
-    public const string BusinessName = "Branding.CompanyName";
-    public const string BusinessAddress = "Branding.CompanyAddress";
-    public const string BusinessTin = "Branding.CompanyTin";
-    public const string BusinessLogoPath = "Branding.LogoPath";
-
-    public const string SmtpHost = "Email.SmtpHost";
-    public const string SmtpPort = "Email.SmtpPort";
-    public const string SmtpUsername = "Email.SmtpUsername";
-    public const string SmtpPassword = "Email.SmtpPassword";
-    public const string SmtpUseSsl = "Email.SmtpUseSsl";
-    public const string SmtpFromAddress = "Email.FromAddress";
-    public const string SmtpFromName = "Email.FromName";
-
-    public const string DiscountPolicyAllowStacking = "BusinessRules.DiscountStacking";
-    public const string DiscountPolicyCarryOverParked = "BusinessRules.ParkedCartCarryOver";
-    public const string DiscountPolicyManagerThreshold = "BusinessRules.ManagerDiscountThreshold";
-}

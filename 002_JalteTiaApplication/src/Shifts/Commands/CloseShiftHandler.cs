@@ -187,16 +187,3 @@ public class CloseShiftHandler : IRequestHandler<CloseShiftCommand, CloseShiftRe
         );
     }
 }
-
-/// <summary>
-/// Audit names of the shift close entry.
-/// </summary>
-public static class LogActions
-{
-    public const string CloseShift = "ShiftClosed";
-}
-
-public static class LogCategories
-{
-    public const string Shift = "Shift";
-}
