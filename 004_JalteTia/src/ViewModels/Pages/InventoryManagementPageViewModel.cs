@@ -242,7 +242,7 @@ public partial class InventoryManagementPageViewModel : ObservableObject
             return;
         AdjustError = null;
         // An unreadable quantity goes on as 0, which the validator refuses.
-        var quantity = ParseDecimal(AdjustQuantityText) ?? 0m;
+        var quantity = NumberInput.ParseDecimal(AdjustQuantityText) ?? 0m;
         if (await SendAsync(new AdjustStockCommand(_adjustItem.Id, quantity, AdjustReason, _cashierId), e => AdjustError = e))
         {
             StatusMessage = $"Stock of \"{_adjustItem.Name}\" adjusted by {quantity:G}";
@@ -291,7 +291,7 @@ public partial class InventoryManagementPageViewModel : ObservableObject
                 PoFormError = "Choose a product for every line";
                 return;
             }
-            lines.Add(new POLineInput(line.SelectedProduct.Id, ParseDecimal(line.OrderedQtyText) ?? 0m, ParseDecimal(line.UnitCostText) ?? 0m));
+            lines.Add(new POLineInput(line.SelectedProduct.Id, NumberInput.ParseDecimal(line.OrderedQtyText) ?? 0m, NumberInput.ParseDecimal(line.UnitCostText) ?? 0m));
         }
         if (lines.Count == 0)
         {
@@ -352,7 +352,7 @@ public partial class InventoryManagementPageViewModel : ObservableObject
         ReceiveError = null;
         // Blank or zero lines are not part of this delivery; others go to the validator as typed.
         var received = ReceiveLines
-            .Select(l => new ReceivedLineInput(l.LineId, ParseDecimal(l.ReceiveQtyText) ?? 0m))
+            .Select(l => new ReceivedLineInput(l.LineId, NumberInput.ParseDecimal(l.ReceiveQtyText) ?? 0m))
             .Where(l => l.ReceivedQty != 0)
             .ToList();
 
@@ -479,11 +479,4 @@ public partial class InventoryManagementPageViewModel : ObservableObject
     }
 
     private static string? Blank(string text) => string.IsNullOrWhiteSpace(text) ? null : text;
-
-    private static decimal? ParseDecimal(string? text)
-    {
-        if (string.IsNullOrWhiteSpace(text)) return null;
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out var value)) return value;
-        return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out value) ? value : null;
-    }
 }

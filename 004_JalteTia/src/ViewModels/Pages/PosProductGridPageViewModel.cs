@@ -52,8 +52,6 @@ public record AppliedPromotionItem(int PromotionId, string PromotionName, decima
 /// </summary>
 public partial class PosProductGridPageViewModel : ObservableObject
 {
-    private const string ManagerDiscountThresholdKey = "BusinessRules.ManagerDiscountThreshold";
-
     private readonly IServiceProvider _serviceProvider;
     private readonly int _cashierId;
     private readonly ICartService _cartService;
@@ -148,7 +146,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
                 .Include(p => p.Conditions)
                 .Where(p => p.IsActive && p.ValidFrom <= DateTime.Now && p.ValidTo >= DateTime.Now)
                 .ToListAsync();
-            _discountStackingAllowed = await settings.GetAsync("BusinessRules.DiscountStacking", "false") == "true";
+            _discountStackingAllowed = await settings.GetAsync(SettingsKeys.DiscountPolicyAllowStacking, "false") == "true";
             IsChargeToRoomAvailable = await IsChargeToRoomAllowedAsync();
 
             await LoadProductsAsync(null, null);
@@ -319,7 +317,7 @@ public partial class PosProductGridPageViewModel : ObservableObject
 
         using var scope = _serviceProvider.CreateScope();
         var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
-        var thresholdText = await settings.GetAsync(ManagerDiscountThresholdKey, "0");
+        var thresholdText = await settings.GetAsync(SettingsKeys.DiscountPolicyManagerThreshold, "0");
         var threshold = decimal.TryParse(thresholdText, NumberStyles.Number, CultureInfo.InvariantCulture, out var t) ? t : 0m;
 
         if (threshold > 0 && percent <= threshold)

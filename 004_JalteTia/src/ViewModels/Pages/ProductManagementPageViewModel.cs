@@ -271,8 +271,8 @@ public partial class ProductManagementPageViewModel : ObservableObject
     {
         ProductFormError = null;
         // An unreadable price goes on as 0, which the validator refuses with its own message.
-        var price = ParseDecimal(ProductPrice) ?? 0m;
-        var minStock = ProductTrackStock ? ParseDecimal(ProductMinStock) : null;
+        var price = NumberInput.ParseDecimal(ProductPrice) ?? 0m;
+        var minStock = ProductTrackStock ? NumberInput.ParseDecimal(ProductMinStock) : null;
         var taxLabel = string.Concat(TaxLabels.Where(t => t.IsSelected).Select(t => t.Label));
         var station = SelectedPrepStation == NoStation ? null : SelectedPrepStation;
 
@@ -609,12 +609,5 @@ public partial class ProductManagementPageViewModel : ObservableObject
         {
             ErrorMessage = ex.Message;
         }
-    }
-
-    private static decimal? ParseDecimal(string? text)
-    {
-        if (string.IsNullOrWhiteSpace(text)) return null;
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out var value)) return value;
-        return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out value) ? value : null;
     }
 }

@@ -236,13 +236,13 @@ public partial class PromotionManagementPageViewModel : ObservableObject
         }
         else
         {
-            condition = new PromotionConditionInput(PromotionConditionType.ProductIds, null, null, null, ParseDecimal(FormMinCartTotal) ?? 0m);
+            condition = new PromotionConditionInput(PromotionConditionType.ProductIds, null, null, null, NumberInput.ParseDecimal(FormMinCartTotal) ?? 0m);
         }
 
         // Buy X get Y has no value field: its free units are 100 % off (the update validator wants
         // a value above 0). The others go on as typed, an unreadable value as 0, which the
         // validator refuses.
-        var value = ShowBuyGetFields ? 100m : ParseDecimal(FormValue) ?? 0m;
+        var value = ShowBuyGetFields ? 100m : NumberInput.ParseDecimal(FormValue) ?? 0m;
         var discountType = type switch
         {
             PromotionType.NxM => "free",
@@ -282,13 +282,6 @@ public partial class PromotionManagementPageViewModel : ObservableObject
         {
             FormErrorMessage = ex.Message;
         }
-    }
-
-    private static decimal? ParseDecimal(string? text)
-    {
-        if (string.IsNullOrWhiteSpace(text)) return null;
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out var value)) return value;
-        return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out value) ? value : null;
     }
 
     private static int? ParseInt(string? text) =>
