@@ -1,7 +1,6 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -19,7 +18,7 @@ public partial class AdvanceInvoicesPageView : UserControl
     public AdvanceInvoicesPageView()
     {
         InitializeComponent();
-        ChainList.ItemTemplate = new FuncDataTemplate<AdvanceChainRow>((_, _) => (Control)ViewBuilder.BuildView(null!));
+        ChainList.ItemTemplate = RowTemplate.Of<AdvanceChainRow>(ViewBuilder.BuildView);
     }
 
     /// <summary>The page checks the SDC licence and loads its list once it is shown.</summary>

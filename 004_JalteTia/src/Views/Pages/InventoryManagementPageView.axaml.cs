@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Avalonia.Controls.Templates;
 using JalteTia.ViewModels.Pages;
 
 namespace JalteTia.Views.Pages;
@@ -15,15 +14,11 @@ public partial class InventoryManagementPageView : UserControl
         InitializeComponent();
 
         // Each list's rows come from the builder pieces (InventoryPageBuilder).
-        StockList.ItemTemplate = Row<StockRowItem>(InventoryPageBuilder.BuildStockRow);
-        PurchaseOrderList.ItemTemplate = Row<PurchaseOrderRowItem>(InventoryPageBuilder.BuildView);
-        SupplierList.ItemTemplate = Row<SupplierRowItem>(InventoryPageBuilder.Build_2);
-        StockTakeList.ItemTemplate = Row<StockTakeLine>(InventoryPageBuilder.BuildInventoryLayout);
-        POLineList.ItemTemplate = Row<POEntryLine>(InventoryPageBuilder.BuildItemEntryRow);
-        PODetailList.ItemTemplate = Row<POLineRowItem>(InventoryPageBuilder.BuildItemSummaryRow);
-        ReceiveList.ItemTemplate = Row<ReceiveLineItem>(InventoryPageBuilder.BuildPage);
-    }
-
-    private static IDataTemplate Row<T>(Func<IServiceProvider, object> build) =>
-        new FuncDataTemplate<T>((_, _) => (Control)build(null!));
-}
+        StockList.ItemTemplate = RowTemplate.Of<StockRowItem>(InventoryPageBuilder.BuildStockRow);
+        PurchaseOrderList.ItemTemplate = RowTemplate.Of<PurchaseOrderRowItem>(InventoryPageBuilder.BuildView);
+        SupplierList.ItemTemplate = RowTemplate.Of<SupplierRowItem>(InventoryPageBuilder.Build_2);
+        StockTakeList.ItemTemplate = RowTemplate.Of<StockTakeLine>(InventoryPageBuilder.BuildInventoryLayout);
+        POLineList.ItemTemplate = RowTemplate.Of<POEntryLine>(InventoryPageBuilder.BuildItemEntryRow);
+        PODetailList.ItemTemplate = RowTemplate.Of<POLineRowItem>(InventoryPageBuilder.BuildItemSummaryRow);
+        ReceiveList.ItemTemplate = RowTemplate.Of<ReceiveLineItem>(InventoryPageBuilder.BuildPage);
+    }}

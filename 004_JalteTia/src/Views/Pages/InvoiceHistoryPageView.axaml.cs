@@ -2,7 +2,6 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
-using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
@@ -21,9 +20,9 @@ public partial class InvoiceHistoryPageView : UserControl
     public InvoiceHistoryPageView()
     {
         InitializeComponent();
-        // The builders are the page's item templates; they do not use their service provider.
-        InvoiceList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)InvoiceHistoryPageBuilder.BuildContent(null!));
-        LineList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)InvoiceHistoryPageBuilder.BuildView(null!));
+        // The builders are the page's item templates.
+        InvoiceList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildContent);
+        LineList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildView);
     }
 
     private partial class InvoiceHistoryPageBuilder

@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
@@ -15,20 +14,16 @@ namespace JalteTia.Views.Pages
             // DataContext.
             InitializeComponent();
 
-            // The lists' item templates are the page's builders (they do not use their service
-            // provider).
-            ProductsList.ItemTemplate = Template(PageViewBuilders.BuildProductCardButton);
-            PromotionsList.ItemTemplate = Template(PageViewBuilders.BuildCartLineGrid);
-            CartList.ItemTemplate = Template(PageViewBuilders.BuildRoot);
-            ParkedCartsList.ItemTemplate = Template(PageViewBuilders.BuildCardWithActions);
-            CustomerResultsList.ItemTemplate = Template(PageViewBuilders.BuildContent);
-            PaymentRowsList.ItemTemplate = Template(PageViewBuilders.BuildPageContent);
+            // The lists' item templates are the page's builders.
+            ProductsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildProductCardButton);
+            PromotionsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCartLineGrid);
+            CartList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildRoot);
+            ParkedCartsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCardWithActions);
+            CustomerResultsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildContent);
+            PaymentRowsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildPageContent);
 
             // The page follows the shared cart while it is shown.
             DetachedFromVisualTree += (_, _) => (DataContext as PosProductGridPageViewModel)?.Detach();
         }
-
-        private static FuncDataTemplate<object> Template(Func<IServiceProvider, object> build) =>
-            new((_, _) => (Control)build(null!));
     }
 }

@@ -27,5 +27,5 @@ public partial class ProductManagementPageView : UserControl
 		new FuncTemplate<Panel?>(() => (Panel)ProductManagementPageXamlBuilder.BuildWrapPanelRoot(null!));
 
 	private static IDataTemplate CreateTaxLabelItemTemplate() =>
-		new FuncDataTemplate<TaxLabelCheckItem>((_, _) => (Control)ProductManagementPageXamlBuilder.BuildToggleCardBorder(null!));
+		RowTemplate.Of<TaxLabelCheckItem>(ProductManagementPageXamlBuilder.BuildToggleCardBorder);
 }

@@ -2,7 +2,6 @@ using System;
 using System.Text.Json;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -17,9 +16,9 @@ public partial class HotelSettingsSectionView : UserControl
     {
         InitializeComponent();
         // The rows of the three catalog lists (SettingsPageView.3.axaml) come from the builders below.
-        RoomTypeList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildRowWithArchive(null!));
-        BedTypeList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildThreeColumnRow(null!));
-        AmenityList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)SettingsPageBuilder.BuildRowWithArchiveAlt(null!));
+        RoomTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildRowWithArchive);
+        BedTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildThreeColumnRow);
+        AmenityList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildRowWithArchiveAlt);
     }
 
     private static class SettingsPageBuilder

@@ -225,23 +225,9 @@ public partial class ShiftSummaryPageView : UserControl
 
         var amountField = new StackPanel { Spacing = 6 };
         amountField.Children.Add(FieldLabel("Amount"));
-        var amount = new TextBox
-        {
-            Watermark = "0.00",
-            FontSize = 20,
-            FontWeight = FontWeight.Bold,
-            Height = 52,
-            Padding = new Thickness(12, 0),
-            CornerRadius = new CornerRadius(10),
-            Width = 200,
-            HorizontalAlignment = HorizontalAlignment.Left,
-            VerticalContentAlignment = VerticalAlignment.Center
-        };
         // Bound to text, not a number. Parsing the amount and reporting bad input is left to the
         // view model, which reports through CashMovementError.
-        BindValue(amount, TextBox.TextProperty, "CashMovementAmount");
-        BindResource(amount, TemplatedControl.FontFamilyProperty, "FontDisplay");
-        amountField.Children.Add(amount);
+        amountField.Children.Add(AmountBox("CashMovementAmount"));
         content.Children.Add(amountField);
 
         var reasonField = new StackPanel { Spacing = 6 };
@@ -405,21 +391,7 @@ public partial class ShiftSummaryPageView : UserControl
         form.Children.Add(SectionTitle("No shift is open"));
         var floatField = new StackPanel { Spacing = 6 };
         floatField.Children.Add(FieldLabel("Opening Float"));
-        var openingFloat = new TextBox
-        {
-            Watermark = "0.00",
-            FontSize = 20,
-            FontWeight = FontWeight.Bold,
-            Height = 52,
-            Padding = new Thickness(12, 0),
-            CornerRadius = new CornerRadius(10),
-            Width = 200,
-            HorizontalAlignment = HorizontalAlignment.Left,
-            VerticalContentAlignment = VerticalAlignment.Center
-        };
-        BindValue(openingFloat, TextBox.TextProperty, "OpeningFloatText");
-        BindResource(openingFloat, TemplatedControl.FontFamilyProperty, "FontDisplay");
-        floatField.Children.Add(openingFloat);
+        floatField.Children.Add(AmountBox("OpeningFloatText"));
         form.Children.Add(floatField);
         form.Children.Add(ErrorText("OpenShiftError"));
         form.Children.Add(StyledButton("primary", "Open Shift", "OpenShiftCommand", 160, 48));
@@ -494,6 +466,26 @@ public partial class ShiftSummaryPageView : UserControl
 
     private static TextBlock SectionTitle(string text) =>
         new TextBlock { Text = text, FontSize = 16, FontWeight = FontWeight.Bold };
+
+    /// <summary>A 200-wide "0.00" money box in the display font, its text bound to path.</summary>
+    private static TextBox AmountBox(string path)
+    {
+        var amount = new TextBox
+        {
+            Watermark = "0.00",
+            FontSize = 20,
+            FontWeight = FontWeight.Bold,
+            Height = 52,
+            Padding = new Thickness(12, 0),
+            CornerRadius = new CornerRadius(10),
+            Width = 200,
+            HorizontalAlignment = HorizontalAlignment.Left,
+            VerticalContentAlignment = VerticalAlignment.Center
+        };
+        BindValue(amount, TextBox.TextProperty, path);
+        BindResource(amount, TemplatedControl.FontFamilyProperty, "FontDisplay");
+        return amount;
+    }
 
     private static TextBlock FieldLabel(string text)
     {
