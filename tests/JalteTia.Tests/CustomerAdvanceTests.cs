@@ -12,6 +12,7 @@ using JalteTia.ViewModels.Pages;
 using JalteTia.Views.Dialogs;
 using JalteTia.Views.Pages;
 using Xunit;
+using static JalteTia.Tests.TestHost;
 
 namespace JalteTia.Tests;
 
@@ -21,12 +22,6 @@ namespace JalteTia.Tests;
 /// </summary>
 public class CustomerAdvanceTests
 {
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
-        Assert.True(condition());
-    }
-
     private static async Task SaveCustomer(CustomerManagementPageViewModel page, bool business, string name, string taxId, string city = "")
     {
         if (business) page.SetBusinessTypeCommand.Execute(null); else page.SetIndividualTypeCommand.Execute(null);

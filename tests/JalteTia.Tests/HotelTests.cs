@@ -10,10 +10,8 @@ using JalteTia.Application.Hotel.Catalog.Queries;
 using JalteTia.Application.Hotel.Stays.Commands;
 using JalteTia.Application.Products.Commands;
 using JalteTia.Application.Shifts.Commands;
-using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
 using JalteTia.Infrastructure.Hotel;
-using JalteTia.Infrastructure.Persistence;
 using JalteTia.ViewModels;
 using JalteTia.ViewModels.Dialogs;
 using JalteTia.ViewModels.Pages;
@@ -22,6 +20,7 @@ using JalteTia.Views.Pages;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static JalteTia.Tests.TestHost;
 
 namespace JalteTia.Tests;
 
@@ -35,18 +34,6 @@ public class HotelTests
 
     private sealed record Hotel(TestHost Host, HotelPageViewModel Page, int CashierId, int ShiftId);
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
-        Assert.True(condition());
-    }
-
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
-    }
-
     /// <summary>
     /// An admin with an open shift, hotel mode on, the default catalogs, and floor "First" with
     /// rooms 101, 102 (Standard, 50.00) and 103, 104 (Deluxe, 80.00) made with the floor and room editors.
@@ -57,11 +44,9 @@ public class HotelTests
         await host.Services.GetRequiredService<ISdcStatusMonitor>().RefreshAsync();
         var manager = await host.Send(new CreateCashierCommand("Mara", ManagerPin, CashierRole.Admin));
         var shift = await host.Send(new OpenShiftCommand(manager.Id, 100m));
+        await host.SetSetting(SettingKeys.HotelModeEnabled, "true");
         using (var scope = host.Services.CreateScope())
-        {
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync(SettingKeys.HotelModeEnabled, "true");
             await scope.ServiceProvider.GetRequiredService<IHotelCatalogSeeder>().SeedIfNeededAsync();
-        }
 
         var floor = new FloorEditorViewModel(host.Services, manager.Id, null, null) { Name = "First", SortOrderText = "1" };
         Assert.True(await floor.SubmitAsync(), floor.ErrorMessage);
@@ -120,7 +105,7 @@ public class HotelTests
 
         var stay = hotel.Page.OpenStays.Single();
         Assert.Equal(("Ivo Ivić", 160m, 2), (stay.CustomerName, stay.FolioTotal, stay.NightsPosted));
-        var folio = Query(host, db => db.Folios.Include(f => f.Items).Include(f => f.Stay).Single());
+        var folio = host.Query(db => db.Folios.Include(f => f.Items).Include(f => f.Stay).Single());
         Assert.Equal((FolioStatus.Open, StayStatus.Open, stayId), (folio.Status, folio.Stay.Status, folio.StayId));
         using var scope = host.Services.CreateScope();
         var resolver = scope.ServiceProvider.GetRequiredService<IRateResolver>();
@@ -148,7 +133,7 @@ public class HotelTests
         var refused = await Assert.ThrowsAsync<ValidationException>(() => host.Send(new CheckInWalkInCommand(
             walkIn.AvailableRooms[0].RoomId, guest, DateTime.Today, DateTime.Today.AddDays(1), 1, 0, null, hotel.CashierId, hotel.ShiftId, null)));
         Assert.Contains(refused.Errors, e => e.PropertyName == "Guest.DocumentNumber");
-        Assert.Empty(Query(host, db => db.Stays.ToList()));
+        Assert.Empty(host.Query(db => db.Stays.ToList()));
     }
 
     [Fact]
@@ -244,7 +229,7 @@ public class HotelTests
         using var host = new TestHost();
         var hotel = await OpenHotelAsync(host);
         var stayId = await CheckInAsync(hotel, "104", nights: 2);
-        var folioId = Query(host, db => db.Folios.Single().Id);
+        var folioId = host.Query(db => db.Folios.Single().Id);
         await host.Send(new Application.Hotel.Folio.Commands.AddFolioAdjustmentCommand(
             folioId, "Minibar", 2m, 4.50m, "A", "Minibar count", hotel.CashierId, hotel.CashierId, "Mara", hotel.ShiftId));
         var folio = await FolioAsync(hotel, stayId);
@@ -256,9 +241,9 @@ public class HotelTests
         var result = folio.Result!;
         Assert.StartsWith("STNDIN01-", result.InvoiceNumber);
         Assert.Equal(169m, result.TotalAmount);
-        var invoice = Query(host, db => db.FiscalInvoices.Single());
+        var invoice = host.Query(db => db.FiscalInvoices.Single());
         Assert.Equal((stayId, 169m, "Card 169.00"), (invoice.StayId!.Value, invoice.TotalAmount, invoice.PaymentSummary));
-        var stay = Query(host, db => db.Stays.Include(s => s.Folio).Include(s => s.Room).Single());
+        var stay = host.Query(db => db.Stays.Include(s => s.Folio).Include(s => s.Room).Single());
         Assert.Equal((StayStatus.CheckedOut, FolioStatus.Settled, HousekeepingStatus.Dirty),
             (stay.Status, stay.Folio.Status, stay.Room.HousekeepingStatus));
         await hotel.Page.RefreshAsync();
@@ -289,7 +274,7 @@ public class HotelTests
         picker.SelectedStay = picker.Stays[0];
         Assert.True(await picker.SubmitAsync(), picker.ErrorMessage);
 
-        var line = Query(host, db => db.FolioItems.Single(i => i.Kind == FolioItemKind.RoomService));
+        var line = host.Query(db => db.FolioItems.Single(i => i.Kind == FolioItemKind.RoomService));
         Assert.Equal(("Wine", 2m, 24m), (line.Description, line.Quantity, line.LineTotal));
         sale.Detach();
     }

@@ -29,8 +29,12 @@ public class InfrastructureTests
             Assert.NotNull(scope.ServiceProvider.GetService(descriptor.ServiceType));
     }
 
-    /// <summary>Sells two products (tax labels A and B) through the cart and the SDC stand-in.</summary>
-    internal static async Task<(FiscalizeSaleResponse Response, FiscalInvoice Invoice)> SellAsync(TestHost host, params PaymentEntry[] payments)
+    /// <summary>Sells two products (tax labels A and B, 8.00) as cashier 1 through the cart and the SDC stand-in.</summary>
+    internal static Task<(FiscalizeSaleResponse Response, FiscalInvoice Invoice)> SellAsync(TestHost host, params PaymentEntry[] payments) =>
+        SellAsync(host, null, payments);
+
+    /// <summary>The same sale, recorded in the shift <paramref name="shiftId"/>.</summary>
+    internal static async Task<(FiscalizeSaleResponse Response, FiscalInvoice Invoice)> SellAsync(TestHost host, int? shiftId, params PaymentEntry[] payments)
     {
         using var scope = host.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>();
@@ -43,7 +47,8 @@ public class InfrastructureTests
         cart.NewCart(1);
         cart.AddItem(bread, 2m);
         cart.AddItem(milk);
-        var response = await host.Send(new FiscalizeSaleCommand(1, "Ana", "", payments.Length > 0 ? payments.ToList() : [new PaymentEntry(PaymentType.Cash, 8m)], false));
+        var response = await host.Send(new FiscalizeSaleCommand(1, "Ana", "", payments.Length > 0 ? payments.ToList() : [new PaymentEntry(PaymentType.Cash, 8m)], false, shiftId));
+        Assert.True(response.Success, response.ErrorMessage);
         var invoice = await db.FiscalInvoices.AsNoTracking().SingleAsync(i => i.InvoiceNumber == response.InvoiceNumber);
         return (response, invoice);
     }
@@ -100,27 +105,18 @@ public class InfrastructureTests
     public async Task Backup_restores_with_the_phrase_and_refuses_another()
     {
         using var host = new TestHost();
-        using (var scope = host.Services.CreateScope())
-        {
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("Branding.CompanyName", "Before backup");
-        }
+        await host.SetSetting("Branding.CompanyName", "Before backup");
         var backupDir = Path.Combine(host.DataDir, "backups");
         var export = await host.Send(new ExportBackupCommand(backupDir));
         Assert.True(export.Success, export.ErrorMessage);
         Assert.DoesNotContain("Before backup", Encoding.Latin1.GetString(await File.ReadAllBytesAsync(export.FilePath!)));
 
-        using (var scope = host.Services.CreateScope())
-        {
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("Branding.CompanyName", "After backup");
-        }
+        await host.SetSetting("Branding.CompanyName", "After backup");
         await Assert.ThrowsAsync<ValidationException>(() => host.Send(new RestoreBackupCommand(export.FilePath!, "restore")));
 
         var restored = await host.Send(new RestoreBackupCommand(export.FilePath!, "RESTORE"));
         Assert.True(restored.Success, restored.ErrorMessage);
-        using (var scope = host.Services.CreateScope())
-        {
-            Assert.Equal("Before backup", await scope.ServiceProvider.GetRequiredService<ISettingsService>().GetAsync("Branding.CompanyName"));
-        }
+        Assert.Equal("Before backup", await host.Setting("Branding.CompanyName"));
     }
 
     /// <summary>The text of every page of a PDF.</summary>

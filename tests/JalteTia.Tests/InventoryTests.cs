@@ -7,11 +7,8 @@ using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Products.Commands;
 using JalteTia.Application.Shifts.Commands;
 using JalteTia.Domain.Enums;
-using JalteTia.Infrastructure.Persistence;
 using JalteTia.ViewModels.Pages;
 using JalteTia.Views.Pages;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace JalteTia.Tests;
@@ -46,12 +43,6 @@ public class InventoryTests
         page.AdjustQuantityText = quantity;
         page.AdjustReason = reason;
         await page.SaveAdjustmentCommand.ExecuteAsync(null);
-    }
-
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
     }
 
     [Fact]
@@ -93,8 +84,8 @@ public class InventoryTests
 
         Assert.Equal(POStatus.Received, page.PurchaseOrders.Single().Status);
         Assert.Equal((10m, 4m), (Stock(page, "Flour").CurrentStock, Stock(page, "Sugar").CurrentStock));
-        Assert.Equal(3, Query(host, db => db.StockMovements.Count(m => m.MovementType == MovementType.POReceived)));
-        Assert.NotNull(Query(host, db => db.PurchaseOrders.Single().ReceivedAt));
+        Assert.Equal(3, host.Query(db => db.StockMovements.Count(m => m.MovementType == MovementType.POReceived)));
+        Assert.NotNull(host.Query(db => db.PurchaseOrders.Single().ReceivedAt));
     }
 
     [Fact]
@@ -117,7 +108,7 @@ public class InventoryTests
         Assert.False(page.IsStockTakeActive);
         Assert.Contains("1 product(s)", page.StockTakeMessage);
         Assert.Equal((9m, 7m, 0m), (Stock(page, "Flour").CurrentStock, Stock(page, "Sugar").CurrentStock, Stock(page, "Salt").CurrentStock));
-        var movement = Query(host, db => db.StockMovements.Single(m => m.MovementType == MovementType.StockTake));
+        var movement = host.Query(db => db.StockMovements.Single(m => m.MovementType == MovementType.StockTake));
         Assert.Equal(-3m, movement.Quantity);
 
         // A negative count is refused with the validator's message, and nothing changes.
@@ -126,7 +117,7 @@ public class InventoryTests
         await page.ApplyStockTakeCommand.ExecuteAsync(null);
         Assert.Equal("La cantidad contada no puede ser negativa.", page.StockTakeMessage);
         Assert.True(page.IsStockTakeActive);
-        Assert.Equal(1, Query(host, db => db.StockMovements.Count(m => m.MovementType == MovementType.StockTake)));
+        Assert.Equal(1, host.Query(db => db.StockMovements.Count(m => m.MovementType == MovementType.StockTake)));
     }
 
     [Fact]
@@ -158,15 +149,14 @@ public class InventoryTests
         Assert.Equal("Se requiere un motivo para el ajuste", page.AdjustError);
         Assert.True(page.IsAdjustFormVisible);
         Assert.Equal(0m, Stock(page, "Flour").CurrentStock);
-        Assert.Equal(0, Query(host, db => db.StockMovements.Count()));
+        Assert.Equal(0, host.Query(db => db.StockMovements.Count()));
     }
 
     [Fact]
     public async Task Catalog_owned_by_the_back_office_makes_adjusting_read_only()
     {
         using var host = new TestHost();
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("Sync.Enabled", "true");
+        await host.SetSetting("Sync.Enabled", "true");
         var page = await InventoryPage(host);
 
         Assert.False(page.CanWriteCatalog);
@@ -178,8 +168,7 @@ public class InventoryTests
     {
         using var host = new TestHost();
         await host.PointAtStandIns();
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync(SettingKeys.InventoryEnabled, "true");
+        await host.SetSetting(SettingKeys.InventoryEnabled, "true");
         var manager = await host.Send(new CreateCashierCommand("Mara", "4711", CashierRole.Admin));
         await host.Send(new OpenShiftCommand(manager.Id, 100m));
         var inventory = await InventoryPage(host);
@@ -195,7 +184,7 @@ public class InventoryTests
 
         await inventory.LoadAsync();
         Assert.Equal(5m, Stock(inventory, "Flour").CurrentStock);
-        var sale = Query(host, db => db.StockMovements.Single(m => m.MovementType == MovementType.Sale));
+        var sale = host.Query(db => db.StockMovements.Single(m => m.MovementType == MovementType.Sale));
         Assert.Equal(-1m, sale.Quantity);
     }
 

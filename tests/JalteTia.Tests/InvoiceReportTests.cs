@@ -32,12 +32,6 @@ public class InvoiceReportTests
         return (cashier.Id, invoices.ToArray());
     }
 
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
-    }
-
     /// <summary>The device's chain of documents that refer to <paramref name="original"/>.</summary>
     private static async Task<IReadOnlyList<SdcAdvanceCollectionEntry>> DeviceChainAsync(TestHost host, string original)
     {
@@ -66,7 +60,7 @@ public class InvoiceReportTests
         page.RefundAmount = 5m;
         await page.ConfirmRefundCommand.ExecuteAsync(null);
         Assert.Contains("must match", page.ErrorMessage);
-        Assert.Equal(3, Query(host, db => db.FiscalInvoices.Count()));
+        Assert.Equal(3, host.Query(db => db.FiscalInvoices.Count()));
         Assert.Single(await DeviceChainAsync(host, original.InvoiceNumber!));
 
         page.RefundAmount = 8m;
@@ -77,7 +71,7 @@ public class InvoiceReportTests
         Assert.Contains(original.InvoiceNumber!, receipt.Journal);
         Assert.NotNull(receipt.FiscalInvoiceId);
         Assert.Equal(InvoiceStatus.Refunded, page.SelectedInvoice!.Status);
-        var refund = Query(host, db => db.FiscalInvoices.Single(f => f.InvoiceNumber == receipt.InvoiceNumber));
+        var refund = host.Query(db => db.FiscalInvoices.Single(f => f.InvoiceNumber == receipt.InvoiceNumber));
         Assert.Equal((TransactionType.Refund, original.InvoiceNumber, 8m), (refund.TransactionType, refund.ReferentDocumentNumber, refund.TotalAmount));
         var device = (await DeviceChainAsync(host, original.InvoiceNumber!)).Last();
         Assert.Equal((receipt.InvoiceNumber, original.InvoiceNumber, "Refund"), (device.InvoiceNumber, device.ReferentDocumentNumber, device.TransactionType));
@@ -117,7 +111,7 @@ public class InvoiceReportTests
         var device = (await DeviceChainAsync(host, invoices[0].InvoiceNumber!)).Last();
         Assert.Equal((cancellation.InvoiceNumber, invoices[0].InvoiceNumber, "Normal", "Refund", 8m),
             (device.InvoiceNumber, device.ReferentDocumentNumber, device.InvoiceType, device.TransactionType, device.TotalAmount));
-        var stored = Query(host, db => db.FiscalInvoices.Single(f => f.InvoiceNumber == cancellation.InvoiceNumber));
+        var stored = host.Query(db => db.FiscalInvoices.Single(f => f.InvoiceNumber == cancellation.InvoiceNumber));
         Assert.Equal((TransactionType.Refund, invoices[0].InvoiceNumber), (stored.TransactionType, stored.ReferentDocumentNumber));
     }
 
@@ -212,7 +206,7 @@ public class InvoiceReportTests
     {
         var (host, _) = await ReportPeriodAsync();
         using var _h = host;
-        var refund = Query(host, db => db.FiscalInvoices.Single(f => f.TransactionType == TransactionType.Refund));
+        var refund = host.Query(db => db.FiscalInvoices.Single(f => f.TransactionType == TransactionType.Refund));
 
         var log = await host.Send(new GetAuditLogQuery(EventType: "RefundInvoice", EntityType: "FiscalInvoice"));
 

@@ -3,7 +3,6 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using JalteTia.Application.Cashiers.Commands;
-using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Products.Commands;
 using JalteTia.Application.Proforma.Commands;
 using JalteTia.Application.Shifts.Commands;
@@ -50,12 +49,6 @@ public class PosSaleTests
     private static void Add(PosProductGridPageViewModel page, string name) =>
         page.SelectProductCommand.Execute(page.Products.Single(p => p.ProductName == name));
 
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
-    }
-
     [Fact]
     public async Task Two_lines_with_split_payment_are_fiscalized_and_stored_with_the_device_number()
     {
@@ -81,8 +74,8 @@ public class PosSaleTests
         Assert.StartsWith("STNDIN01-", receipt.InvoiceNumber);
         Assert.Contains("Cola (A)", receipt.Journal);
         Assert.True(page.IsCartEmpty);
-        var sale = Query(host, db => db.Sales.Include(s => s.Items).Include(s => s.Payments).Single());
-        var invoice = Query(host, db => db.FiscalInvoices.Single());
+        var sale = host.Query(db => db.Sales.Include(s => s.Items).Include(s => s.Payments).Single());
+        var invoice = host.Query(db => db.FiscalInvoices.Single());
         Assert.Equal(receipt.FiscalInvoiceId, invoice.Id);
         Assert.Equal(receipt.InvoiceNumber, invoice.InvoiceNumber);
         Assert.Equal(6.20m, invoice.TotalAmount);
@@ -106,7 +99,7 @@ public class PosSaleTests
 
         Assert.Null(page.PaymentErrorMessage);
         Assert.Contains("Change: 7.50", page.StatusMessage);
-        Assert.Equal(2.50m, Query(host, db => db.SalePayments.Single().Amount));
+        Assert.Equal(2.50m, host.Query(db => db.SalePayments.Single().Amount));
     }
 
     [Fact]
@@ -146,8 +139,7 @@ public class PosSaleTests
     {
         using var host = new TestHost();
         var (_, page, _, _) = await OpenSaleAsync(host);
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("BusinessRules.ManagerDiscountThreshold", "10");
+        await host.SetSetting("BusinessRules.ManagerDiscountThreshold", "10");
         Add(page, "Cola");
 
         async Task Discount(string percent)
@@ -202,7 +194,7 @@ public class PosSaleTests
     {
         using var host = new TestHost();
         var (_, _, cashierId, _) = await OpenSaleAsync(host);
-        var orderId = Query(host, db =>
+        var orderId = host.Query(db =>
         {
             var floor = new Floor { Name = "Hall" };
             db.Floors.Add(floor);
@@ -222,7 +214,7 @@ public class PosSaleTests
         Assert.Contains("THIS IS NOT A FISCAL INVOICE", proforma.Journal);
         Assert.Equal("Table: T1 · Waiter: Mara · Proforma #1", proforma.FooterText);
         Assert.Equal(5.00m, proforma.TotalAmount);
-        var stored = Query(host, db => db.FiscalInvoices.Single(f => f.Id == proforma.FiscalInvoiceId));
+        var stored = host.Query(db => db.FiscalInvoices.Single(f => f.Id == proforma.FiscalInvoiceId));
         Assert.Equal((InvoiceType.Proforma, orderId, proforma.InvoiceNumber), (stored.InvoiceType, stored.OrderId!.Value, stored.InvoiceNumber));
     }
 

@@ -191,8 +191,7 @@ public class ProductCatalogTests
     public async Task Catalog_owned_by_the_back_office_is_read_only_on_both_pages()
     {
         using var host = new TestHost();
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("Sync.Enabled", "true");
+        await host.SetSetting("Sync.Enabled", "true");
 
         var products = new ProductManagementPageViewModel(host.Services, 1);
         var promotions = new PromotionManagementPageViewModel(host.Services, 1);

@@ -4,17 +4,13 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using JalteTia.Application.Cashiers.Commands;
-using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Products.Commands;
 using JalteTia.Application.Products.Queries;
 using JalteTia.Application.Restaurant.Queries;
 using JalteTia.Application.Shifts.Commands;
 using JalteTia.Domain.Enums;
-using JalteTia.Infrastructure.Persistence;
 using JalteTia.ViewModels.Pages;
 using JalteTia.Views.Pages;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using HotelCreateFloor = JalteTia.Application.Hotel.Commands.CreateFloorCommand;
 
@@ -36,9 +32,7 @@ public class RestaurantTests
         var category = await host.Send(new CreateCategoryCommand("Kitchen", null, 1));
         await host.Send(new CreateProductCommand("Soup", null, null, 4.50m, "A", "kom", category.Id, false, 0m, null));
         await host.Send(new CreateProductCommand("Steak", null, null, 12.00m, "A", "kom", category.Id, false, 0m, null));
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>()
-                .SetAsync("Kitchen.StationPrinterMap", $"{{\"Kitchen\":\"Network|127.0.0.1:{StandIns.KitchenPort}\"}}");
+        await host.SetSetting("Kitchen.StationPrinterMap", $"{{\"Kitchen\":\"Network|127.0.0.1:{StandIns.KitchenPort}\"}}");
 
         var page = new RestaurantTablesPageViewModel(host.Services, cashier.Id);
         await page.Loaded;
@@ -68,14 +62,8 @@ public class RestaurantTests
         Assert.Null(page.ErrorMessage);
     }
 
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
-    }
-
     private static TableStatus StatusOf(TestHost host, string table) =>
-        Query(host, db => db.Tables.Single(t => t.Name == table).Status);
+        host.Query(db => db.Tables.Single(t => t.Name == table).Status);
 
     [Fact]
     public async Task Order_items_and_total_follow_add_change_and_remove()
@@ -103,7 +91,7 @@ public class RestaurantTests
         await page.CancelOrderCommand.ExecuteAsync(null);
         Assert.False(page.HasOrder);
         Assert.Equal(TableStatus.Free, StatusOf(host, "T1"));
-        Assert.Equal(OrderStatus.Cancelled, Query(host, db => db.Orders.Single().Status));
+        Assert.Equal(OrderStatus.Cancelled, host.Query(db => db.Orders.Single().Status));
     }
 
     [Fact]
@@ -119,7 +107,7 @@ public class RestaurantTests
         var ticket = Encoding.Latin1.GetString(File.ReadAllBytes(jobs[^1]));
         Assert.Contains("T1", ticket);
         Assert.Contains("1x Steak", ticket);
-        Assert.True(Query(host, db => db.OrderItems.Single().PrintedToKitchen));
+        Assert.True(host.Query(db => db.OrderItems.Single().PrintedToKitchen));
     }
 
     [Fact]
@@ -150,13 +138,13 @@ public class RestaurantTests
         Assert.Equal(16.50m, page.OrderTotal);
         await SelectAsync(page, "T3");
         Assert.Equal(orderId, page.CurrentOrderId);
-        Assert.Equal(1, Query(host, db => db.Orders.Count(o => o.Status == OrderStatus.Merged)));
+        Assert.Equal(1, host.Query(db => db.Orders.Count(o => o.Status == OrderStatus.Merged)));
         Assert.Equal("occupied", Table(page, "T3").Status);
 
         await page.UnmergeCommand.ExecuteAsync(null);
         Assert.Null(page.CurrentOrderId);
         Assert.Equal(TableStatus.Free, StatusOf(host, "T3"));
-        Assert.True(Query(host, db => db.Tables.All(t => t.MergedWithTableId == null)));
+        Assert.True(host.Query(db => db.Tables.All(t => t.MergedWithTableId == null)));
     }
 
     [Fact]
@@ -171,7 +159,7 @@ public class RestaurantTests
         await page.ConfirmSplitCommand.ExecuteAsync(null);
         Assert.Equal([(1, 9.00m), (2, 12.00m)], page.SplitParts.Select(p => (p.GroupNumber, p.Total)));
         Assert.Equal(page.OrderTotal, page.SplitParts.Sum(p => p.Total));
-        Assert.Equal(21.00m, Query(host, db => db.Sales.Where(s => s.OrderId != null).ToList().Sum(s => s.Total)));
+        Assert.Equal(21.00m, host.Query(db => db.Sales.Where(s => s.OrderId != null).ToList().Sum(s => s.Total)));
 
         // Part 1 is fiscalized alone; the order keeps part 2 and the table stays taken.
         await page.PaySplitPartCommand.ExecuteAsync(page.SplitParts[0]);
@@ -179,7 +167,7 @@ public class RestaurantTests
         await page.FiscalizeCommand.ExecuteAsync(null);
         await page.LastRefresh;
         Assert.True(page.IsPostFiscalVisible);
-        Assert.Equal(9.00m, Query(host, db => db.FiscalInvoices.Single().TotalAmount));
+        Assert.Equal(9.00m, host.Query(db => db.FiscalInvoices.Single().TotalAmount));
         Assert.Equal(["Steak"], page.OrderLines.Select(l => l.ProductName));
         Assert.Equal(TableStatus.Occupied, StatusOf(host, "T1"));
 
@@ -190,7 +178,7 @@ public class RestaurantTests
         Assert.True(page.IsPostFiscalProforma);
         Assert.Equal(12.00m, page.PostFiscalTotal);
         Assert.Equal("Table: T1 · Waiter: Ana · Proforma #1", page.PostFiscalPaymentSummary);
-        Assert.Equal(InvoiceType.Proforma, Query(host, db => db.FiscalInvoices.OrderBy(f => f.Id).Last().InvoiceType));
+        Assert.Equal(InvoiceType.Proforma, host.Query(db => db.FiscalInvoices.OrderBy(f => f.Id).Last().InvoiceType));
 
         page.ClosePostFiscalCommand.Execute(null);
         await page.PaySplitPartCommand.ExecuteAsync(page.SplitParts.Single());
@@ -198,7 +186,7 @@ public class RestaurantTests
         await page.LastRefresh;
         Assert.False(page.HasOrder);
         Assert.Equal(TableStatus.Free, StatusOf(host, "T1"));
-        Assert.Equal(OrderStatus.Closed, Query(host, db => db.Orders.Single().Status));
+        Assert.Equal(OrderStatus.Closed, host.Query(db => db.Orders.Single().Status));
     }
 
     [Fact]
@@ -222,11 +210,11 @@ public class RestaurantTests
         Assert.False(page.IsFiscalErrorVisible, page.FiscalErrorMessage);
         Assert.True(page.IsPostFiscalVisible);
         Assert.Equal(3.50m, page.PostFiscalChange);
-        var invoice = Query(host, db => db.FiscalInvoices.Single());
+        var invoice = host.Query(db => db.FiscalInvoices.Single());
         Assert.Equal((16.50m, InvoiceType.Normal, page.PostFiscalInvoiceNumber), (invoice.TotalAmount, invoice.InvoiceType, invoice.InvoiceNumber));
         Assert.Contains("Steak", invoice.Journal);
-        Assert.Equal(OrderStatus.Closed, Query(host, db => db.Orders.Single().Status));
-        Assert.True(Query(host, db => db.Tables.All(t => t.Status == TableStatus.Free && t.MergedWithTableId == null)));
+        Assert.Equal(OrderStatus.Closed, host.Query(db => db.Orders.Single().Status));
+        Assert.True(host.Query(db => db.Tables.All(t => t.Status == TableStatus.Free && t.MergedWithTableId == null)));
         Assert.All(page.Tables, t => Assert.Equal("available", t.Status));
         Assert.False(page.HasOrder);
     }
@@ -244,7 +232,7 @@ public class RestaurantTests
         Assert.Equal(3, page.Tables.Count);
 
         await host.Send(new HotelCreateFloor("East wing", 0, 1, cashierId));
-        Assert.Equal((1, 1), Query(host, db => (db.Floors.Count(), db.HotelFloors.Count())));
+        Assert.Equal((1, 1), host.Query(db => (db.Floors.Count(), db.HotelFloors.Count())));
         Assert.Equal(["Terrace"], page.Floors.Select(f => f.Name));
     }
 

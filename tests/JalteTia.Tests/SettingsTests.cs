@@ -32,12 +32,6 @@ public class SettingsTests
         return section;
     }
 
-    private static async Task<string?> Setting(TestHost host, string key)
-    {
-        using var scope = host.Services.CreateScope();
-        return await scope.ServiceProvider.GetRequiredService<ISettingsService>().GetAsync(key);
-    }
-
     [Fact]
     public async Task Connection_test_reaches_the_saved_SDC_and_reports_a_wrong_port_offline()
     {
@@ -138,21 +132,21 @@ public class SettingsTests
         var rules = await Loaded(new BusinessRulesSectionViewModel(host.Services));
         (rules.DiscountStacking, rules.ManagerDiscountThreshold) = (true, "abc");
         await rules.SaveCommand.ExecuteAsync(null);
-        Assert.Null(await Setting(host, "BusinessRules.DiscountStacking"));
+        Assert.Null(await host.Setting("BusinessRules.DiscountStacking"));
         rules.ManagerDiscountThreshold = "12.5";
         await rules.SaveCommand.ExecuteAsync(null);
-        Assert.Equal(("true", "false", "12.5"), (await Setting(host, "BusinessRules.DiscountStacking"),
-            await Setting(host, "BusinessRules.ParkedCartCarryOver"), await Setting(host, "BusinessRules.ManagerDiscountThreshold")));
+        Assert.Equal(("true", "false", "12.5"), (await host.Setting("BusinessRules.DiscountStacking"),
+            await host.Setting("BusinessRules.ParkedCartCarryOver"), await host.Setting("BusinessRules.ManagerDiscountThreshold")));
 
         var system = await Loaded(new SystemSectionViewModel(host.Services));
         system.TrainingMode = true;
         await system.SaveCommand.ExecuteAsync(null);
-        Assert.Equal("true", await Setting(host, "System.TrainingMode"));
+        Assert.Equal("true", await host.Setting("System.TrainingMode"));
 
         var branding = await Loaded(new BrandingSectionViewModel(host.Services));
         branding.CompanyName = "Corner Shop";
         await branding.SaveCommand.ExecuteAsync(null);
-        Assert.Equal("Corner Shop", await Setting(host, SettingKeys.PropertyName));
+        Assert.Equal("Corner Shop", await host.Setting(SettingKeys.PropertyName));
 
         var locale = await Loaded(new LocaleSectionViewModel(host.Services));
         Assert.Contains("RS", locale.Countries);
@@ -200,8 +194,7 @@ public class SettingsTests
         Assert.Equal(("Boris B.", CashierRole.Admin), (loggedIn?.CashierName, loggedIn?.Role));
 
         // While sync owns the cashiers the section is read-only.
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync("Sync.Enabled", "true");
+        await host.SetSetting("Sync.Enabled", "true");
         await section.LoadAsync();
         section.ShowAddFormCommand.Execute(null);
         Assert.False(section.IsFormVisible);

@@ -7,7 +7,6 @@ using JalteTia.Application.Common.Interfaces;
 using JalteTia.Application.Fiscalization.Commands;
 using JalteTia.Application.Shifts.Commands;
 using JalteTia.Application.Shifts.Queries;
-using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
 using JalteTia.Infrastructure.Persistence;
 using JalteTia.ViewModels.Pages;
@@ -32,8 +31,9 @@ public class ShiftPageTests
         var (page, managerId) = await OpenShiftAsync(host, "100");
         var shiftId = (await host.Send(new GetCurrentShiftQuery(managerId)))!.ShiftId;
 
-        await SellAsync(host, managerId, shiftId, PaymentType.Cash);
-        await SellAsync(host, managerId, shiftId, PaymentType.Card);
+        // The helper sells as cashier 1: the manager, the first cashier of the fresh database.
+        await InfrastructureTests.SellAsync(host, shiftId, new PaymentEntry(PaymentType.Cash, 8m));
+        await InfrastructureTests.SellAsync(host, shiftId, new PaymentEntry(PaymentType.Card, 8m));
         await RecordMovementAsync(page, page.CashInCommand, "20", "float top-up");
         await RecordMovementAsync(page, page.CashOutCommand, "10", "supplier");
         await page.LoadAsync();
@@ -53,7 +53,7 @@ public class ShiftPageTests
     public async Task Closing_records_counted_cash_and_discrepancy_and_leaves_no_open_shift()
     {
         using var host = new TestHost();
-        await SetSettingAsync(host, SettingKeys.BackupOnShiftClose, "false");
+        await host.SetSetting(SettingKeys.BackupOnShiftClose, "false");
         var (page, managerId) = await OpenShiftAsync(host, "100");
         await RecordMovementAsync(page, page.CashInCommand, "20", "float top-up");
 
@@ -80,7 +80,7 @@ public class ShiftPageTests
     public async Task Backup_on_close_without_a_back_office_says_so_and_the_close_completes()
     {
         using var host = new TestHost();
-        await SetSettingAsync(host, SettingKeys.BackupOnShiftClose, "true");
+        await host.SetSetting(SettingKeys.BackupOnShiftClose, "true");
         var (page, managerId) = await OpenShiftAsync(host, "50");
 
         await page.BeginCloseShiftCommand.ExecuteAsync(null);
@@ -209,29 +209,5 @@ public class ShiftPageTests
         until ??= () => page.CashMovements.Count > before;
         for (var i = 0; i < 100 && !until(); i++) await Task.Delay(50);
         Assert.True(until(), page.CashMovementError);
-    }
-
-    /// <summary>Sells bread and milk (8.00) paid by one payment type, through the cart and the SDC stand-in.</summary>
-    private static async Task SellAsync(TestHost host, int cashierId, int shiftId, PaymentType paymentType)
-    {
-        using var scope = host.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>();
-        var bread = new Product { Name = "Bread", UnitPrice = 3m, TaxLabel = "A", Unit = "kom", IsActive = true, CreatedAt = DateTime.UtcNow };
-        var milk = new Product { Name = "Milk", UnitPrice = 2m, TaxLabel = "B", Unit = "l", IsActive = true, CreatedAt = DateTime.UtcNow };
-        db.Products.AddRange(bread, milk);
-        await db.SaveChangesAsync();
-
-        var cart = scope.ServiceProvider.GetRequiredService<ICartService>();
-        cart.NewCart(cashierId);
-        cart.AddItem(bread, 2m);
-        cart.AddItem(milk);
-        var response = await host.Send(new FiscalizeSaleCommand(cashierId, "Mara", "", [new PaymentEntry(paymentType, 8m)], false, shiftId));
-        Assert.True(response.Success, response.ErrorMessage);
-    }
-
-    private static async Task SetSettingAsync(TestHost host, string key, string value)
-    {
-        using var scope = host.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync(key, value);
     }
 }

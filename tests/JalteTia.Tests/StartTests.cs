@@ -74,15 +74,11 @@ public class StartTests
 
         var login = Assert.IsType<LoginViewModel>(main.Content);
         Assert.False(await host.Send(new CheckFirstRunRequiredQuery()));
-        using (var scope = host.Services.CreateScope())
-        {
-            var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
-            Assert.Equal("127.0.0.1", await settings.GetAsync(SettingKeys.SdcHost));
-            Assert.Equal("18888", await settings.GetAsync(SettingKeys.SdcPort));
-            Assert.Equal("127.0.0.1:19100", await settings.GetAsync("Printer.Address"));
-            Assert.Equal("true", await settings.GetAsync(SettingKeys.RestaurantModeEnabled));
-            Assert.Equal("false", await settings.GetAsync(SettingKeys.HotelModeEnabled));
-        }
+        Assert.Equal("127.0.0.1", await host.Setting(SettingKeys.SdcHost));
+        Assert.Equal("18888", await host.Setting(SettingKeys.SdcPort));
+        Assert.Equal("127.0.0.1:19100", await host.Setting("Printer.Address"));
+        Assert.Equal("true", await host.Setting(SettingKeys.RestaurantModeEnabled));
+        Assert.Equal("false", await host.Setting(SettingKeys.HotelModeEnabled));
 
         // A wrong PIN is refused and the login stays.
         login.Pin = "1111";

@@ -33,18 +33,6 @@ public class SyncTests
         for (var i = 0; i < 150 && !await done(); i++) await Task.Delay(100);
     }
 
-    private static T Query<T>(TestHost host, Func<JalteTiaDbContext, T> query)
-    {
-        using var scope = host.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
-    }
-
-    private static async Task<string?> SettingAsync(TestHost host, string key)
-    {
-        using var scope = host.Services.CreateScope();
-        return await scope.ServiceProvider.GetRequiredService<ISettingsService>().GetAsync(key);
-    }
-
     /// <summary>The section with its stored settings loaded, a local manager, a fresh back office.</summary>
     private static async Task<SyncSectionViewModel> SectionAsync(TestHost host)
     {
@@ -105,21 +93,21 @@ public class SyncTests
         Assert.True(section.IsStatusError);
         Assert.Equal("Unknown or expired registration code.", section.StatusMessage);
         Assert.False(section.IsActivated);
-        Assert.Null(await SettingAsync(host, "Sync.IsActivated"));
+        Assert.Null(await host.Setting("Sync.IsActivated"));
 
         section = await ActivateAsync(host);
         Assert.Equal("POS-01", section.DeviceName);
         Assert.Equal("Stand-in Store", section.StoreName);
-        Assert.Equal(SyncUrl, await SettingAsync(host, "Sync.ApiUrl"));
-        Assert.Equal("1", await SettingAsync(host, SettingKeys.DeviceId));
-        Assert.Equal("true", await SettingAsync(host, "Sync.Enabled"));
+        Assert.Equal(SyncUrl, await host.Setting("Sync.ApiUrl"));
+        Assert.Equal("1", await host.Setting(SettingKeys.DeviceId));
+        Assert.Equal("true", await host.Setting("Sync.Enabled"));
 
-        Assert.Equal(["Croissant", "Espresso", "Mineral water 0.5l"], Query(host, db => db.Products.Select(p => p.Name).OrderBy(n => n).ToList()));
-        Assert.Equal(2, Query(host, db => db.Categories.Count()));
-        Assert.Equal(["Ana", "Marko"], Query(host, db => db.Cashiers.Select(c => c.Name).OrderBy(n => n).ToList()));
-        Assert.Equal(2, Query(host, db => db.Customers.Count()));
-        Assert.Equal(2, Query(host, db => db.Suppliers.Count()));
-        Assert.Equal("Stand-in Shop d.o.o.", await SettingAsync(host, "Branding.CompanyName"));
+        Assert.Equal(["Croissant", "Espresso", "Mineral water 0.5l"], host.Query(db => db.Products.Select(p => p.Name).OrderBy(n => n).ToList()));
+        Assert.Equal(2, host.Query(db => db.Categories.Count()));
+        Assert.Equal(["Ana", "Marko"], host.Query(db => db.Cashiers.Select(c => c.Name).OrderBy(n => n).ToList()));
+        Assert.Equal(2, host.Query(db => db.Customers.Count()));
+        Assert.Equal(2, host.Query(db => db.Suppliers.Count()));
+        Assert.Equal("Stand-in Shop d.o.o.", await host.Setting("Branding.CompanyName"));
         // Synced from the back office, the catalogue and the cashiers are read-only here.
         Assert.False(await host.Services.GetRequiredService<ICatalogWritePolicy>().CanWriteCatalogAsync());
         Assert.False(await host.Services.GetRequiredService<ICashierWritePolicy>().CanWriteCashiersAsync());
@@ -133,8 +121,8 @@ public class SyncTests
         var shift = await host.Send(new OpenShiftCommand(1, 50m));
 
         var sale = await SellEspressoAsync(host, shift.ShiftId);
-        await UntilAsync(() => Task.FromResult(Query(host, db => db.FiscalInvoices.Single().SyncedAt) != null));
-        Assert.NotNull(Query(host, db => db.FiscalInvoices.Single().SyncedAt));
+        await UntilAsync(() => Task.FromResult(host.Query(db => db.FiscalInvoices.Single().SyncedAt) != null));
+        Assert.NotNull(host.Query(db => db.FiscalInvoices.Single().SyncedAt));
         var invoice = Assert.Single(await PushesAsync("invoices")).GetProperty("body");
         Assert.Equal(sale.InvoiceNumber, invoice.GetProperty("invoiceNumber").GetString());
         var line = Assert.Single(invoice.GetProperty("lines").EnumerateArray());
@@ -148,7 +136,7 @@ public class SyncTests
         Assert.Equal(3.60m, pushed.GetProperty("totalSales").GetDecimal());
         Assert.Equal(1, pushed.GetProperty("salesCount").GetInt32());
         Assert.Equal($"shift-{shift.ShiftId}-close", Assert.Single(await PushesAsync("backups")).GetProperty("body").GetProperty("notes").GetString());
-        Assert.Empty(Query(host, db => db.SyncQueueEntries.ToList()));
+        Assert.Empty(host.Query(db => db.SyncQueueEntries.ToList()));
     }
 
     [Fact]
@@ -156,7 +144,7 @@ public class SyncTests
     {
         using var host = new TestHost();
         await ActivateAsync(host);
-        var watermark = await SettingAsync(host, "Products.LastSync");
+        var watermark = await host.Setting("Products.LastSync");
         try
         {
             await StartSyncAsync(host);
@@ -169,11 +157,11 @@ public class SyncTests
             }
 
             (await Admin.PutAsJsonAsync($"{SyncUrl}/admin/products/1", new { name = "Espresso doppio", unitPrice = 2.10m })).EnsureSuccessStatusCode();
-            await UntilAsync(() => Task.FromResult(Query(host, db => db.Products.Any(p => p.Name == "Espresso doppio"))));
+            await UntilAsync(() => Task.FromResult(host.Query(db => db.Products.Any(p => p.Name == "Espresso doppio"))));
 
-            Assert.Equal(2.10m, Query(host, db => db.Products.Single(p => p.Id == 1).UnitPrice));
-            Assert.Equal(9.99m, Query(host, db => db.Products.Single(p => p.Name == "Croissant").UnitPrice));
-            Assert.True(string.CompareOrdinal(await SettingAsync(host, "Products.LastSync"), watermark) > 0);
+            Assert.Equal(2.10m, host.Query(db => db.Products.Single(p => p.Id == 1).UnitPrice));
+            Assert.Equal(9.99m, host.Query(db => db.Products.Single(p => p.Name == "Croissant").UnitPrice));
+            Assert.True(string.CompareOrdinal(await host.Setting("Products.LastSync"), watermark) > 0);
         }
         finally
         {
@@ -202,9 +190,9 @@ public class SyncTests
             Assert.Equal("This device is blocked by the back office.", monitor.Current.Message);
 
             await SellEspressoAsync(host, shift.ShiftId);
-            await UntilAsync(() => Task.FromResult(Query(host, db => db.SyncQueueEntries.Any())));
-            Assert.Equal("InvoiceUpload", Query(host, db => db.SyncQueueEntries.Single().Kind));
-            Assert.Null(Query(host, db => db.FiscalInvoices.Single().SyncedAt));
+            await UntilAsync(() => Task.FromResult(host.Query(db => db.SyncQueueEntries.Any())));
+            Assert.Equal("InvoiceUpload", host.Query(db => db.SyncQueueEntries.Single().Kind));
+            Assert.Null(host.Query(db => db.FiscalInvoices.Single().SyncedAt));
             Assert.Empty(await PushesAsync("invoices"));
         }
         finally
@@ -226,11 +214,11 @@ public class SyncTests
         Assert.False(section.IsActivated);
         Assert.False(section.IsStatusError);
         foreach (var key in UnchainFromSyncHandler.Keys)
-            Assert.Null(await SettingAsync(host, key));
+            Assert.Null(await host.Setting(key));
         Assert.True(await host.Services.GetRequiredService<ICatalogWritePolicy>().CanWriteCatalogAsync());
         Assert.Equal(SyncStatus.Disabled, host.Services.GetRequiredService<ISyncStatusMonitor>().Current.Status);
         // Local data stays.
-        Assert.Equal(3, Query(host, db => db.Products.Count()));
+        Assert.Equal(3, host.Query(db => db.Products.Count()));
     }
 
     [Fact]
@@ -245,7 +233,7 @@ public class SyncTests
 
         Assert.Equal(SyncStatus.Disabled, monitor.Current.Status);
         Assert.Contains("retired", monitor.Current.Message);
-        Assert.Null(await SettingAsync(host, "Sync.ApiUrl"));
-        Assert.Null(await SettingAsync(host, SettingKeys.DeviceId));
+        Assert.Null(await host.Setting("Sync.ApiUrl"));
+        Assert.Null(await host.Setting(SettingKeys.DeviceId));
     }
 }

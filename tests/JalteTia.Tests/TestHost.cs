@@ -1,9 +1,11 @@
 using JalteTia.Application;
+using JalteTia.Application.Common.Interfaces;
 using JalteTia.Infrastructure;
 using JalteTia.Infrastructure.Persistence;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -44,6 +46,32 @@ public sealed class TestHost : IDisposable
     {
         using var scope = Services.CreateScope();
         await scope.ServiceProvider.GetRequiredService<IMediator>().Send(request);
+    }
+
+    /// <summary>Reads the database in a scope of its own.</summary>
+    public T Query<T>(Func<JalteTiaDbContext, T> query)
+    {
+        using var scope = Services.CreateScope();
+        return query(scope.ServiceProvider.GetRequiredService<JalteTiaDbContext>());
+    }
+
+    public async Task SetSetting(string key, string value)
+    {
+        using var scope = Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<ISettingsService>().SetAsync(key, value);
+    }
+
+    public async Task<string?> Setting(string key)
+    {
+        using var scope = Services.CreateScope();
+        return await scope.ServiceProvider.GetRequiredService<ISettingsService>().GetAsync(key);
+    }
+
+    /// <summary>Waits (up to 5 s) for what a view model does unawaited, then asserts it holds.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+        Assert.True(condition());
     }
 
     public void Dispose()
