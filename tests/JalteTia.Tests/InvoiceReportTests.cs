@@ -40,7 +40,7 @@ public class InvoiceReportTests
     }
 
     [Fact]
-    public async Task History_filters_and_refunds_a_sale_through_the_device_and_refuses_unbalanced_payments()
+    public async Task History_filters_and_refunds_a_sale_through_the_device_and_offers_no_refund_of_a_refund()
     {
         using var host = new TestHost();
         var (cashierId, invoices) = await ThreeSalesAsync(host);
@@ -53,6 +53,7 @@ public class InvoiceReportTests
         await page.ApplyFiltersCommand.ExecuteAsync(null);
         var row = Assert.Single(page.Invoices);
         await page.ViewDetailCommand.ExecuteAsync(row);
+        Assert.True(page.ShowRefundCommand.CanExecute(null));
         Assert.Equal(["Bread", "Milk"], page.DetailItems.Select(i => i.Name));
 
         page.ShowRefundCommand.Execute(null);
@@ -77,6 +78,7 @@ public class InvoiceReportTests
         Assert.Equal((receipt.InvoiceNumber, original.InvoiceNumber, "Refund"), (device.InvoiceNumber, device.ReferentDocumentNumber, device.TransactionType));
 
         // The refunded original is not refunded twice.
+        Assert.False(page.ShowRefundCommand.CanExecute(null));
         page.ShowRefundCommand.Execute(null);
         await page.ConfirmRefundCommand.ExecuteAsync(null);
         Assert.Contains("cannot be refunded", page.ErrorMessage);
@@ -85,6 +87,11 @@ public class InvoiceReportTests
         page.SelectedTypeFilter = page.TypeFilters.Single(f => f.Label == "Refunds");
         await page.ApplyFiltersCommand.ExecuteAsync(null);
         Assert.Equal(receipt.InvoiceNumber, Assert.Single(page.Invoices).InvoiceNumber);
+
+        // The refund document is offered neither Refund nor Cancel.
+        await page.ViewDetailCommand.ExecuteAsync(page.Invoices[0]);
+        Assert.False(page.CanRefundOrCancel);
+        Assert.False(page.CancelInvoiceCommand.CanExecute(null));
     }
 
     [Fact]

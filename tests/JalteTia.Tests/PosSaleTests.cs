@@ -3,6 +3,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using JalteTia.Application.Cashiers.Commands;
+using JalteTia.Application.Fiscalization.Commands;
 using JalteTia.Application.Products.Commands;
 using JalteTia.Application.Proforma.Commands;
 using JalteTia.Application.Shifts.Commands;
@@ -99,22 +100,92 @@ public class PosSaleTests
 
         Assert.Null(page.PaymentErrorMessage);
         Assert.Contains("Change: 7.50", page.StatusMessage);
+        // No printer is set up: the failed print is shown and the sale stays done.
+        Assert.Contains("Receipt not printed", page.StatusMessage);
+        Assert.NotNull(page.LastReceipt);
         Assert.Equal(2.50m, host.Query(db => db.SalePayments.Single().Amount));
+    }
+
+    [Fact]
+    public async Task Sale_prints_its_thermal_receipt_as_it_completes()
+    {
+        using var host = new TestHost();
+        var (_, page, _, _) = await OpenSaleAsync(host);
+        await host.PointAtStandIns(printers: true);
+        var before = StandIns.PrinterJobs(StandIns.PrinterPort).Length;
+        Add(page, "Cola");
+        page.ShowPaymentCommand.Execute(null);
+        await page.PayCommand.ExecuteAsync(null);
+
+        var jobs = await StandIns.WaitForFiles(() => StandIns.PrinterJobs(StandIns.PrinterPort), before);
+        Assert.Contains(page.LastReceipt!.InvoiceNumber, System.Text.Encoding.Latin1.GetString(await File.ReadAllBytesAsync(jobs[^1])));
+        Assert.DoesNotContain("not printed", page.StatusMessage);
+    }
+
+    private static void SeedColaPromotion(JalteTiaDbContext db) => db.Promotions.Add(new Promotion
+    {
+        Name = "Cola -10%",
+        Type = PromotionType.ProductDiscount,
+        Value = 10m,
+        ValidFrom = DateTime.Now.AddDays(-1),
+        ValidTo = DateTime.Now.AddDays(1),
+        Conditions = { new PromotionCondition { TargetType = PromotionTargetType.Product, TargetId = 1 } },
+    });
+
+    /// <summary>The (unit price, quantity, amount) of the "unit price x quantity   amount" lines of a device journal.</summary>
+    private static (decimal, decimal, decimal)[] SignedLines(string? journal) => journal!.Split('\n')
+        .Where(l => l.StartsWith("  ") && l.Contains(" x "))
+        .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(n => decimal.TryParse(n, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0m).ToArray())
+        .Select(n => (n[0], n[2], n[3])).ToArray();
+
+    [Fact]
+    public async Task Refund_and_cancel_of_discounted_sales_sign_the_lines_and_total_the_sale_signed()
+    {
+        using var host = new TestHost();
+        var (_, page, cashierId, _) = await OpenSaleAsync(host, SeedColaPromotion);
+        async Task<FiscalInvoice> PayAsync()
+        {
+            page.ShowPaymentCommand.Execute(null);
+            await page.PayCommand.ExecuteAsync(null);
+            return host.Query(db => db.FiscalInvoices.Single(f => f.Id == page.LastReceipt!.FiscalInvoiceId));
+        }
+
+        // A promotion sale: Cola 2 x 2.50 less 10 %, Bread 1.20.
+        Add(page, "Cola");
+        Add(page, "Cola");
+        Add(page, "Bread");
+        var promotionSale = await PayAsync();
+        Assert.Equal(5.70m, promotionSale.TotalAmount);
+        Assert.Equal(0.50m, host.Query(db => db.Sales.Single(s => s.Id == promotionSale.SaleId).DiscountTotal));
+
+        // A line-discount sale: Cola less 20 % on its line (it replaces the promotion), Bread.
+        Add(page, "Cola");
+        Add(page, "Bread");
+        page.RequestLineDiscountCommand.Execute(page.CartLines[0]);
+        page.DiscountPercentText = "20";
+        await page.ApplyLineDiscountCommand.ExecuteAsync(null);
+        page.ManagerPinDialog.Pin = ManagerPin;
+        await page.ManagerPinDialog.VerifyCommand.ExecuteAsync(null);
+        var lineDiscountSale = await PayAsync();
+        Assert.Equal([(2.00m, 1m, 2.00m), (1.20m, 1m, 1.20m)], SignedLines(lineDiscountSale.Journal));
+
+        var refund = await host.Send(new RefundInvoiceCommand(promotionSale.InvoiceNumber!, cashierId, "Mara",
+            [new PaymentEntry(PaymentType.Cash, 5.70m)]));
+        Assert.True(refund.IsSuccess, refund.ErrorMessage);
+        Assert.Equal(5.70m, refund.RefundAmount);
+        Assert.Equal(SignedLines(promotionSale.Journal), SignedLines(refund.Journal));
+
+        var cancel = await host.Send(new CancelInvoiceCommand(lineDiscountSale.InvoiceNumber!, cashierId, "Mara"));
+        Assert.True(cancel.Success, cancel.ErrorMessage);
+        Assert.Equal(SignedLines(lineDiscountSale.Journal), SignedLines(cancel.Journal));
+        Assert.Equal(lineDiscountSale.TotalAmount, host.Query(db => db.FiscalInvoices.Single(f => f.InvoiceNumber == cancel.InvoiceNumber).TotalAmount));
     }
 
     [Fact]
     public async Task Applied_promotion_lowers_the_total_and_dismissing_it_with_a_manager_pin_restores_it()
     {
         using var host = new TestHost();
-        var (_, page, _, _) = await OpenSaleAsync(host, db => db.Promotions.Add(new Promotion
-        {
-            Name = "Cola -10%",
-            Type = PromotionType.ProductDiscount,
-            Value = 10m,
-            ValidFrom = DateTime.Now.AddDays(-1),
-            ValidTo = DateTime.Now.AddDays(1),
-            Conditions = { new PromotionCondition { TargetType = PromotionTargetType.Product, TargetId = 1 } },
-        }));
+        var (_, page, _, _) = await OpenSaleAsync(host, SeedColaPromotion);
         Add(page, "Cola");
         Add(page, "Cola");
 

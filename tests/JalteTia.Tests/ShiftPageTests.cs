@@ -50,6 +50,29 @@ public class ShiftPageTests
     }
 
     [Fact]
+    public async Task Cash_paid_back_by_a_refund_lowers_the_expected_cash_of_the_x_report_and_the_close()
+    {
+        using var host = new TestHost();
+        await host.PointAtStandIns();
+        await host.SetSetting(SettingKeys.BackupOnShiftClose, "false");
+        var (page, managerId) = await OpenShiftAsync(host, "100");
+        var shiftId = (await host.Send(new GetCurrentShiftQuery(managerId)))!.ShiftId;
+        await InfrastructureTests.SellAsync(host, shiftId, new PaymentEntry(PaymentType.Cash, 8m));
+        var (_, refunded) = await InfrastructureTests.SellAsync(host, shiftId, new PaymentEntry(PaymentType.Cash, 8m));
+        var refund = await host.Send(new RefundInvoiceCommand(refunded.InvoiceNumber!, managerId, "Mara", [new PaymentEntry(PaymentType.Cash, 8m)]));
+        Assert.True(refund.IsSuccess, refund.ErrorMessage);
+
+        await page.LoadAsync();
+        Assert.Equal((16m, 8m, 108m), (page.CashSales, page.CashRefunds, page.ExpectedCash));
+
+        await page.BeginCloseShiftCommand.ExecuteAsync(null);
+        page.CountedCashText = "108";
+        await page.ConfirmCloseShiftCommand.ExecuteAsync(null);
+        var shift = host.Query(db => db.Shifts.Single());
+        Assert.Equal((108m, 0m), (shift.ExpectedCash, shift.Discrepancy));
+    }
+
+    [Fact]
     public async Task Closing_records_counted_cash_and_discrepancy_and_leaves_no_open_shift()
     {
         using var host = new TestHost();

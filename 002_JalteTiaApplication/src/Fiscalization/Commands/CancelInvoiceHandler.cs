@@ -68,8 +68,9 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
                     item.ProductName,
                     item.Quantity,
                     new List<string> { item.TaxLabel },
-                    item.UnitPrice,
-                    item.LineTotal
+                    // The amounts the sale signed (LineNet) and their unit prices.
+                    item.Quantity != 0 ? Math.Round(item.LineNet / item.Quantity, 2) : item.UnitPrice,
+                    item.LineNet
                 )).ToList();
 
                 var grouped = sale.Payments.GroupBy(p => p.PaymentType.ToString()).ToList();
@@ -182,9 +183,10 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
             // Mark original invoice as cancelled
             invoice.Status = InvoiceStatus.Cancelled;
 
-            // The new invoice and the status change on the original are saved in one
-            // SaveChangesAsync call, so both are persisted together or neither is.
+            // The new invoice, the money paid back and the status change on the original are saved
+            // in one SaveChangesAsync call, so all are persisted together or none is.
             _dbContext.FiscalInvoices.Add(cancellationInvoice);
+            await ShiftRefundSale.AddAsync(_dbContext, command.CashierId, paymentItems, cancellationToken);
             await _dbContext.SaveChangesAsync(cancellationToken);
 
             // Fire-and-forget invoice push

@@ -59,7 +59,8 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
             ShiftId = command.ShiftId,
             Status = SaleStatus.OpenTab,
             Subtotal = cart.Subtotal,
-            DiscountTotal = cart.CartDiscountAmount,
+            // The cart discount and the applied promotions together.
+            DiscountTotal = cart.Subtotal - cart.Total,
             Total = cart.Total,
             CartDiscountType = cart.CartDiscountType,
             CartDiscountValue = cart.CartDiscountValue,
@@ -141,9 +142,9 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
             });
         }
 
-        // Build SDC line items.
-        //   - If the cart has a header discount: each line's amount is its LineTotal
-        //     less a share of the header discount proportional to LineTotal/Subtotal.
+        // Build SDC line items; each line's signed amount is stored as its LineNet.
+        //   - If the sale has a discount (cart discount and promotions): each line's amount is its
+        //     LineTotal less a share of that discount proportional to LineTotal/Subtotal.
         //   - Else: the line amount is LineTotal.
         // The last line takes the remainder of the cart total.
         var sdcLineItems = new List<SdcLineItem>();
@@ -153,7 +154,7 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
         // line gets 90 − 54 = 36.
         decimal cumulativeDiscountAllocated = 0m;
         var subtotalForAllocation = cart.Subtotal;
-        var headerDiscountForAllocation = cart.CartDiscountAmount;
+        var headerDiscountForAllocation = sale.DiscountTotal;
         var totalForLast = cart.Total;
         for (var i = 0; i < cart.Items.Count; i++)
         {
@@ -185,6 +186,7 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
                     .ToList(),
                 UnitPrice: unitPricePerDiscounted,
                 TotalAmount: discountForLine));
+            sale.Items[i].LineNet = discountForLine;
             cumulativeDiscountAllocated += discountForLine;
         }
 

@@ -73,7 +73,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
         var totalRefund = originalInvoice.TotalAmount;
 
         // Items are rebuilt from the linked sale in sort order, so refund lines follow the order
-        // of the original sale.
+        // of the original sale, with the amounts it signed (LineNet) and their unit prices.
         if (originalInvoice.SaleId is not null)
         {
             var sale = await _dbContext.Sales
@@ -88,8 +88,8 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
                         item.ProductName,
                         item.Quantity,
                         item.TaxLabel.Split(',').ToList(),
-                        item.UnitPrice,
-                        item.LineTotal))
+                        item.Quantity != 0 ? Math.Round(item.LineNet / item.Quantity, 2) : item.UnitPrice,
+                        item.LineNet))
                     .ToList();
             }
         }
@@ -219,11 +219,12 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
                 CreatedAt = DateTime.UtcNow
             };
 
-            // The refund invoice and the status change of the original are saved in the same call,
-            // so they persist together.
+            // The refund invoice, the money paid back and the status change of the original are
+            // saved in the same call, so they persist together.
             originalInvoice.Status = InvoiceStatus.Refunded;
 
             _dbContext.FiscalInvoices.Add(invoice);
+            await ShiftRefundSale.AddAsync(_dbContext, command.CashierId, payments, cancellationToken);
             await _dbContext.SaveChangesAsync(cancellationToken);
 
             // Sync runs in the background without the request token, and any failure is discarded,

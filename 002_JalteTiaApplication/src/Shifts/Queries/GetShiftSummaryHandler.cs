@@ -53,9 +53,12 @@ public class GetShiftSummaryHandler : IRequestHandler<GetShiftSummaryQuery, Shif
         var validInvoices = fiscalInvoices.Where(fi => fi.Status == InvoiceStatus.Issued).ToList();
         var salesCash = payments.Where(p => p.PaymentType == PaymentType.Cash).Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
         var salesCard = payments.Where(p => p.PaymentType == PaymentType.Card).Where(p => validInvoices.Any(fi => fi.SaleId == p.SaleId)).Sum(p => p.Amount);
+        // Cash paid back by the refunds and cancels made in the shift (its sales with status Refund).
+        var cashRefunds = payments.Where(p => p.PaymentType == PaymentType.Cash)
+            .Where(p => sales.Any(s => s.Id == p.SaleId && s.Status == SaleStatus.Refund)).Sum(p => p.Amount);
         // Card payments never reach the drawer: a shift with float 100, cash sales 50, card sales
-        // 30, cash in 10 and cash out 5 gives 100 + 50 + 10 - 5 = 155.
-        var expectedCash = shift.OpeningFloat + salesCash + cashIn - cashOut;
+        // 30, cash refunds 20, cash in 10 and cash out 5 gives 100 + 50 - 20 + 10 - 5 = 135.
+        var expectedCash = shift.OpeningFloat + salesCash - cashRefunds + cashIn - cashOut;
 
         // Refund documents are left out of the invoice total, tax and count, so they never lower
         // these figures.
@@ -87,6 +90,7 @@ public class GetShiftSummaryHandler : IRequestHandler<GetShiftSummaryQuery, Shif
             shift.OpeningFloat,
             salesCash,
             salesCard,
+            cashRefunds,
             cashIn,
             cashOut,
             expectedCash,

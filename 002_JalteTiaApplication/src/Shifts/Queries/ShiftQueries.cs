@@ -27,6 +27,7 @@ public record ShiftSummaryDto(
     decimal OpeningFloat,
     decimal SalesCash,
     decimal SalesCard,
+    decimal CashRefunds,
     decimal CashIn,
     decimal CashOut,
     decimal ExpectedCash,

@@ -61,7 +61,10 @@ public partial class InvoiceHistoryPageViewModel : ObservableObject
 
     [ObservableProperty] private int _totalCount;
 
-    [ObservableProperty] private InvoiceDetailDto? _selectedInvoice;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanRefundOrCancel))]
+    [NotifyCanExecuteChangedFor(nameof(ShowRefundCommand), nameof(CancelInvoiceCommand))]
+    private InvoiceDetailDto? _selectedInvoice;
     [ObservableProperty] private bool _isDetailVisible;
 
     [ObservableProperty] private bool _isRefundVisible;
@@ -70,6 +73,9 @@ public partial class InvoiceHistoryPageViewModel : ObservableObject
 
     /// <summary>The last receipt shown (or, without a window, that would be shown).</summary>
     [ObservableProperty] private ReceiptDialogModel? _lastReceipt;
+
+    /// <summary>Refund and cancel are offered only on issued sale documents.</summary>
+    public bool CanRefundOrCancel => SelectedInvoice is { Status: InvoiceStatus.Issued, TransactionType: TransactionType.Sale };
 
     public bool CanGoPrevious => CurrentPage > 1;
     public bool CanGoNext => CurrentPage < TotalPages;
@@ -187,7 +193,7 @@ public partial class InvoiceHistoryPageViewModel : ObservableObject
         DetailItems.Clear();
     }
 
-    [RelayCommand]
+    [RelayCommand(CanExecute = nameof(CanRefundOrCancel))]
     private void ShowRefund()
     {
         if (SelectedInvoice is null) return;
@@ -211,7 +217,7 @@ public partial class InvoiceHistoryPageViewModel : ObservableObject
             result.VerificationQrCode, null);
     });
 
-    [RelayCommand]
+    [RelayCommand(CanExecute = nameof(CanRefundOrCancel))]
     private Task CancelInvoice() => RunAsync(async (mediator, invoice, cashierName) =>
     {
         var result = await mediator.Send(new CancelInvoiceCommand(invoice.InvoiceNumber, _cashierId, cashierName));

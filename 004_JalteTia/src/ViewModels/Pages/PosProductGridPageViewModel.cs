@@ -12,6 +12,7 @@ using JalteTia.Application.Fiscalization.Commands;
 using JalteTia.Application.Hardware.Commands;
 using JalteTia.Application.Products.Queries;
 using JalteTia.Application.Promotions;
+using JalteTia.Application.Receipts.Commands;
 using JalteTia.Application.Shifts.Queries;
 using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
@@ -544,8 +545,8 @@ public partial class PosProductGridPageViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Fiscalizes the cart with the payment rows for the cashier's open shift, then shows the
-    /// receipt. Payments short of the total are refused here.
+    /// Fiscalizes the cart with the payment rows for the cashier's open shift, then prints and
+    /// shows the receipt. Payments short of the total are refused here.
     /// </summary>
     [RelayCommand]
     private async Task Pay()
@@ -607,6 +608,11 @@ public partial class PosProductGridPageViewModel : ObservableObject
             var display = _serviceProvider.GetRequiredService<ICustomerDisplay>();
             if (display.IsEnabled)
                 display.ShowThankYou();
+
+            // The thermal receipt prints as the sale completes; a failed print is shown and the sale stays done.
+            var printed = await mediator.Send(new PrintReceiptCommand(invoiceId, ReceiptOutputType.ThermalOnly));
+            if (!printed.Success)
+                StatusMessage += $" Receipt not printed: {printed.ErrorMessage}";
 
             LastReceipt = new ReceiptDialogModel(
                 isTrainingMode ? "Training sale" : "Sale complete",

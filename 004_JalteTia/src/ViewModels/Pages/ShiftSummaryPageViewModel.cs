@@ -49,7 +49,6 @@ public partial class ShiftSummaryPageViewModel : ObservableObject
     [ObservableProperty] private decimal _totalSales;
     [ObservableProperty] private decimal _openingFloat;
     [ObservableProperty] private decimal _cashSales;
-    // The X-report's expected cash leaves refunds out, so the row stays 0 there.
     [ObservableProperty] private decimal _cashRefunds;
     [ObservableProperty] private decimal _cashIn;
     [ObservableProperty] private decimal _cashOut;
@@ -109,6 +108,7 @@ public partial class ShiftSummaryPageViewModel : ObservableObject
         TotalSales = summary.InvoiceTotal;
         OpeningFloat = summary.OpeningFloat;
         CashSales = summary.SalesCash;
+        CashRefunds = summary.CashRefunds;
         CashIn = summary.CashIn;
         CashOut = summary.CashOut;
         CashInDrawer = summary.ExpectedCash;

@@ -122,13 +122,14 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
                     TaxLabel = taxLabel,
                     UnitPrice = stay.NightlyRate,
                     Quantity = nightCount,
-                    LineTotal = unpaidTotal, SortOrder = sortOrder++
+                    LineTotal = unpaidTotal, LineNet = unpaidTotal, SortOrder = sortOrder++
                 },
             }.Concat(otherItems.Select(i => new SaleItem
             {
                 ProductId = i.ProductId,
                 ProductName = i.Description,
                 TaxLabel = taxLabel, UnitPrice = i.UnitPrice, Quantity = i.Quantity, LineTotal = i.LineTotal,
+                LineNet = i.LineTotal,
                 SortOrder = sortOrder++
             })).ToList(),
             Payments = new List<SalePayment>
