@@ -1,7 +1,9 @@
+using System.Text;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using JalteTia.Application.Advance.Queries;
 using JalteTia.Application.AdvanceReports.Queries;
 using JalteTia.Application.Cashiers.Commands;
@@ -151,6 +153,22 @@ public class CustomerAdvanceTests
         Assert.Equal(3, page.Detail!.FullChain.Count);
         Assert.Equal((500m, 50m, false), (page.Detail.SdcRecap.TotalAdvanceSales, page.Detail.SdcRecap.TotalAdvanceRefunds, page.Detail.SdcRecap.IsClosed));
         Assert.True(page.AddAdvanceSaleCommand.CanExecute(null));
+
+        // Each chain row has Reprint beside View; it reprints that invoice on the receipt printer.
+        var window = new Window { Content = new AdvanceInvoicesPageView { DataContext = page }, Width = 1400, Height = 900 };
+        window.Show();
+        await Until(() => !page.IsPro);
+        page.IsPro = true;
+        Dispatcher.UIThread.RunJobs();
+        var reprints = window.GetVisualDescendants().OfType<Button>().Where(b => b.Command == page.ReprintCommand).ToList();
+        Assert.Equal(page.Detail.FullChain.Select(c => c.InvoiceNumber), reprints.Select(b => b.CommandParameter));
+        await host.PointAtStandIns(printers: true);
+        var before = StandIns.PrinterJobs(StandIns.PrinterPort).Length;
+        await page.ReprintCommand.ExecuteAsync(reprints[1].CommandParameter);
+        Assert.Equal("Receipt reprinted", page.StatusMessage);
+        var job = (await StandIns.WaitForFiles(() => StandIns.PrinterJobs(StandIns.PrinterPort), before))[^1];
+        Assert.Contains(page.Detail.FullChain[1].InvoiceNumber!, Encoding.Latin1.GetString(await File.ReadAllBytesAsync(job)));
+        window.Close();
 
         await FinalizeAsync(chain);
         var detail = await host.Send(new GetAdvanceCollectionDetailQuery(chain.Anchor));

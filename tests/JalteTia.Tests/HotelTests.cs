@@ -158,6 +158,25 @@ public class HotelTests
     }
 
     [AvaloniaFact]
+    public async Task The_rate_override_box_in_System_settings_makes_the_checkout_offer_the_override()
+    {
+        using var host = new TestHost();
+        var hotel = await OpenHotelAsync(host);
+        var stayId = await CheckInAsync(hotel, "101", nights: 1);
+        Assert.False((await FolioAsync(hotel, stayId)).RateOverridesEnabled);
+
+        var system = new SystemSectionViewModel(host.Services);
+        var window = new Window { Content = new SystemSettingsView { DataContext = system } };
+        window.Show();
+        await Until(() => system.HotelModeEnabled);
+        window.GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
+        await system.SaveCommand.ExecuteAsync(null);
+        window.Close();
+        Assert.Equal("true", await host.Setting("Hotel.RateOverridesEnabled"));
+        Assert.True((await FolioAsync(hotel, stayId)).RateOverridesEnabled);
+    }
+
+    [AvaloniaFact]
     public async Task Folio_takes_room_service_and_an_adjustment_and_loses_a_removed_line_behind_the_manager_PIN()
     {
         using var host = new TestHost();

@@ -95,7 +95,7 @@ public class RestaurantTests
     }
 
     [Fact]
-    public async Task A_new_item_sends_a_kitchen_ticket_to_the_station_printer()
+    public async Task A_new_item_and_a_plus_on_its_line_each_send_a_kitchen_ticket_to_the_station_printer()
     {
         using var host = new TestHost();
         var (page, _) = await OpenAsync(host);
@@ -108,6 +108,12 @@ public class RestaurantTests
         Assert.Contains("T1", ticket);
         Assert.Contains("1x Steak", ticket);
         Assert.True(host.Query(db => db.OrderItems.Single().PrintedToKitchen));
+
+        await page.IncrementLineCommand.ExecuteAsync(page.OrderLines[0]);
+        var more = await StandIns.WaitForFiles(() => StandIns.PrinterJobs(StandIns.KitchenPort), jobs.Length);
+        Assert.Equal(jobs.Length + 1, more.Length);
+        Assert.Contains("1x Steak", Encoding.Latin1.GetString(File.ReadAllBytes(more[^1])));
+        Assert.Equal(2, page.OrderLines.Single().Quantity);
     }
 
     [Fact]

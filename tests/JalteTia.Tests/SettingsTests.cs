@@ -32,24 +32,33 @@ public class SettingsTests
         return section;
     }
 
-    [Fact]
-    public async Task Connection_test_reaches_the_saved_SDC_and_reports_a_wrong_port_offline()
+    [AvaloniaFact]
+    public async Task Connection_test_PIN_and_test_invoice_reach_the_saved_SDC_from_the_view_and_a_wrong_port_reports_offline()
     {
         using var host = new TestHost();
         var section = await Loaded(new ConnectionSectionViewModel(host.Services, 0));
+        var window = new Window { Content = new ConnectionSettingsView { DataContext = section } };
+        window.Show();
+        string? Status() => window.GetVisualDescendants().OfType<TextBlock>().Last().Text;
+        var commands = window.GetVisualDescendants().OfType<Button>().Select(b => b.Command).ToList();
+        Assert.Contains(section.VerifySdcPinCommand, commands);
+        Assert.Contains(section.FiscalizeTestInvoiceCommand, commands);
+        var pinBox = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.PasswordChar != default);
+
         section.SdcHost = "127.0.0.1";
         section.SdcPort = StandIns.SdcPort.ToString();
         await section.SaveCommand.ExecuteAsync(null);
         await section.TestConnectionCommand.ExecuteAsync(null);
         Assert.StartsWith("SDC online", section.StatusMessage);
-        section.SdcPin = "0000";
+        pinBox.Text = "0000";
         await section.VerifySdcPinCommand.ExecuteAsync(null);
-        Assert.Equal("SDC PIN: IncorrectPin", section.StatusMessage);
-        section.SdcPin = "1234";
+        Assert.Equal("SDC PIN: IncorrectPin", Status());
+        pinBox.Text = "1234";
         await section.VerifySdcPinCommand.ExecuteAsync(null);
-        Assert.Equal("SDC PIN: Verified", section.StatusMessage);
+        Assert.Equal("SDC PIN: Verified", Status());
         await section.FiscalizeTestInvoiceCommand.ExecuteAsync(null);
-        Assert.StartsWith("Test invoice signed: STNDIN01-", section.StatusMessage);
+        Assert.StartsWith("Test invoice signed: STNDIN01-", Status());
+        window.Close();
 
         section.SdcPort = "1";
         await section.SaveCommand.ExecuteAsync(null);

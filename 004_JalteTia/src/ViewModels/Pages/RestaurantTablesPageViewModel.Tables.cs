@@ -276,10 +276,11 @@ public partial class RestaurantTablesPageViewModel
         ? Task.CompletedTask
         : RunAsync(m => m.Send(new AddItemToOrderCommand(orderId, product.Id, 1, _cashierId)));
 
+    /// <summary>One more of the line's product, added as AddItem adds it, so the kitchen gets its ticket.</summary>
     [RelayCommand]
-    private Task IncrementLine(OrderLineItem? line) => line is null
+    private Task IncrementLine(OrderLineItem? line) => line is null || CurrentOrderId is not { } orderId
         ? Task.CompletedTask
-        : RunAsync(m => m.Send(new ChangeOrderItemQuantityCommand(line.Id, line.Quantity + 1)));
+        : RunAsync(m => m.Send(new AddItemToOrderCommand(orderId, line.ProductId, 1, _cashierId)));
 
     /// <summary>One less; at zero the handler removes the line.</summary>
     [RelayCommand]

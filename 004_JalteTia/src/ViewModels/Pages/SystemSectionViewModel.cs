@@ -19,6 +19,7 @@ public partial class SystemSectionViewModel : ObservableObject
     [ObservableProperty] private bool _inventoryEnabled;
     [ObservableProperty] private bool _restaurantModeEnabled;
     [ObservableProperty] private bool _hotelModeEnabled;
+    [ObservableProperty] private bool _hotelRateOverridesEnabled;
     [ObservableProperty] private string _storePropertyKind = string.Empty;
     [ObservableProperty] private string? _statusMessage;
 
@@ -57,6 +58,7 @@ public partial class SystemSectionViewModel : ObservableObject
         TrainingMode = await settings.GetAsync("System.TrainingMode", "false") == "true";
         InventoryEnabled = await settings.GetAsync("Inventory.ManagementEnabled", "false") == "true";
         RestaurantModeEnabled = await settings.GetAsync("Restaurant.ModeEnabled", "false") == "true";
+        HotelRateOverridesEnabled = await settings.GetAsync("Hotel.RateOverridesEnabled", "false") == "true";
         HotelModeEnabled = await settings.GetAsync("Hotel.ModeEnabled", "false") == "true";
         StorePropertyKind = await settings.GetAsync("Store.PropertyKind", string.Empty) ?? string.Empty;
     }
@@ -89,6 +91,7 @@ public partial class SystemSectionViewModel : ObservableObject
         await mediator.Send(new SaveSettingCommand("Inventory.ManagementEnabled", InventoryEnabled.ToString().ToLowerInvariant()));
         await mediator.Send(new SaveSettingCommand("Restaurant.ModeEnabled", RestaurantModeEnabled.ToString().ToLowerInvariant()));
         await mediator.Send(new SaveSettingCommand("Hotel.ModeEnabled", HotelModeEnabled.ToString().ToLowerInvariant()));
+        await mediator.Send(new SaveSettingCommand("Hotel.RateOverridesEnabled", HotelRateOverridesEnabled.ToString().ToLowerInvariant()));
 
         // Seeding and the property kind run only on the save that turns hotel mode on, never while
         // it stays on.

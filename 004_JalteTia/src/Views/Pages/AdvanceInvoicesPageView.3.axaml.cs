@@ -45,12 +45,12 @@ public partial class AdvanceInvoicesPageView : UserControl
                 Padding = new Thickness(0, 10, 0, 10)
             };
 
-            // There are seven columns, indexed 0 to 6 below. Only the star column (customer)
+            // There are eight columns, indexed 0 to 7 below. Only the star column (customer)
             // grows; the other widths are fixed, so long numbers and names are cut off with an
             // ellipsis.
             var grid = new Grid
             {
-                ColumnDefinitions = new ColumnDefinitions("240,110,110,160,*,120,90"),
+                ColumnDefinitions = new ColumnDefinitions("240,110,110,160,*,120,90,100"),
                 VerticalAlignment = VerticalAlignment.Center
             };
             row.Child = grid;
@@ -141,6 +141,26 @@ public partial class AdvanceInvoicesPageView : UserControl
             // The command receives the invoice number string, not the item itself.
             viewButton.Bind(Button.CommandParameterProperty, new Binding("InvoiceNumber"));
             grid.Children.Add(viewButton);
+
+            // Reprint sends the same invoice number to the page's ReprintCommand.
+            var reprintButton = new Button
+            {
+                Content = "Reprint",
+                FontSize = 13,
+                FontWeight = FontWeight.Bold,
+                Height = 32,
+                Padding = new Thickness(14, 4, 14, 4),
+                VerticalAlignment = VerticalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center
+            };
+            reprintButton.Classes.Add("outline");
+            Grid.SetColumn(reprintButton, 7);
+            reprintButton.Bind(Button.CommandProperty, new Binding("DataContext.ReprintCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ListBox) }
+            });
+            reprintButton.Bind(Button.CommandParameterProperty, new Binding("InvoiceNumber"));
+            grid.Children.Add(reprintButton);
 
             return row;
         }

@@ -117,6 +117,27 @@ public partial class ConnectionSettingsView : UserControl
             intervalInput.FontSize = 18d;
             intervalSection.Children.Add(intervalInput);
 
+            var pinSection = new StackPanel { Spacing = 6d };
+            root.Children.Add(pinSection);
+
+            var pinLabel = new TextBlock
+            {
+                Text = "SDC PIN",
+                FontSize = 14d,
+                FontWeight = FontWeight.Bold
+            };
+            pinLabel.Bind(TextBlock.ForegroundProperty, Resource("TextSecondaryBrush"));
+            pinSection.Children.Add(pinLabel);
+
+            var pinInput = new TextBox { PasswordChar = '●' };
+            pinInput.Classes.Add("form-input");
+            pinInput.Bind(TextBox.TextProperty, Binding("SdcPin"));
+            pinInput.Width = 120d;
+            pinInput.HorizontalAlignment = HorizontalAlignment.Left;
+            pinInput.Bind(TextBox.FontFamilyProperty, Resource("FontDisplay"));
+            pinInput.FontSize = 18d;
+            pinSection.Children.Add(pinInput);
+
             var buttonRow = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -137,6 +158,17 @@ public partial class ConnectionSettingsView : UserControl
             testButton.Content = "Test Connection";
             testButton.Bind(Button.CommandProperty, Binding("TestConnectionCommand"));
             buttonRow.Children.Add(testButton);
+
+            // Both report their result in the status line below.
+            var verifyPinButton = new Button { Content = "Verify PIN" };
+            verifyPinButton.Classes.Add("outline");
+            verifyPinButton.Bind(Button.CommandProperty, Binding("VerifySdcPinCommand"));
+            buttonRow.Children.Add(verifyPinButton);
+
+            var testInvoiceButton = new Button { Content = "Test invoice" };
+            testInvoiceButton.Classes.Add("outline");
+            testInvoiceButton.Bind(Button.CommandProperty, Binding("FiscalizeTestInvoiceCommand"));
+            buttonRow.Children.Add(testInvoiceButton);
 
             var statusText = new TextBlock();
             statusText.Bind(TextBlock.TextProperty, Binding("StatusMessage"));

@@ -182,6 +182,10 @@ namespace JalteTia.Views.Pages
                 hotelText.Children.Add(overrideRow);
 
                 hotelRow.Children.Add(hotelText);
+                // Lets the checkout dialog offer a manager-approved rate override.
+                var rateOverridesBox = new CheckBox { Content = "Rate overrides at checkout", VerticalAlignment = VerticalAlignment.Center };
+                rateOverridesBox.Bind(ToggleButton.IsCheckedProperty, new Binding("HotelRateOverridesEnabled"));
+                hotelRow.Children.Add(rateOverridesBox);
                 root.Children.Add(hotelRow);
 
                 // Save
