@@ -188,6 +188,15 @@ public class ProductCatalogTests
     }
 
     [Fact]
+    public async Task Price_typed_with_a_decimal_comma_keeps_its_cents()
+    {
+        using var host = new TestHost();
+        var vm = await ProductsPage(host);
+        await AddProduct(vm, "Cheese", "99,50", "A");
+        Assert.Equal(99.50m, Assert.Single(vm.Products).UnitPrice);
+    }
+
+    [Fact]
     public async Task Catalog_owned_by_the_back_office_is_read_only_on_both_pages()
     {
         using var host = new TestHost();
@@ -289,4 +298,5 @@ public class ProductCatalogTests
         Assert.True(vm.IsFormVisible);
         Assert.Empty(await Tab(vm, "All"));
     }
+
 }

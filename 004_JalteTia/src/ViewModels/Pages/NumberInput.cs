@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace JalteTia.ViewModels.Pages;
 
 /// <summary>
@@ -8,12 +6,9 @@ namespace JalteTia.ViewModels.Pages;
 internal static class NumberInput
 {
     /// <summary>
-    /// The text read in the current culture, else in the invariant one; null when blank or unreadable.
+    /// The text read with a comma or a point as its decimal separator, as the hotel dialogs read
+    /// numbers; null when blank or unreadable.
     /// </summary>
-    public static decimal? ParseDecimal(string? text)
-    {
-        if (string.IsNullOrWhiteSpace(text)) return null;
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out var value)) return value;
-        return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out value) ? value : null;
-    }
+    public static decimal? ParseDecimal(string? text) =>
+        HotelPageViewModel.TryParseDecimal(text, out var value) ? value : null;
 }
