@@ -299,4 +299,22 @@ public class ProductCatalogTests
         Assert.Empty(await Tab(vm, "All"));
     }
 
+    [Fact]
+    public async Task Cart_discount_is_listed_and_applies_to_a_sale_cart_over_its_minimum_total()
+    {
+        using var host = new TestHost();
+        var vm = await PromotionsPage(host);
+        await FillForm(vm, "Big cart -10%", 3, 0, 7);
+        vm.FormMinCartTotal = "5";
+        await vm.SavePromotionCommand.ExecuteAsync(null);
+        Assert.Equal(["Big cart -10%"], await Tab(vm, "Active"));
+        Assert.Equal(["Big cart -10%"], await Tab(vm, "All"));
+
+        var pos = new PosProductGridPageViewModel(host.Services, 1);
+        await pos.Loaded;
+        pos.SelectProductCommand.Execute(pos.Products.Single());
+        Assert.Empty(pos.AppliedPromotions);
+        pos.SelectProductCommand.Execute(pos.Products.Single());
+        Assert.Equal(0.50m, Assert.Single(pos.AppliedPromotions).AppliedDiscountAmount);
+    }
 }

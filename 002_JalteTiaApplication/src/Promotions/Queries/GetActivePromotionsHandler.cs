@@ -26,7 +26,7 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
             .ToListAsync(cancellationToken);
 
         // Target ids are gathered across all promotions so names load in two queries instead of
-        // one per condition. A condition of these types with no TargetId throws here.
+        // one per condition. A cart-total condition (ProductIds with no target) is left out.
         var allCategoryIds = promotions
             .SelectMany(p => p.Conditions)
             .Where(c => c.ConditionType == PromotionConditionType.CategoryIds)
@@ -38,7 +38,7 @@ public class GetActivePromotionsHandler(IJalteTiaDbContext dbContext)
             .SelectMany(p => p.Conditions)
             .Where(c => c.ConditionType is
                 PromotionConditionType.ProductIds or
-                PromotionConditionType.ExcludedProductIds)
+                PromotionConditionType.ExcludedProductIds && c.TargetId.HasValue)
             .Select(c => c.TargetId!.Value)
             .Distinct()
             .ToList();

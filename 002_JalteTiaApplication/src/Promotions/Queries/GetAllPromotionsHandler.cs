@@ -33,11 +33,10 @@ public class GetAllPromotionsHandler : IRequestHandler<GetAllPromotionsQuery, Li
             allPromotions = allPromotions.Where(p => p.IsActive).ToList();
         }
 
-        // Only ProductIds conditions are collected here; TargetId! assumes every such condition
-        // has a target, and a null one throws.
+        // Only ProductIds conditions with a target are collected here; a cart-total condition has none.
         var productIdList = allPromotions
             .SelectMany(p => p.Conditions)
-            .Where(c => c.ConditionType == PromotionConditionType.ProductIds)
+            .Where(c => c.ConditionType == PromotionConditionType.ProductIds && c.TargetId.HasValue)
             .Select(c => c.TargetId!.Value)
             .Distinct()
             .ToList();
