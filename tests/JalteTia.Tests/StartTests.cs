@@ -103,6 +103,19 @@ public class StartTests
     }
 
     [Fact]
+    public async Task Cashier_with_an_eight_digit_pin_logs_in_on_the_keypad()
+    {
+        using var host = new TestHost();
+        await host.Send(new CreateCashierCommand("Olga", "12345678", CashierRole.Cashier));
+        VerifyPinResponse? loggedIn = null;
+        var login = new LoginViewModel(host.Services, cashier => loggedIn = cashier);
+        foreach (var digit in "12345678")
+            login.AppendDigitCommand.Execute(digit.ToString());
+        await login.LoginCommand.ExecuteAsync(null);
+        Assert.Equal("Olga", loggedIn?.CashierName);
+    }
+
+    [Fact]
     public async Task Navigation_lists_only_the_pages_the_unlicensed_tier_and_the_mode_settings_allow()
     {
         using var host = new TestHost();

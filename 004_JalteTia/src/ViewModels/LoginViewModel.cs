@@ -33,7 +33,7 @@ public partial class LoginViewModel : ObservableObject
     [RelayCommand]
     private void AppendDigit(string digit)
     {
-        if (Pin.Length < 6)
+        if (Pin.Length < 8)
             Pin += digit;
     }
 
