@@ -181,11 +181,12 @@ namespace JalteTia.Views.Pages
                 overrideRow.Children.Add(resetButton);
                 hotelText.Children.Add(overrideRow);
 
-                hotelRow.Children.Add(hotelText);
                 // Lets the checkout dialog offer a manager-approved rate override.
-                var rateOverridesBox = new CheckBox { Content = "Rate overrides at checkout", VerticalAlignment = VerticalAlignment.Center };
+                var rateOverridesBox = new CheckBox { Content = "Rate overrides at checkout", Margin = new Thickness(0, 4, 0, 0) };
                 rateOverridesBox.Bind(ToggleButton.IsCheckedProperty, new Binding("HotelRateOverridesEnabled"));
-                hotelRow.Children.Add(rateOverridesBox);
+                hotelText.Children.Add(rateOverridesBox);
+
+                hotelRow.Children.Add(hotelText);
                 root.Children.Add(hotelRow);
 
                 // Save
