@@ -15,6 +15,8 @@
 //                                     stocktakes, customers, backups, stays, housekeeping, table-status
 //   POST /admin/device/{status}       Active, Blocked (also sends DeviceBlocked), Retired or Revoked
 //   PUT  /admin/products/{id}         {"name":..,"unitPrice":..,"isActive":..}; sends CatalogChanged
+//   PUT  /admin/promotions            a whole promotion (SyncPromotionDto), added or replaced by id;
+//                                     sends CatalogChanged
 //   POST /admin/hub/{event}           sends any hub event, body = JSON array of its arguments
 //   POST /admin/reset                 forgets the device and the pushes, restores the seed
 using System.Globalization;
@@ -276,6 +278,17 @@ app.MapPut("/admin/products/{id:int}", async (int id, ProductChange change) =>
     }
     await hub.SendAsync("CatalogChanged", new[] { "products" });
     return Results.Ok(product);
+});
+
+app.MapPut("/admin/promotions", async (SyncPromotionDto promotion) =>
+{
+    lock (bo.Lock)
+    {
+        var stamp = bo.Stamp();
+        bo.Promotions.Put(promotion = promotion with { UpdatedAt = stamp }, stamp);
+    }
+    await hub.SendAsync("CatalogChanged", new[] { "promotions" });
+    return Results.Ok(promotion);
 });
 
 app.MapPost("/admin/hub/{name}", async (string name, HttpRequest request) =>

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -11,6 +12,7 @@ using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
 using JalteTia.Infrastructure.Persistence;
 using JalteTia.ViewModels.Pages;
+using JalteTia.Views;
 using JalteTia.Views.Pages;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -287,6 +289,37 @@ public class PosSaleTests
         Assert.Equal(5.00m, proforma.TotalAmount);
         var stored = host.Query(db => db.FiscalInvoices.Single(f => f.Id == proforma.FiscalInvoiceId));
         Assert.Equal((InvoiceType.Proforma, orderId, proforma.InvoiceNumber), (stored.InvoiceType, stored.OrderId!.Value, stored.InvoiceNumber));
+    }
+
+    [AvaloniaFact]
+    public async Task Manager_with_an_eight_digit_pin_approves_a_line_discount_in_the_overlay()
+    {
+        using var host = new TestHost();
+        var (_, page, _, _) = await OpenSaleAsync(host);
+        await host.Send(new CreateCashierCommand("Goran", "87654321", CashierRole.Admin));
+        Add(page, "Cola");
+        page.RequestLineDiscountCommand.Execute(page.CartLines[0]);
+        page.DiscountPercentText = "20";
+        await page.ApplyLineDiscountCommand.ExecuteAsync(null);
+        var window = new Window { Content = new PosProductGridPageView { DataContext = page }, Width = 1400, Height = 900 };
+        window.Show();
+        try
+        {
+            Dispatcher.UIThread.RunJobs();
+            var pinBox = window.GetVisualDescendants().OfType<ManagerPinDialogView>().Single()
+                .GetVisualDescendants().OfType<TextBox>().Single();
+            pinBox.Focus();
+            window.KeyTextInput("87654321");
+            await page.ManagerPinDialog.VerifyCommand.ExecuteAsync(null);
+            Assert.False(page.ManagerPinDialog.IsOpen, page.ManagerPinDialog.ErrorMessage);
+            Assert.Equal("Goran", page.ManagerPinDialog.LastVerifiedManagerName);
+            Assert.Equal(2.00m, page.CartLines[0].LineTotal);
+        }
+        finally
+        {
+            window.Close();
+            page.Detach();
+        }
     }
 
     [AvaloniaFact]

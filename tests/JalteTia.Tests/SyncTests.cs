@@ -170,6 +170,30 @@ public class SyncTests
     }
 
     [Fact]
+    public async Task Category_and_cart_total_promotions_pulled_from_the_back_office_apply_to_a_sale_cart()
+    {
+        using var host = new TestHost();
+        await ActivateAsync(host);
+        SyncPromotionDto Promotion(int id, string name, string type, SyncPromotionConditionDto condition) =>
+            new(id, name, type, "Percentage", 10m, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(7), true, DateTime.UtcNow, [condition]);
+        (await Admin.PutAsJsonAsync($"{SyncUrl}/admin/promotions",
+            Promotion(2, "Drinks -10%", "CategoryDiscount", new(2, "CategoryIds", 1, null, null, null)))).EnsureSuccessStatusCode();
+        (await Admin.PutAsJsonAsync($"{SyncUrl}/admin/promotions",
+            Promotion(3, "Big cart -10%", "GlobalDiscount", new(3, "ProductIds", null, null, null, 5m)))).EnsureSuccessStatusCode();
+        await host.Services.GetRequiredService<ICatalogSyncService>().HandleCatalogChangedAsync(["promotions"]);
+
+        var pos = new PosProductGridPageViewModel(host.Services, 1);
+        await pos.Loaded;
+        var espresso = pos.Products.Single(p => p.ProductName == "Espresso");
+        pos.SelectProductCommand.Execute(espresso);
+        Assert.Equal([("Drinks -10%", 0.18m)], pos.AppliedPromotions.Select(a => (a.PromotionName, a.AppliedDiscountAmount)));
+        pos.SelectProductCommand.Execute(espresso);
+        pos.SelectProductCommand.Execute(espresso);
+        Assert.Equal([("Drinks -10%", 0.54m), ("Big cart -10%", 0.54m)],
+            pos.AppliedPromotions.Select(a => (a.PromotionName, a.AppliedDiscountAmount)));
+    }
+
+    [Fact]
     public async Task Blocked_device_is_told_so_and_stops_pushing()
     {
         using var host = new TestHost();

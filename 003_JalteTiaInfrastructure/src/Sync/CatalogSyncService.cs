@@ -1,5 +1,6 @@
 using System.Globalization;
 using JalteTia.Application.Common.Interfaces;
+using JalteTia.Application.Promotions.Commands;
 using JalteTia.Application.Sync;
 using JalteTia.Domain.Entities;
 using JalteTia.Domain.Enums;
@@ -174,14 +175,10 @@ public class CatalogSyncService(
 
             // Conditions are replaced wholesale by the incoming set.
             db.PromotionConditions.RemoveRange(local.Conditions);
-            local.Conditions = dto.Conditions.Select(c => new PromotionCondition
-            {
-                ConditionType = Enum.TryParse<PromotionConditionType>(c.ConditionType, true, out var kind) ? kind : default,
-                TargetId = c.TargetId,
-                MinQuantity = c.MinQuantity ?? 0,
-                FreeQuantity = c.FreeQuantity ?? 0,
-                MinCartTotal = c.MinCartTotal ?? 0m,
-            }).ToList();
+            // Stored as the promotions page stores them: same target-type rule, nulls kept.
+            local.Conditions = dto.Conditions.Select(c => new PromotionConditionInput(
+                Enum.TryParse<PromotionConditionType>(c.ConditionType, true, out var kind) ? kind : default,
+                c.TargetId, c.MinQuantity, c.FreeQuantity, c.MinCartTotal).ToCondition()).ToList();
         }
 
         await db.SaveChangesAsync(ct);
