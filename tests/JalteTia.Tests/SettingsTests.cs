@@ -202,6 +202,15 @@ public class SettingsTests
         await login.LoginCommand.ExecuteAsync(null);
         Assert.Equal(("Boris B.", CashierRole.Admin), (loggedIn?.CashierName, loggedIn?.Role));
 
+        // The only active admin cannot be made a plain cashier.
+        section.ShowEditFormCommand.Execute(section.Cashiers[0]);
+        section.FormRole = CashierRole.Cashier;
+        await section.SaveFormCommand.ExecuteAsync(null);
+        Assert.Equal("No se puede desactivar al último Admin", section.FormError);
+        section.CancelFormCommand.Execute(null);
+        await section.LoadAsync();
+        Assert.Equal(CashierRole.Admin, section.Cashiers[0].Role);
+
         // While sync owns the cashiers the section is read-only.
         await host.SetSetting("Sync.Enabled", "true");
         await section.LoadAsync();

@@ -20,7 +20,7 @@ public class UpdateCashierHandler : IRequestHandler<UpdateCashierCommand, bool>
         if (cashier == null) return false;
 
         // Prevent deactivating last admin
-        if (!command.IsActive && cashier.Role == CashierRole.Admin)
+        if ((!command.IsActive || command.Role != CashierRole.Admin) && cashier.Role == CashierRole.Admin)
         {
             var activeAdmins = await _dbContext.Cashiers.CountAsync(c => c.Role == CashierRole.Admin && c.IsActive && c.Id != command.Id, cancellationToken);
             if (activeAdmins == 0)
