@@ -180,6 +180,8 @@ public class SyncTests
             Promotion(2, "Drinks -10%", "CategoryDiscount", new(2, "CategoryIds", 1, null, null, null)))).EnsureSuccessStatusCode();
         (await Admin.PutAsJsonAsync($"{SyncUrl}/admin/promotions",
             Promotion(3, "Big cart -10%", "GlobalDiscount", new(3, "ProductIds", null, null, null, 5m)))).EnsureSuccessStatusCode();
+        (await Admin.PutAsJsonAsync($"{SyncUrl}/admin/promotions",
+            Promotion(4, "Bakery 2+1", "NxM", new(4, "CategoryIds", 2, 2, 1, null)))).EnsureSuccessStatusCode();
         await host.Services.GetRequiredService<ICatalogSyncService>().HandleCatalogChangedAsync(["promotions"]);
 
         var pos = new PosProductGridPageViewModel(host.Services, 1);
@@ -191,6 +193,11 @@ public class SyncTests
         pos.SelectProductCommand.Execute(espresso);
         Assert.Equal([("Drinks -10%", 0.54m), ("Big cart -10%", 0.54m)],
             pos.AppliedPromotions.Select(a => (a.PromotionName, a.AppliedDiscountAmount)));
+
+        // A buy-2-get-1 on the Bakery category gives the third Croissant free.
+        var croissant = pos.Products.Single(p => p.ProductName == "Croissant");
+        for (var i = 0; i < 3; i++) pos.SelectProductCommand.Execute(croissant);
+        Assert.Equal(1.50m, pos.AppliedPromotions.Single(a => a.PromotionName == "Bakery 2+1").AppliedDiscountAmount);
     }
 
     [Fact]

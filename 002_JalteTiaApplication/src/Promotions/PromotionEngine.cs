@@ -91,7 +91,9 @@ public class PromotionEngine : IPromotionEngine
         for (int i = 0; i < cart.Items.Count; i++)
         {
             var item = cart.Items[i];
-            bool matches = item.ProductId == condition.TargetId;
+            bool matches = condition.TargetType == PromotionTargetType.Category
+                ? item.CategoryId == condition.TargetId
+                : item.ProductId == condition.TargetId;
 
             if (!matches || item.Quantity < condition.MinQuantity.Value) continue;
 
