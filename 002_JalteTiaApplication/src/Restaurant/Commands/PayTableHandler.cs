@@ -23,6 +23,8 @@ public class PayTableHandler : IRequestHandler<PayTableCommand, PayTableResponse
         var order = await _db.Orders
             .Include(o => o.Items)
             .FirstAsync(o => o.Id == command.OrderId, cancellationToken);
+        if (order.Status == OrderStatus.Paid || order.ClosedAt is not null)
+            throw new InvalidOperationException("Order is already closed.");
 
         // הבאת השולחן
         var table = await _db.Tables.FirstAsync(t => t.Id == order.TableId, cancellationToken);
