@@ -58,6 +58,10 @@ public class SettingsTests
         Assert.Equal("SDC PIN: Verified", Status());
         await section.FiscalizeTestInvoiceCommand.ExecuteAsync(null);
         Assert.StartsWith("Test invoice signed: STNDIN01-", Status());
+        // In training mode the device is asked for a training invoice, not a fiscal one.
+        await host.SetSetting("System.TrainingMode", "true");
+        await section.FiscalizeTestInvoiceCommand.ExecuteAsync(null);
+        Assert.Contains("THIS IS NOT A FISCAL INVOICE", host.Query(db => db.FiscalInvoices.OrderByDescending(i => i.Id).First().Journal));
         window.Close();
 
         section.SdcPort = "1";

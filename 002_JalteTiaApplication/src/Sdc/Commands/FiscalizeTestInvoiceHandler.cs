@@ -43,10 +43,10 @@ public class FiscalizeTestInvoiceHandler : IRequestHandler<FiscalizeTestInvoiceC
         // With no tax labels reported by the status monitor, the single line item falls back to
         // label "A".
         var firstLabel = _statusMonitor.TaxLabels.Count > 0 ? _statusMonitor.TaxLabels[0].Label : "A";
-        // Both branches yield "Normal", so training mode does not change the transaction type sent
-        // to the device; it only changes the InvoiceType saved locally.
-        var transactionType = command.UseTrainingMode ? "Normal" : "Normal"; // Test page always uses Normal unless specifically Training mode
-        var invType = "Positive";
+        // Training mode sends the "Training" invoice type to the device and also changes the
+        // InvoiceType saved locally.
+        var transactionType = "Normal";
+        var invType = command.UseTrainingMode ? "Training" : "Positive";
 
         // The sale is fixed at one item of quantity 1 at 10.00 with one cash payment of 10.00, so
         // the payment total equals the item total.
