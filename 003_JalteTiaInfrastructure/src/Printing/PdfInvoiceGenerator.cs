@@ -66,10 +66,10 @@ public class PdfInvoiceGenerator : IPdfGenerator
 
                     if (hasQr)
                     {
-                        // The QR image is drawn at 150×150pt and centred. On narrow paper it can
-                        // take most of the usable width, which is the paper width less the two 5mm
+                        // The QR image is drawn at up to 150pt wide and centred. On narrow paper it
+                        // shrinks to the usable width, which is the paper width less the two 5mm
                         // margins.
-                        col.Item().PaddingTop(10).AlignCenter().Width(150).Height(150)
+                        col.Item().PaddingTop(10).AlignCenter().MaxWidth(150)
                             .Image(Convert.FromBase64String(data.QRCodeBase64!));
 
                         if (!string.IsNullOrEmpty(qrSplit.Tail))

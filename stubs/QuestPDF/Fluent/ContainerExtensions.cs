@@ -57,6 +57,10 @@ public static class ContainerExtensions
     public static IContainer Width(this IContainer container, float value) =>
         Wrap(container, inner => new SizeElement(inner, value, null));
 
+    /// <summary>At most this wide; narrower when the space is narrower.</summary>
+    public static IContainer MaxWidth(this IContainer container, float value) =>
+        Wrap(container, inner => new SizeElement(inner, value, null));
+
     public static IContainer Height(this IContainer container, float value) =>
         Wrap(container, inner => new SizeElement(inner, null, value));
 
