@@ -71,7 +71,15 @@ public class SdcStatusMonitor : ISdcStatusMonitor
                 // WaitForNextTickAsync return false.
                 while (await _timer.WaitForNextTickAsync(_cts.Token))
                 {
-                    await PollOnceAsync();
+                    try
+                    {
+                        await PollOnceAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failing event handler must not end the polling loop.
+                        System.Diagnostics.Trace.TraceError($"SDC status handler failed: {ex}");
+                    }
                 }
             }
             catch (OperationCanceledException)
