@@ -65,6 +65,9 @@ public class CashierSyncService : ICashierSyncService
         // The gate is released before this call, so a HandleCashiersChangedAsync waiting on the
         // gate can run between the clear and this pull; both then pull from the cleared watermark.
         await PullCashiersAsync(ct);
+        var (_, pulledAt) = await ReadAsync(ct);
+        if (pulledAt is null)
+            throw new InvalidOperationException("Cashier full pull did not complete");
     }
 
     // --- Watermark helpers (creates its own scope per call to avoid concurrency issues) ---
