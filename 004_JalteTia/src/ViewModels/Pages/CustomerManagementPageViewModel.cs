@@ -15,6 +15,7 @@ namespace JalteTia.ViewModels.Pages;
 public partial class CustomerManagementPageViewModel : ObservableObject
 {
     private readonly IServiceProvider _serviceProvider;
+    private int _loadVersion;
 
     [ObservableProperty]
     private string _statusMessage;
@@ -92,8 +93,13 @@ public partial class CustomerManagementPageViewModel : ObservableObject
 
         // A blank or whitespace-only search becomes null, meaning no text filter. Only the first
         // page of 50 is requested, so at most 50 customers are listed.
+        var version = ++_loadVersion;
         var query = new GetCustomersQuery(string.IsNullOrWhiteSpace(SearchTerm) ? null : SearchTerm, type, 1, 50);
         var results = await mediator.Send(query);
+
+        // A newer load has started since this one; its results take precedence.
+        if (version != _loadVersion)
+            return;
 
         Customers.Clear();
         foreach (var c in results)
