@@ -24,6 +24,8 @@ public partial class EmailSectionViewModel : ObservableObject
     [ObservableProperty] private string _fromName = "AlleLix POS";
     [ObservableProperty] private string? _statusMessage;
 
+    private bool _loadFailed;
+
     public EmailSectionViewModel(IServiceProvider serviceProvider)
     {
         _serviceProvider = serviceProvider;
@@ -34,23 +36,37 @@ public partial class EmailSectionViewModel : ObservableObject
 
     private async Task LoadAsync()
     {
-        using var scope = _serviceProvider.CreateScope();
-        var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
+        try
+        {
+            using var scope = _serviceProvider.CreateScope();
+            var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
 
-        // The ?? fallbacks repeat the defaults passed in, covering a null return.
-        SmtpHost = await settings.GetAsync("Email.SmtpHost", "") ?? "";
-        SmtpPort = await settings.GetAsync("Email.SmtpPort", "587") ?? "587";
-        SmtpUsername = await settings.GetAsync("Email.SmtpUsername", "") ?? "";
-        SmtpPassword = await settings.GetAsync("Email.SmtpPassword", "") ?? "";
-        // Only the exact string "true" switches SSL on, so a stored "True" reads as off.
-        SmtpUseSsl = await settings.GetAsync("Email.SmtpUseSsl", "true") == "true";
-        FromAddress = await settings.GetAsync("Email.FromAddress", "") ?? "";
-        FromName = await settings.GetAsync("Email.FromName", "AlleLix POS") ?? "AlleLix POS";
+            // The ?? fallbacks repeat the defaults passed in, covering a null return.
+            SmtpHost = await settings.GetAsync("Email.SmtpHost", "") ?? "";
+            SmtpPort = await settings.GetAsync("Email.SmtpPort", "587") ?? "587";
+            SmtpUsername = await settings.GetAsync("Email.SmtpUsername", "") ?? "";
+            SmtpPassword = await settings.GetAsync("Email.SmtpPassword", "") ?? "";
+            // Only the exact string "true" switches SSL on, so a stored "True" reads as off.
+            SmtpUseSsl = await settings.GetAsync("Email.SmtpUseSsl", "true") == "true";
+            FromAddress = await settings.GetAsync("Email.FromAddress", "") ?? "";
+            FromName = await settings.GetAsync("Email.FromName", "AlleLix POS") ?? "AlleLix POS";
+        }
+        catch (Exception ex)
+        {
+            _loadFailed = true;
+            StatusMessage = $"Failed to load email settings: {ex.Message}";
+        }
     }
 
     [RelayCommand]
     private async Task SaveAsync()
     {
+        if (_loadFailed)
+        {
+            StatusMessage = "Email settings could not be loaded; not saved";
+            return;
+        }
+
         using var scope = _serviceProvider.CreateScope();
         var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
 
