@@ -19,6 +19,7 @@ public partial class HardwareSectionViewModel : ObservableObject
 
     public string DisplayName => "Hardware";
     private bool _isLoading;
+    private bool _loaded;
 
     [ObservableProperty] private string _cashDrawerMode = "Disabled";
     [ObservableProperty] private string _cashDrawerSerialPort = string.Empty;
@@ -66,19 +67,30 @@ public partial class HardwareSectionViewModel : ObservableObject
     private async Task LoadAsync()
     {
         _isLoading = true;
-        // Each operation resolves services from its own scope, which is disposed when the method
-        // returns.
-        using var scope = _serviceProvider.CreateScope();
-        var s = scope.ServiceProvider.GetRequiredService<ISettingsService>();
-        CashDrawerMode = await s.GetAsync("Hardware.CashDrawerMode", "Disabled") ?? "Disabled";
-        CashDrawerSerialPort = await s.GetAsync("Hardware.CashDrawerSerialPort", "") ?? "";
-        var enabled = await s.GetAsync("Hardware.CustomerDisplayEnabled", "false") ?? "false";
-        // Any stored value that does not parse as true leaves the display disabled.
-        CustomerDisplayEnabled = bool.TryParse(enabled, out var b) && b;
-        var idx = await s.GetAsync("Hardware.CustomerDisplayMonitorIndex", "1") ?? "1";
-        // An unparsable stored index falls back to 1, the same as the field default.
-        CustomerDisplayMonitorIndex = int.TryParse(idx, out var i) ? i : 1;
-        _isLoading = false;
+        try
+        {
+            // Each operation resolves services from its own scope, which is disposed when the method
+            // returns.
+            using var scope = _serviceProvider.CreateScope();
+            var s = scope.ServiceProvider.GetRequiredService<ISettingsService>();
+            CashDrawerMode = await s.GetAsync("Hardware.CashDrawerMode", "Disabled") ?? "Disabled";
+            CashDrawerSerialPort = await s.GetAsync("Hardware.CashDrawerSerialPort", "") ?? "";
+            var enabled = await s.GetAsync("Hardware.CustomerDisplayEnabled", "false") ?? "false";
+            // Any stored value that does not parse as true leaves the display disabled.
+            CustomerDisplayEnabled = bool.TryParse(enabled, out var b) && b;
+            var idx = await s.GetAsync("Hardware.CustomerDisplayMonitorIndex", "1") ?? "1";
+            // An unparsable stored index falls back to 1, the same as the field default.
+            CustomerDisplayMonitorIndex = int.TryParse(idx, out var i) ? i : 1;
+            _loaded = true;
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = ex.Message;
+        }
+        finally
+        {
+            _isLoading = false;
+        }
     }
 
     [RelayCommand]
@@ -86,6 +98,11 @@ public partial class HardwareSectionViewModel : ObservableObject
     {
         // Clearing first means a failing save leaves no status rather than a stale one.
         StatusMessage = null;
+        if (!_loaded)
+        {
+            StatusMessage = "Hardware settings were not loaded; nothing was saved";
+            return;
+        }
         using var scope = _serviceProvider.CreateScope();
         var mediator = scope.ServiceProvider.GetRequiredService<IMediator>();
         await mediator.Send(new SaveSettingCommand("Hardware.CashDrawerMode", CashDrawerMode));
