@@ -73,7 +73,10 @@ public partial class SystemSectionViewModel : ObservableObject
         var settings = scope.ServiceProvider.GetRequiredService<ISettingsService>();
         // Writes this one key through the settings service directly, not SaveSettingCommand; other
         // toggles stay unsaved until Save.
+        var wasHotelEnabled = await settings.GetAsync("Hotel.ModeEnabled", "false") == "true";
         await settings.SetAsync("Hotel.ModeEnabled", HotelModeEnabled.ToString().ToLowerInvariant());
+        if (Domain.Constants.FeatureFlags.HotelFeatureEnabled && HotelModeEnabled && !wasHotelEnabled)
+            await scope.ServiceProvider.GetRequiredService<IHotelCatalogSeeder>().SeedIfNeededAsync();
         OnPropertyChanged(nameof(IsHotelModeOverridingPropertyKind));
     }
 
