@@ -51,6 +51,9 @@ public class CustomerSyncService(
         // Runs after the gate is released, because SemaphoreSlim is not reentrant and a second
         // wait inside the gate would deadlock.
         await PullCustomersAsync(ct);
+        var (_, pulledAt) = await ReadAsync(ct);
+        if (pulledAt is null)
+            throw new InvalidOperationException("Customer full pull did not complete");
     }
 
     private async Task<(string ApiUrl, DateTime? LastSync)> ReadAsync(CancellationToken ct)
