@@ -10,7 +10,7 @@ dotnet run --no-build --project stubs/PrinterStandIn -- --out standin-output --s
 dotnet run --no-build --project stubs/SyncStandIn -- --urls http://127.0.0.1:8443 --code ABC-123-XYZ --out standin-output/sync-backups & pids+=($!)
 sleep 3
 if [ -n "${DISPLAY:-}" ]; then
-  dotnet run --no-build --project 004_JalteTia/JalteTia.csproj
+  dotnet run --no-build --project JalteTia/JalteTia.csproj
 else
-  xvfb-run -a dotnet run --no-build --project 004_JalteTia/JalteTia.csproj
+  xvfb-run -a dotnet run --no-build --project JalteTia/JalteTia.csproj
 fi

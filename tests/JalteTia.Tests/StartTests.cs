@@ -285,7 +285,7 @@ public class StartTests
     /// </summary>
     private static SortedSet<string> UsedResourceKeys()
     {
-        var src = Path.Combine(RepoRoot(), "004_JalteTia", "src");
+        var src = Path.Combine(RepoRoot(), "JalteTia", "src");
         string[] foreign =
         [
             Path.Combine(src, "Views", "Pages", "PosProductGridPageView.2.axaml"),
