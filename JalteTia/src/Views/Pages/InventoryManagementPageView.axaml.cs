@@ -15,10 +15,10 @@ public partial class InventoryManagementPageView : UserControl
 
         // Each list's rows come from the builder pieces (InventoryPageBuilder).
         StockList.ItemTemplate = RowTemplate.Of<StockRowItem>(InventoryPageBuilder.BuildStockRow);
-        PurchaseOrderList.ItemTemplate = RowTemplate.Of<PurchaseOrderRowItem>(InventoryPageBuilder.BuildView);
-        SupplierList.ItemTemplate = RowTemplate.Of<SupplierRowItem>(InventoryPageBuilder.Build_2);
-        StockTakeList.ItemTemplate = RowTemplate.Of<StockTakeLine>(InventoryPageBuilder.BuildInventoryLayout);
+        PurchaseOrderList.ItemTemplate = RowTemplate.Of<PurchaseOrderRowItem>(InventoryPageBuilder.BuildPurchaseOrderRow);
+        SupplierList.ItemTemplate = RowTemplate.Of<SupplierRowItem>(InventoryPageBuilder.BuildSupplierRow);
+        StockTakeList.ItemTemplate = RowTemplate.Of<StockTakeLine>(InventoryPageBuilder.BuildStockTakeRow);
         POLineList.ItemTemplate = RowTemplate.Of<POEntryLine>(InventoryPageBuilder.BuildItemEntryRow);
         PODetailList.ItemTemplate = RowTemplate.Of<POLineRowItem>(InventoryPageBuilder.BuildItemSummaryRow);
-        ReceiveList.ItemTemplate = RowTemplate.Of<ReceiveLineItem>(InventoryPageBuilder.BuildPage);
+        ReceiveList.ItemTemplate = RowTemplate.Of<ReceiveLineItem>(InventoryPageBuilder.BuildReceiveRow);
     }}

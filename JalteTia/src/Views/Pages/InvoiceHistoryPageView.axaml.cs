@@ -21,8 +21,8 @@ public partial class InvoiceHistoryPageView : UserControl
     {
         InitializeComponent();
         // The builders are the page's item templates.
-        InvoiceList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildContent);
-        LineList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildView);
+        InvoiceList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildInvoiceRow);
+        LineList.ItemTemplate = RowTemplate.Of<object>(InvoiceHistoryPageBuilder.BuildLineRow);
     }
 
     private partial class InvoiceHistoryPageBuilder
@@ -32,7 +32,7 @@ public partial class InvoiceHistoryPageView : UserControl
         /// InvoiceType, TransactionType, CashierName, CreatedAt, BuyerId and TotalAmount are bound
         /// by name, so renaming any of them breaks the card without a compile error.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider)
+        public static object BuildInvoiceRow(IServiceProvider serviceProvider)
         {
             var button = new Button
             {

@@ -16,11 +16,11 @@ namespace JalteTia.Views.Pages
 
             // The lists' item templates are the page's builders.
             ProductsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildProductCardButton);
-            PromotionsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCartLineGrid);
-            CartList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildRoot);
-            ParkedCartsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCardWithActions);
-            CustomerResultsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildContent);
-            PaymentRowsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildPageContent);
+            PromotionsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildPromotionRow);
+            CartList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCartLineRow);
+            ParkedCartsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildParkedCartRow);
+            CustomerResultsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildCustomerResultRow);
+            PaymentRowsList.ItemTemplate = RowTemplate.Of<object>(PageViewBuilders.BuildPaymentRow);
 
             // The page follows the shared cart while it is shown.
             DetachedFromVisualTree += (_, _) => (DataContext as PosProductGridPageViewModel)?.Detach();

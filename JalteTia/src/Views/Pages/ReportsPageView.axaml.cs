@@ -9,9 +9,9 @@ public partial class ReportsPageView : UserControl
         // Loads the layout from markup; named controls exist only after this.
         InitializeComponent();
         // The row builders are the lists' item templates.
-        PaymentTypeList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildSummaryGrid);
-        ProductList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildHeaderBar);
-        CategoryList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildContent);
-        DailyList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildRoot);
-        InvoiceTypeList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildView);
+        PaymentTypeList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildPaymentTypeRow);
+        ProductList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildProductRow);
+        CategoryList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildCategoryRow);
+        DailyList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildDailyRow);
+        InvoiceTypeList.ItemTemplate = RowTemplate.Of<object>(ReportsPageBuilder.BuildInvoiceTypeRow);
     }}

@@ -21,7 +21,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class FactoryResetSettingsView : UserControl
 {
-    public FactoryResetSettingsView() => Content = SettingsPageBuilder.BuildView(null!);
+    public FactoryResetSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private partial class SettingsPageBuilder
     {
@@ -29,7 +29,7 @@ public partial class FactoryResetSettingsView : UserControl
         /// Builds the factory-reset section top to bottom. The order of Children.Add calls is the
         /// on-screen order: title, warning, confirmation input, button, then error text.
         /// </summary>
-        public static object BuildView(global::System.IServiceProvider serviceProvider)
+        public static object BuildContent(global::System.IServiceProvider serviceProvider)
         {
             // Each call creates a new binding that listens for INotifyPropertyChanged on the data
             // context, so the controls follow view-model changes.

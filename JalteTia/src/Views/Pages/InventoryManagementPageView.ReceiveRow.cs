@@ -16,7 +16,7 @@ public partial class InventoryManagementPageView : UserControl
         /// Builds one product row. The bindings name no source, so they resolve against the row's
         /// inherited DataContext.
         /// </summary>
-        public static object BuildPage(IServiceProvider serviceProvider)
+        public static object BuildReceiveRow(IServiceProvider serviceProvider)
         {
             // Only the bottom edge has thickness, drawing a separator under each row.
             var border = new Border

@@ -128,7 +128,7 @@ public partial class CashierSettingsView : UserControl
 
             var cashierList = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildContent2(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildCashierRow(serviceProvider))
             };
             cashierList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Cashiers"));
             tablePanel.Children.Add(cashierList);

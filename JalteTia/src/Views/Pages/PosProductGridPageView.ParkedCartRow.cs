@@ -93,7 +93,7 @@ public partial class PosProductGridPageView : UserControl
             };
         }
 
-        public static object BuildCardWithActions(IServiceProvider serviceProvider)
+        public static object BuildParkedCartRow(IServiceProvider serviceProvider)
         {
             var countText = new TextBlock
             {

@@ -13,7 +13,7 @@ public partial class ReportsPageView : UserControl
         /// Row for the category sales list: category name is stretched,
         /// quantity sold and revenue sit in fixed-width columns.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider) => new Border
+        public static object BuildCategoryRow(IServiceProvider serviceProvider) => new Border
         {
             BorderBrush = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(0x08000000), // black 3% — row-grid tone
             BorderThickness = new Avalonia.Thickness(0, 0, 0, 1),

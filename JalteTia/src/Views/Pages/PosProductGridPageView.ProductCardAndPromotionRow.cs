@@ -101,7 +101,7 @@ public partial class PosProductGridPageView : UserControl
         /// Builds one row for an applied promotion. Name, discount and dismiss are bound against
         /// the promotion item.
         /// </summary>
-        public static object BuildCartLineGrid(IServiceProvider serviceProvider)
+        public static object BuildPromotionRow(IServiceProvider serviceProvider)
         {
             // The star column gives the name whatever width is left. The two Auto columns size to
             // their content, so the amount and the dismiss button keep full width while the name

@@ -14,7 +14,7 @@ public partial class ReportsPageView : UserControl
 
     private partial class ReportsPageBuilder
     {
-        public static object BuildView(IServiceProvider serviceProvider)
+        public static object BuildInvoiceTypeRow(IServiceProvider serviceProvider)
         {
             // The bottom-only, one-pixel border separates stacked rows. The colour is ARGB black
             // with alpha 0x08, about 3% opacity.

@@ -16,7 +16,7 @@ public partial class InvoiceHistoryPageView : UserControl
         /// Builds one invoice line row. Quantity, Name, TaxLabel and LineTotal are bound by
         /// path, so they resolve against whatever DataContext the row receives.
         /// </summary>
-        public static object BuildView(IServiceProvider serviceProvider)
+        public static object BuildLineRow(IServiceProvider serviceProvider)
         {
             // Auto,*,Auto lets the quantity and the total size to their text, while the details
             // column takes the remaining width.

@@ -15,7 +15,7 @@ public partial class PosProductGridPageView : UserControl
 {
     private partial class PageViewBuilders
     {
-        public static object BuildPageContent(IServiceProvider serviceProvider)
+        public static object BuildPaymentRow(IServiceProvider serviceProvider)
         {
             var rowBorder = new Border
             {
@@ -99,7 +99,7 @@ public partial class PosProductGridPageView : UserControl
             methodComboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedMethod") { Mode = BindingMode.TwoWay });
             // The template is called once per item, so each option gets new controls; one control
             // cannot sit under two parents.
-            methodComboBox.ItemTemplate = new FuncDataTemplate<PaymentMethodOption>((_, _) => (Control)BuildItemTemplate(serviceProvider));
+            methodComboBox.ItemTemplate = new FuncDataTemplate<PaymentMethodOption>((_, _) => (Control)BuildPaymentMethodItem(serviceProvider));
 
             var removeButton = new Button();
             removableRowGrid.Children.Add(removeButton);
@@ -135,7 +135,7 @@ public partial class PosProductGridPageView : UserControl
         /// <summary>
         /// Builds one picker entry that shows the option's Icon followed by its Label.
         /// </summary>
-        public static object BuildItemTemplate(IServiceProvider serviceProvider)
+        public static object BuildPaymentMethodItem(IServiceProvider serviceProvider)
         {
             var optionPanel = new StackPanel
             {

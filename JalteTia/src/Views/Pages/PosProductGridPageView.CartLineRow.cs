@@ -20,7 +20,7 @@ public partial class PosProductGridPageView : UserControl
         /// Builds one cart row. Bindings expect a DataContext with Quantity, ProductName,
         /// UnitPrice, LowStockWarning, LineTotal, DiscountText and HasDiscount.
         /// </summary>
-        public static object BuildRoot(IServiceProvider serviceProvider)
+        public static object BuildCartLineRow(IServiceProvider serviceProvider)
         {
             // Five columns: stepper, name/price, totals, discount, remove. Rows 0 and 1 hold name
             // and unit price, and row 2 holds the warning.

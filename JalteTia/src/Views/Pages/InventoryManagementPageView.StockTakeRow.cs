@@ -19,7 +19,7 @@ namespace JalteTia.Views.Pages
             /// DataContext, so the row item must expose ProductName, Unit, ExpectedQty, CountedQty
             /// and Variance.
             /// </summary>
-            public static object BuildInventoryLayout(IServiceProvider serviceProvider)
+            public static object BuildStockTakeRow(IServiceProvider serviceProvider)
             {
                 // The brush is ARGB: alpha 0x08 on black gives a faint bottom divider. Rows are a
                 // fixed 56 pixels high.

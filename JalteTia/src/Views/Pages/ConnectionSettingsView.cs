@@ -10,7 +10,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class ConnectionSettingsView : UserControl
 {
-    public ConnectionSettingsView() => Content = SettingsPageBuilder.BuildContent6(null!);
+    public ConnectionSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private partial class SettingsPageBuilder
     {
@@ -18,7 +18,7 @@ public partial class ConnectionSettingsView : UserControl
         /// Builds the page in code and returns the root panel. Bindings resolve against whatever
         /// DataContext the host control supplies.
         /// </summary>
-        public static object BuildContent6(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             // DynamicResourceExtension resolves the key at run time and follows later changes to
             // that resource, so fonts and brushes update if the resources are replaced.

@@ -13,7 +13,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class HardwareSettingsView : UserControl
 {
-    public HardwareSettingsView() => Content = SettingsPageBuilder.BuildContent3(null!);
+    public HardwareSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private class SettingsPageBuilder
     {
@@ -22,7 +22,7 @@ public partial class HardwareSettingsView : UserControl
         /// resolves against the inherited DataContext once the stack is attached. That context must
         /// expose the hardware properties and commands used below.
         /// </summary>
-        public static object BuildContent3(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 20.0 };
 

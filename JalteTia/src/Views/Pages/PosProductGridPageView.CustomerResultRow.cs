@@ -14,7 +14,7 @@ public partial class PosProductGridPageView : UserControl
         /// Builds one result row; its bindings resolve against whichever customer becomes the
         /// button's DataContext.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider)
+        public static object BuildCustomerResultRow(IServiceProvider serviceProvider)
         {
             var button = new Button
             {

@@ -10,7 +10,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class BusinessRuleSettingsView : UserControl
 {
-    public BusinessRuleSettingsView() => Content = SettingsPageBuilder.BuildContent8(null!);
+    public BusinessRuleSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private partial class SettingsPageBuilder
     {
@@ -18,7 +18,7 @@ public partial class BusinessRuleSettingsView : UserControl
         /// Builds the Business Rules section in code. Every bound control depends on the
         /// DataContext supplied by the host view.
         /// </summary>
-        public static object BuildContent8(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 20 };
 

@@ -15,7 +15,7 @@ public partial class ReportsPageView : UserControl
         /// Builds one payment-method row: fixed name and bar widths keep the columns aligned across
         /// rows.
         /// </summary>
-        public static object BuildSummaryGrid(IServiceProvider sp)
+        public static object BuildPaymentTypeRow(IServiceProvider sp)
         {
             var grid = new Grid
             {
@@ -86,7 +86,7 @@ public partial class ReportsPageView : UserControl
         /// Builds one product row, with a 1-pixel bottom border that separates it from the next
         /// row.
         /// </summary>
-        public static object BuildHeaderBar(IServiceProvider sp)
+        public static object BuildProductRow(IServiceProvider sp)
         {
             var border = new Border
             {

@@ -25,7 +25,7 @@ public partial class InventoryManagementPageView : UserControl
         /// uses an empty compiled binding, so it passes the row's own DataContext, the order
         /// itself, to that command.
         /// </summary>
-        public static object BuildView(IServiceProvider serviceProvider)
+        public static object BuildPurchaseOrderRow(IServiceProvider serviceProvider)
         {
             // The row height is fixed at 56 so every row is the same height, and the 38 high View
             // button fits inside it. The brush value is ARGB, with black at alpha 0x08 (about 3

@@ -15,7 +15,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class LocaleSettingsView : UserControl
 {
-    public LocaleSettingsView() => Content = SettingsPageBuilder.BuildView3(null!);
+    public LocaleSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private partial class SettingsPageBuilder
     {
@@ -23,7 +23,7 @@ public partial class LocaleSettingsView : UserControl
         /// Every binding here is a string path resolved against the DataContext inherited from the
         /// host, so renaming a view-model property means changing the matching string too.
         /// </summary>
-        public static object BuildView3(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 20 };
 

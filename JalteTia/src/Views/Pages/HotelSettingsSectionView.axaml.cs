@@ -15,16 +15,16 @@ public partial class HotelSettingsSectionView : UserControl
     public HotelSettingsSectionView()
     {
         InitializeComponent();
-        // The rows of the three catalog lists (SettingsPageView.3.axaml) come from the builders below.
-        RoomTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildRowWithArchive);
-        BedTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildThreeColumnRow);
-        AmenityList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildRowWithArchiveAlt);
+        // The rows of the three catalog lists (HotelSettingsSectionView.axaml) come from the builders below.
+        RoomTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildRoomTypeRow);
+        BedTypeList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildBedTypeRow);
+        AmenityList.ItemTemplate = RowTemplate.Of<object>(SettingsPageBuilder.BuildAmenityRow);
     }
 
     private static class SettingsPageBuilder
     {
         // Room type row: name and archive button.
-        public static object BuildRowWithArchive(IServiceProvider serviceProvider)
+        public static object BuildRoomTypeRow(IServiceProvider serviceProvider)
         {
             var grid = CreateRowGrid(2);
             grid.Children.Add(CreateNameText());
@@ -33,7 +33,7 @@ public partial class HotelSettingsSectionView : UserControl
         }
 
         // Bed type row: name, sleeping capacity and archive button.
-        public static object BuildThreeColumnRow(IServiceProvider serviceProvider)
+        public static object BuildBedTypeRow(IServiceProvider serviceProvider)
         {
             var grid = CreateRowGrid(3);
             grid.Children.Add(CreateNameText());
@@ -56,7 +56,7 @@ public partial class HotelSettingsSectionView : UserControl
         }
 
         // Amenity row: name and archive button.
-        public static object BuildRowWithArchiveAlt(IServiceProvider serviceProvider)
+        public static object BuildAmenityRow(IServiceProvider serviceProvider)
         {
             var grid = CreateRowGrid(2);
             grid.Children.Add(CreateNameText());

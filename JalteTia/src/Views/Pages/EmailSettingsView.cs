@@ -12,7 +12,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class EmailSettingsView : UserControl
 {
-    public EmailSettingsView() => Content = SettingsPageBuilder.BuildContent10(null!);
+    public EmailSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private partial class SettingsPageBuilder
     {
@@ -20,7 +20,7 @@ public partial class EmailSettingsView : UserControl
         /// Builds the SMTP settings form. Every field binds to the data context by property, so
         /// nothing here reads or stores the values.
         /// </summary>
-        public static object BuildContent10(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             // Each call makes a fresh binding that tracks the property through
             // INotifyPropertyChanged. That way edits from the form and changes from the model both

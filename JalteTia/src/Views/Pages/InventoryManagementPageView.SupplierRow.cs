@@ -15,7 +15,7 @@ public partial class InventoryManagementPageView
 {
     private partial class InventoryPageBuilder
     {
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static object BuildSupplierRow(IServiceProvider serviceProvider)
         {
             // The bottom-only border draws the divider between rows. The fixed height keeps every
             // row the same size.

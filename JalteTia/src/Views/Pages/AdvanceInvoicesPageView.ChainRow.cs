@@ -18,7 +18,7 @@ public partial class AdvanceInvoicesPageView : UserControl
     public AdvanceInvoicesPageView()
     {
         InitializeComponent();
-        ChainList.ItemTemplate = RowTemplate.Of<AdvanceChainRow>(ViewBuilder.BuildView);
+        ChainList.ItemTemplate = RowTemplate.Of<AdvanceChainRow>(ViewBuilder.BuildChainRow);
     }
 
     /// <summary>The page checks the SDC licence and loads its list once it is shown.</summary>
@@ -35,7 +35,7 @@ public partial class AdvanceInvoicesPageView : UserControl
     /// </summary>
     private class ViewBuilder
     {
-        public static object BuildView(IServiceProvider serviceProvider)
+        public static object BuildChainRow(IServiceProvider serviceProvider)
         {
             // ARGB black at alpha 0x08 (about 3%) gives a faint separator under each row only.
             var row = new Border

@@ -13,11 +13,11 @@ namespace JalteTia.Views.Pages;
 
 public partial class KitchenPrinterSettingsView : UserControl
 {
-    public KitchenPrinterSettingsView() => Content = SettingsPageBuilder.BuildContent9(null!);
+    public KitchenPrinterSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private class SettingsPageBuilder
     {
-        public static object BuildContent9(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var panel = new StackPanel
             {

@@ -14,7 +14,7 @@ public partial class CashierSettingsView : UserControl
 {
     private partial class SettingsPageBuilder
     {
-        public static object BuildContent2(IServiceProvider serviceProvider)
+        public static object BuildCashierRow(IServiceProvider serviceProvider)
         {
             var border = new Border
             {

@@ -9,11 +9,11 @@ namespace JalteTia.Views.Pages;
 
 public partial class BrandingSettingsView : UserControl
 {
-    public BrandingSettingsView() => Content = SettingsPageBuilder.BuildContent11(null!);
+    public BrandingSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     private class SettingsPageBuilder
     {
-        public static object BuildContent11(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 20 };
 

@@ -13,7 +13,7 @@ public partial class ReportsPageView : UserControl
     private partial class ReportsPageBuilder
     {
         // One daily summary row: date, invoice count, revenue, refunds, net revenue.
-        public static object BuildRoot(IServiceProvider serviceProvider)
+        public static object BuildDailyRow(IServiceProvider serviceProvider)
         {
             // The bindings below have no source, so they resolve against the row's inherited
             // DataContext.

@@ -16,7 +16,7 @@ namespace JalteTia.Views.Pages;
 
 public partial class LicenseSettingsView : UserControl
 {
-    public LicenseSettingsView() => Content = SettingsPageBuilder.BuildContent4(null!);
+    public LicenseSettingsView() => Content = SettingsPageBuilder.BuildContent(null!);
 
     /* Out of the build: handlers of the single-VM settings page (SettingsPageViewModel with
        MachineId and OpenActivationHelpAsync), which is not built; no view wires them.
@@ -55,7 +55,7 @@ public partial class LicenseSettingsView : UserControl
         /// runtime. Renaming a view model member does not break the build; the field just shows
         /// nothing.
         /// </summary>
-        public static object BuildContent4(IServiceProvider serviceProvider)
+        public static object BuildContent(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 20 };
 
