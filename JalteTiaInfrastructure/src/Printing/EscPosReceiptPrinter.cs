@@ -52,7 +52,7 @@ public class EscPosReceiptPrinter
         {
             var emitter = new EPSON();
             var hasQr = !string.IsNullOrEmpty(data.QRCodeBase64);
-            // FR-33 (P2-9): fiscal QR between header and footer on 80mm/58mm
+            // Fiscal QR between header and footer on 80mm/58mm
             var split = Application.Common.Helpers.JournalLayout.SplitAtMarker(data.Journal);
             var commands = new List<byte[]>
             {

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 namespace JalteTia.Infrastructure.Printing;
 
 /// <summary>
-/// Kitchen print routing (09.6). Items are grouped by their product's kitchen station; each station is
+/// Kitchen print routing. Items are grouped by their product's kitchen station; each station is
 /// routed to a printer via the "Kitchen.StationPrinterMap" JSON ({"station":"address"}).
 ///
 /// Every ticket is logged — at information level for a station that has an entry in the map, as a

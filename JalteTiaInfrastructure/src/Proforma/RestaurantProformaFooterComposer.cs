@@ -23,7 +23,7 @@ public class RestaurantProformaFooterComposer : IProformaFooterComposer
     /// </summary>
     public async Task<string> ComposeFooterAsync(int orderId, int proformaNumber, CancellationToken cancellationToken)
     {
-        // FR-33 (13.2): Footer = "Table: {TableName} · Waiter: {CashierName} · Proforma #{proformaNumber}"
+        // Footer = "Table: {TableName} · Waiter: {CashierName} · Proforma #{proformaNumber}"
         var info = await _dbContext.Orders
             .Where(o => o.Id == orderId)
             .Select(o => new

@@ -9,7 +9,7 @@ using Microsoft.Extensions.Logging;
 namespace JalteTia.Infrastructure.Sync;
 
 /// <summary>
-/// M014 — Reports a hall table's Identified/Clear state to JalteTiaSync for
+/// Reports a hall table's Identified/Clear state to JalteTiaSync for
 /// the central fleet view. Best-effort: a failed push is queued in
 /// SyncQueueEntries and retried on reconcile drains.
 /// </summary>
