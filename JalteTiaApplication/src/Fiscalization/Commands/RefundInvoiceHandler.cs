@@ -120,7 +120,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
         }
 
         var payments = new List<SdcPaymentItem>();
-        decimal paymentPallocated = 0;
+        decimal paymentAllocated = 0;
         // Payments of the same type are merged, so two cash entries of 30 and 20 become one cash
         // item of 50.
         var paymentGroups = command.Payments
@@ -139,7 +139,7 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
             // cash is sent as 60.004 and card as 39.996.
             if (paymentGroupIndex == paymentGroups.Count - 1)
             {
-                totalAmount = totalRefund - paymentPallocated;
+                totalAmount = totalRefund - paymentAllocated;
             }
             else
             {
@@ -147,13 +147,13 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
                 // refund total.
                 totalAmount = Math.Min(
                     totalAmount,
-                    totalRefund - paymentPallocated);
+                    totalRefund - paymentAllocated);
             }
 
             payments.Add(new SdcPaymentItem(
                 totalAmount,
                 paymentGroups[paymentGroupIndex].Key.ToString()));
-            paymentPallocated += totalAmount;
+            paymentAllocated += totalAmount;
         }
 
         var sdcDateTime = DateTime.Now;
