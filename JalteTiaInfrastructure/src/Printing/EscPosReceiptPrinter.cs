@@ -43,55 +43,48 @@ public class EscPosReceiptPrinter
 
     private static bool PrintViaEscPos(string connectionType, string address, ThermalReceiptData data)
     {
-        // Select printer type based on connection type
-        BasePrinter printer = connectionType == "USB"
+        // Select printer type based on connection type; disposed on every exit, a throwing write
+        // included.
+        using BasePrinter printer = connectionType == "USB"
             ? new SerialPrinter(address, 115200) // USB/Serial: address is COM port (e.g., "COM4")
             : CreateNetworkPrinter(address);  // Network/Bluetooth: address is "IP:port"
 
-        try
+        var emitter = new EPSON();
+        var hasQr = !string.IsNullOrEmpty(data.QRCodeBase64);
+        // Fiscal QR between header and footer on 80mm/58mm
+        var split = Application.Common.Helpers.JournalLayout.SplitAtMarker(data.Journal);
+        var commands = new List<byte[]>
         {
-            var emitter = new EPSON();
-            var hasQr = !string.IsNullOrEmpty(data.QRCodeBase64);
-            // Fiscal QR between header and footer on 80mm/58mm
-            var split = Application.Common.Helpers.JournalLayout.SplitAtMarker(data.Journal);
-            var commands = new List<byte[]>
+            emitter.Initialize(),
+            emitter.LeftAlign(),
+            emitter.PrintLine(hasQr ? split.Head : data.Journal)
+        };
+        if (hasQr)
+        {
+            // Throws FormatException on malformed base64; PrintAsync catches it and reports the
+            // printer as unavailable.
+            var qrBytes = Convert.FromBase64String(data.QRCodeBase64!);
+            commands.Add(emitter.PrintLine(string.Empty));
+            commands.Add(emitter.CenterAlign());
+            commands.Add(emitter.PrintImage(qrBytes, true, false, -1, 1));
+            commands.Add(emitter.LeftAlign());
+            if (!string.IsNullOrEmpty(split.Tail))
             {
-                emitter.Initialize(),
-                emitter.LeftAlign(),
-                emitter.PrintLine(hasQr ? split.Head : data.Journal)
-            };
-            if (hasQr)
-            {
-                // Throws FormatException on malformed base64; PrintAsync catches it and reports the
-                // printer as unavailable.
-                var qrBytes = Convert.FromBase64String(data.QRCodeBase64!);
                 commands.Add(emitter.PrintLine(string.Empty));
-                commands.Add(emitter.CenterAlign());
-                commands.Add(emitter.PrintImage(qrBytes, true, false, -1, 1));
-                commands.Add(emitter.LeftAlign());
-                if (!string.IsNullOrEmpty(split.Tail))
-                {
-                    commands.Add(emitter.PrintLine(string.Empty));
-                    commands.Add(emitter.PrintLine(split.Tail));
-                }
+                commands.Add(emitter.PrintLine(split.Tail));
             }
-
-            commands.Add(emitter.FeedLines(3));
-            commands.Add(emitter.FullCut());
-
-            // An exception from any write still disposes the connection in the finally block.
-            foreach (var cmd in commands)
-                printer.Write(cmd);
-
-            // Flush: give printer time to receive data before process exits
-            Task.Delay(500).GetAwaiter().GetResult();
-
-            return true;
         }
-        finally
-        {
-            printer.Dispose();
-        }
+
+        commands.Add(emitter.FeedLines(3));
+        commands.Add(emitter.FullCut());
+
+        foreach (var cmd in commands)
+            printer.Write(cmd);
+
+        // Flush: give printer time to receive data before process exits
+        Task.Delay(500).GetAwaiter().GetResult();
+
+        return true;
     }
 
     /// <summary>Also opens the cash drawer's printer (CashDrawerService).</summary>
