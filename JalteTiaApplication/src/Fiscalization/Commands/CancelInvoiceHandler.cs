@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
@@ -137,9 +139,9 @@ public class CancelInvoiceHandler : IRequestHandler<CancelInvoiceCommand, Cancel
             invoice.SdcDateTime
         );
 
-        // A fresh GUID is generated on every call, so the lookup below only returns a result if
-        // the signing service already holds an invoice under this new id.
-        var requestId = Guid.NewGuid();
+        // The request id is derived from the original invoice, so a retried cancellation asks for
+        // the same id and the lookup below reuses one the signing service already signed.
+        var requestId = new Guid(SHA256.HashData(Encoding.UTF8.GetBytes("Cancel " + command.OriginalInvoiceNumber)).AsSpan(0, 16));
         try
         {
             var existingResult = await _sdcClient.GetInvoiceByRequestIdAsync(requestId, cancellationToken);

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Text;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using JalteTia.Application.Common.Exceptions;
@@ -181,9 +183,9 @@ public class RefundInvoiceHandler : IRequestHandler<RefundInvoiceCommand, Refund
             ReferentDocumentNumber: command.OriginalInvoiceNumber,
             ReferentDocumentDT: originalInvoice.SdcDateTime);
 
-        // The lookup by request id comes before creating, so a request the service already signed
-        // is reused rather than signed twice.
-        var requestId = Guid.NewGuid();
+        // The request id is derived from the original invoice, so a retried refund asks for the same
+        // id and the lookup reuses a refund the service already signed rather than signing twice.
+        var requestId = new Guid(SHA256.HashData(Encoding.UTF8.GetBytes("Refund " + command.OriginalInvoiceNumber)).AsSpan(0, 16));
         try
         {
             var response = await _sdcClient.GetInvoiceByRequestIdAsync(
