@@ -159,6 +159,8 @@ public class PosSaleTests
         var promotionSale = await PayAsync();
         Assert.Equal(5.70m, promotionSale.TotalAmount);
         Assert.Equal(0.50m, host.Query(db => db.Sales.Single(s => s.Id == promotionSale.SaleId).DiscountTotal));
+        var promotionDiscount = host.Query(db => db.SaleDiscounts.Single());
+        Assert.Equal((DiscountType.FixedAmount, 0.50m), (promotionDiscount.DiscountType, promotionDiscount.Value));
 
         // A line-discount sale: Cola less 20 % on its line (it replaces the promotion), Bread.
         Add(page, "Cola");
@@ -171,16 +173,31 @@ public class PosSaleTests
         var lineDiscountSale = await PayAsync();
         Assert.Equal([(2.00m, 1m, 2.00m), (1.20m, 1m, 1.20m)], SignedLines(lineDiscountSale.Journal));
 
-        var refund = await host.Send(new RefundInvoiceCommand(promotionSale.InvoiceNumber!, cashierId, "Mara",
-            [new PaymentEntry(PaymentType.Cash, 5.70m)]));
+        var refundCommand = new RefundInvoiceCommand(promotionSale.InvoiceNumber!, cashierId, "Mara",
+            [new PaymentEntry(PaymentType.Cash, 5.70m)]);
+        var refund = await host.Send(refundCommand);
         Assert.True(refund.IsSuccess, refund.ErrorMessage);
         Assert.Equal(5.70m, refund.RefundAmount);
         Assert.Equal(SignedLines(promotionSale.Journal), SignedLines(refund.Journal));
 
-        var cancel = await host.Send(new CancelInvoiceCommand(lineDiscountSale.InvoiceNumber!, cashierId, "Mara"));
+        var cancelCommand = new CancelInvoiceCommand(lineDiscountSale.InvoiceNumber!, cashierId, "Mara");
+        var cancel = await host.Send(cancelCommand);
         Assert.True(cancel.Success, cancel.ErrorMessage);
         Assert.Equal(SignedLines(lineDiscountSale.Journal), SignedLines(cancel.Journal));
         Assert.Equal(lineDiscountSale.TotalAmount, host.Query(db => db.FiscalInvoices.Single(f => f.InvoiceNumber == cancel.InvoiceNumber).TotalAmount));
+
+        // A refund or cancel the device signed but the database lost is taken again from the
+        // device on retry, not signed a second time.
+        int Forget(string number, string original, InvoiceStatus status) => host.Query(db =>
+        {
+            db.FiscalInvoices.Remove(db.FiscalInvoices.Single(f => f.InvoiceNumber == number));
+            db.FiscalInvoices.Single(f => f.InvoiceNumber == original).Status = status;
+            return db.SaveChanges();
+        });
+        Forget(refund.InvoiceNumber!, promotionSale.InvoiceNumber!, InvoiceStatus.Signed);
+        Assert.Equal(refund.InvoiceNumber, (await host.Send(refundCommand)).InvoiceNumber);
+        Forget(cancel.InvoiceNumber!, lineDiscountSale.InvoiceNumber!, InvoiceStatus.Issued);
+        Assert.Equal(cancel.InvoiceNumber, (await host.Send(cancelCommand)).InvoiceNumber);
     }
 
     [Fact]

@@ -135,7 +135,7 @@ public class FiscalizeSaleHandler : IRequestHandler<FiscalizeSaleCommand, Fiscal
             sale.Discounts.Add(new SaleDiscount
             {
                 PromotionId = promo.PromotionId,
-                DiscountType = DiscountType.Percentage,
+                DiscountType = DiscountType.FixedAmount,
                 Value = promo.DiscountAmount,
                 AppliedTo = affectedItem,
                 Reason = promo.PromotionName
