@@ -262,6 +262,7 @@ public class HotelTests
         Assert.Equal(169m, result.TotalAmount);
         var invoice = host.Query(db => db.FiscalInvoices.Single());
         Assert.Equal((stayId, 169m, "Card 169.00"), (invoice.StayId!.Value, invoice.TotalAmount, invoice.PaymentSummary));
+        Assert.All(host.Query(db => db.FolioItems.ToList()), item => Assert.Equal(invoice.Id, item.InvoiceId));
         var stay = host.Query(db => db.Stays.Include(s => s.Folio).Include(s => s.Room).Single());
         Assert.Equal((StayStatus.CheckedOut, FolioStatus.Settled, HousekeepingStatus.Dirty),
             (stay.Status, stay.Folio.Status, stay.Room.HousekeepingStatus));

@@ -180,6 +180,9 @@ public sealed class CheckoutStayHandler : IRequestHandler<CheckoutStayCommand, C
         // The invoice, stay, folio and room changes are written together in one save, after the
         // sale save.
         await _db.SaveChangesAsync(ct);
+        // The charged items are linked to the stored invoice, so they no longer count as unpaid.
+        unpaidItems.ForEach(i => i.InvoiceId = invoice.Id);
+        await _db.SaveChangesAsync(ct);
         await _audit.LogAsync(c.CashierId, "Stay", "CheckedOut", stay.Id.ToString(), null,
             new { StayId = stay.Id, InvoiceId = invoice.Id, InvoiceNumber = invoice.InvoiceNumber, Total = sdcTotal, PaymentType = c.PaymentType }, null);
 
