@@ -56,15 +56,15 @@ public class CashierSyncService : ICashierSyncService
             // asks for the whole roster rather than a delta.
             await ClearWatermarkAsync(ct);
             _logger.LogInformation("Cashier local table cleared for full pull");
+            // Pulled inside the gate, so a HandleCashiersChangedAsync cannot pull from the cleared
+            // watermark alongside it.
+            await PullCashiersAsync(ct);
         }
         finally
         {
             _gate.Release();
         }
 
-        // The gate is released before this call, so a HandleCashiersChangedAsync waiting on the
-        // gate can run between the clear and this pull; both then pull from the cleared watermark.
-        await PullCashiersAsync(ct);
         var (_, pulledAt) = await ReadAsync(ct);
         if (pulledAt is null)
             throw new InvalidOperationException("Cashier full pull did not complete");

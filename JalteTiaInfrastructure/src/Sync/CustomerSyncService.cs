@@ -45,12 +45,12 @@ public class CustomerSyncService(
             await db.SaveChangesAsync(ct);
             await ClearWatermarkAsync(ct);
             _logger.LogInformation("Customer local table cleared for full pull");
+            // Pulled inside the gate, so a delta pull cannot read the blank watermark and insert
+            // the same customers alongside it.
+            await PullCustomersAsync(ct);
         }
         finally { _gate.Release(); }
 
-        // Runs after the gate is released, because SemaphoreSlim is not reentrant and a second
-        // wait inside the gate would deadlock.
-        await PullCustomersAsync(ct);
         var (_, pulledAt) = await ReadAsync(ct);
         if (pulledAt is null)
             throw new InvalidOperationException("Customer full pull did not complete");
