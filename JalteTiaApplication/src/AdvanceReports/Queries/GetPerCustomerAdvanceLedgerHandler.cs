@@ -56,8 +56,8 @@ public class GetPerCustomerAdvanceLedgerHandler : IRequestHandler<GetPerCustomer
                 InvoiceType = inv.InvoiceType,
                 IssueDate = inv.CreatedAt,
                 TotalAmountDZD = inv.TotalAmount,
-                TotalHTAmountDZD = inv.HTAmountExchangeCurrency,
-                TotalTVAmountDZD = inv.TVAmountExchangeCurrency,
+                TotalHTAmountDZD = inv.AmountWithoutVat,
+                TotalTVAmountDZD = inv.VatAmount,
                 CreditedAmountDZD = inv.InvoiceType == InvoiceType.AdvanceRefund ? inv.TotalAmount : null,
                 ReferentDocumentNumber = inv.ReferentDocumentNumber,
             })
