@@ -1,18 +1,18 @@
 using JalteTia.Application.Common.Interfaces;
 using JalteTia.Domain.Entities;
 using MediatR;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace JalteTia.Application.Cashiers.Commands;
 
 public class CreateCashierHandler : IRequestHandler<CreateCashierCommand, Guid>
 {
     private readonly IJalteTiaDbContext _dbContext;
+    private readonly IPinHasher _pinHasher;
 
-    public CreateCashierHandler(IJalteTiaDbContext dbContext)
+    public CreateCashierHandler(IJalteTiaDbContext dbContext, IPinHasher pinHasher)
     {
         _dbContext = dbContext;
+        _pinHasher = pinHasher;
     }
 
     public async Task<Guid> Handle(CreateCashierCommand command, CancellationToken cancellationToken)
@@ -31,9 +31,5 @@ public class CreateCashierHandler : IRequestHandler<CreateCashierCommand, Guid>
         return cashier.Id;
     }
 
-    private static string HashPin(string pin)
-    {
-        var bytes = SHA256.HashData(Encoding.UTF8.GetBytes(pin));
-        return Convert.ToHexStringLower(bytes);
-    }
+    private string HashPin(string pin) => _pinHasher.Hash(pin);
 }
