@@ -107,6 +107,11 @@ public class InvoiceReportTests
         Assert.Null(page.ErrorMessage);
         Assert.Equal("Fiscal copy", page.LastReceipt!.Title);
         Assert.Contains("COPY SALE", page.LastReceipt.Journal);
+        // A copy of the card sale declares the card, as the original does.
+        await page.ViewDetailCommand.ExecuteAsync(page.Invoices.Single(i => i.Id == invoices[2].Id));
+        await page.FiscalCopyCommand.ExecuteAsync(null);
+        Assert.Contains("Card:", page.LastReceipt!.Journal);
+        await page.ViewDetailCommand.ExecuteAsync(page.Invoices.Single(i => i.Id == invoices[0].Id));
 
         await page.CancelInvoiceCommand.ExecuteAsync(null);
         Assert.Null(page.ErrorMessage);

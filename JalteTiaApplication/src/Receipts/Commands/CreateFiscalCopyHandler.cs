@@ -71,9 +71,8 @@ public class CreateFiscalCopyHandler : IRequestHandler<CreateFiscalCopyCommand, 
                     UnitPrice: i.UnitPrice,
                     TotalAmount: i.LineTotal)).ToList();
 
-                // Every sale payment is sent as cash regardless of how it was tendered; only the
-                // amounts come from the sale.
-                payments = sale.Payments.Select(p => new SdcPaymentItem(p.Amount, "Cash")).ToList();
+                // Each sale payment is sent with its own amount and type, as on the original.
+                payments = sale.Payments.Select(p => new SdcPaymentItem(p.Amount, p.PaymentType.ToString())).ToList();
 
                 // A sale with no recorded payments falls back to the single total-amount payment
                 // instead of sending an empty list.
